@@ -1,0 +1,7 @@
+public enum MessageBoxButtonStyle
+{
+    YesNo,
+    OkCancel,
+    Yes,
+    Ok,
+}

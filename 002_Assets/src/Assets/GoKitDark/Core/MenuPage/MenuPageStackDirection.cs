@@ -1,0 +1,5 @@
+public enum MenuPageStackDirection
+{
+	Forward,
+	Backward
+}

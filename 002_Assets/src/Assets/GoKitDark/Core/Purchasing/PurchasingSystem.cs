@@ -1,0 +1,6 @@
+public enum PurchasingSystem
+{
+    TestBench,
+    IOS_StoreKit,
+    Android_GooglePlay,
+}

@@ -1,0 +1,5 @@
+public enum RandomQuipType
+{
+    Quip = 0,
+    Hint = 1,
+}

@@ -1,0 +1,6 @@
+public enum ScoreRankType
+{
+    None,
+    Friend,
+    Global,
+}

@@ -1,0 +1,7 @@
+public enum ScoreTimeScope
+{
+    None,
+    Week,
+    AllTime,
+    Today,
+}

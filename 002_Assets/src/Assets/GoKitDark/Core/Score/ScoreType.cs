@@ -1,0 +1,6 @@
+public enum ScoreType
+{
+    None = 0,
+    ZombieKills = 1,
+    Points = 2
+}

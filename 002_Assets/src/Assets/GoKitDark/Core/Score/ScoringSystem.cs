@@ -1,0 +1,8 @@
+public enum ScoringSystem
+{
+    TestBench,
+    CloudPrefs,
+    IOS_GameCenter,
+    Android_GooglePlayGameServices,
+    Parse,
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public interface IScrollableMenuElement
+{
+    float Height { get; }
+
+    void Refresh();
+    Transform transform { get; }
+    GameObject gameObject { get; }
+    string name { get; set; }
+}

@@ -1,0 +1,7 @@
+public enum SettingDataType : byte
+{
+    String,
+    Int32,
+    Float,
+    Unsupported = 255,
+}

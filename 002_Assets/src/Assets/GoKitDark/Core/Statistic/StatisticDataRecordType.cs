@@ -1,0 +1,5 @@
+public enum StatisticDataRecordType
+{
+    Total,
+    Highest,
+}

@@ -1,0 +1,6 @@
+public enum StatisticStoreType
+{
+    MissionTotal,
+    Total,
+    Current
+}

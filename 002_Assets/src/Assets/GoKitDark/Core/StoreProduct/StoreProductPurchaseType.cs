@@ -1,0 +1,5 @@
+public enum StoreProductPurchaseType
+{
+	Consumable,
+	NonConsumable
+}

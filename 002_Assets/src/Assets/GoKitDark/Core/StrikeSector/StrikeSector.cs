@@ -1,0 +1,11 @@
+public enum StrikeSector
+{
+    North,
+    NorthEast,
+    East,
+    SouthEast,
+    South,
+    SouthWest,
+    West,
+    NorthWest
+}

@@ -1,0 +1,8 @@
+using System;
+
+public static class SylatroEvent
+{
+    #region application pause
+    public static Action OnBeforeManualApplicationPause;
+    #endregion
+}

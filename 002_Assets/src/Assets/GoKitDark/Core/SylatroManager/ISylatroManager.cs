@@ -1,0 +1,5 @@
+public interface ISylatroManager
+{
+	void SetupPreInstantiation();
+	bool CanBeInstantiated { get; }
+}

@@ -1,0 +1,7 @@
+public enum WarpZoneType
+{
+    None,
+    TakeOff,
+    TakeOffMissionComplete = 3,
+    Landing = 2
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class FaceUpTest : MonoBehaviour
+{
+	void Start()
+	{
+	}
+	
+	void Update()
+	{
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class UIAlignAuto : UIAlign
+{
+    private void OnEnable()
+    {
+        Align();
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+using UnityEngine;
+
+public class FeedbackForm
+{
+
+	public static void Show()
+	{
+		const string EMAIL = "feedback@studio.example";
+		EtceteraAndroid.showEmailComposer(EMAIL, SylatroNative.GetApplicationName() + " Feedback", string.Format((SingletonMonoBehaviour<LocalizationManager>.instance).Get("PROMPT_FEEDBACK_TITLE") + "\n\n\n\n---------------------------------------\nDevice: {1}\nOS Version: {2}\nGame Version: v{3}", SylatroNative.GetApplicationName(), SystemInfo.deviceModel, SystemInfo.operatingSystem, SylatroNative.GetApplicationVersion().ToStringShort()),false);
+	}
+}

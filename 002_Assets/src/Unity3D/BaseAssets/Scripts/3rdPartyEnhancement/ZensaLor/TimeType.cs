@@ -1,0 +1,7 @@
+namespace ZensaLor {
+	public enum TimeType {
+		RealTime = 0,
+		GameTime = 1,
+	}
+	
+}

@@ -1,0 +1,15 @@
+using UnityEngine;
+
+public class TileGameMode : TileItem {
+
+	#region Item Accessors
+	
+	protected override ItemType SelectedItem {
+		get {
+			return MatchSetup.GameMode;
+		}
+	}
+	
+	#endregion
+
+}
