@@ -1,0 +1,58 @@
+// Stand-in for Unity's immediate-mode GUI (GUI, GUILayout, GUIStyle, GUIUtility): colours and matrix as state; nothing is drawn and buttons are never pressed.
+namespace UnityEngine
+{
+    public class GUI
+    {
+        public static Color color = Color.white;
+        public static Color backgroundColor = Color.white;
+        public static Color contentColor = Color.white;
+        public static int depth;
+        public static bool enabled = true;
+        public static Matrix4x4 matrix = Matrix4x4.identity;
+
+        public static void Label(Rect position, string text) { }
+        public static void Label(Rect position, string text, GUIStyle style) { }
+        public static void DrawTexture(Rect position, Texture image) { }
+        public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode) { }
+        public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend) { }
+    }
+
+    public class GUILayout
+    {
+        public static bool Button(string text, params GUILayoutOption[] options) { return false; }
+    }
+
+    public sealed class GUILayoutOption { }
+
+    public class GUIUtility
+    {
+        public static void RotateAroundPivot(float angle, Vector2 pivotPoint)
+        {
+            Vector3 p = new Vector3(pivotPoint.x, pivotPoint.y, 0f);
+            GUI.matrix = Matrix4x4.TRS(p, Quaternion.Euler(0f, 0f, angle), Vector3.one) * Matrix4x4.TRS(-p, Quaternion.identity, Vector3.one) * GUI.matrix;
+        }
+    }
+
+    public sealed class GUIStyleState
+    {
+        public Color textColor = Color.black;
+        public Texture2D background;
+    }
+
+    public sealed class GUIStyle
+    {
+        public GUIStyleState normal = new GUIStyleState();
+        public int fontSize;
+        public bool wordWrap;
+        public TextAnchor alignment;
+        public FontStyle fontStyle;
+        public Font font;
+        public GUIStyle() { }
+    }
+
+    public sealed class Font : Object { }
+
+    public enum TextAnchor { UpperLeft = 0, UpperCenter = 1, UpperRight = 2, MiddleLeft = 3, MiddleCenter = 4, MiddleRight = 5, LowerLeft = 6, LowerCenter = 7, LowerRight = 8 }
+    public enum FontStyle { Normal = 0, Bold = 1, Italic = 2, BoldAndItalic = 3 }
+    public enum ScaleMode { StretchToFill = 0, ScaleAndCrop = 1, ScaleToFit = 2 }
+}
