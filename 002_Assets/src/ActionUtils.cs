@@ -38,7 +38,7 @@ namespace ZensaLor
 			}
 		}
 
-		public static bool TryCall(Action action)
+		public static bool TryCall(this Action action)
 		{
 			if (action != null)
 			{
@@ -49,7 +49,7 @@ namespace ZensaLor
 			return false;
 		}
 
-		public static bool TryCall<T>(Action<T> action, T obj)
+		public static bool TryCall<T>(this Action<T> action, T obj)
 		{
 			if (action != null)
 			{
@@ -60,7 +60,7 @@ namespace ZensaLor
 			return false;
 		}
 
-		public static bool TryCall<T1, T2>(Action<T1, T2> action, T1 arg1, T2 arg2)
+		public static bool TryCall<T1, T2>(this Action<T1, T2> action, T1 arg1, T2 arg2)
 		{
 			if (action != null)
 			{
@@ -71,7 +71,7 @@ namespace ZensaLor
 			return false;
 		}
 
-		public static bool TryCall<T1, T2, T3>(Action<T1, T2, T3> action, T1 arg1, T2 arg2, T3 arg3)
+		public static bool TryCall<T1, T2, T3>(this Action<T1, T2, T3> action, T1 arg1, T2 arg2, T3 arg3)
 		{
 			if (action != null)
 			{
@@ -82,7 +82,7 @@ namespace ZensaLor
 			return false;
 		}
 
-		public static bool TryCall<T1, T2, T3, T4>(Action<T1, T2, T3, T4> action, T1 arg1, T2 arg2, T3 arg3, T4 arg4)
+		public static bool TryCall<T1, T2, T3, T4>(this Action<T1, T2, T3, T4> action, T1 arg1, T2 arg2, T3 arg3, T4 arg4)
 		{
 			if (action != null)
 			{
@@ -93,12 +93,12 @@ namespace ZensaLor
 			return false;
 		}
 
-		public static void CallDelayed(object key, float delaySeconds, Action action)
+		public static void CallDelayed(this object key, float delaySeconds, Action action)
 		{
 			CallDelayed(key, delaySeconds, TimeType.GameTime, action);
 		}
 
-		public static void CallDelayed(object key, float delaySeconds, TimeType timeType, Action action)
+		public static void CallDelayed(this object key, float delaySeconds, TimeType timeType, Action action)
 		{
             YieldInstruction delayInstruction = null;
 			if (timeType == TimeType.RealTime)
@@ -109,22 +109,22 @@ namespace ZensaLor
 			CoroutineManager.StartCoroutine(key, CallAfterYieldInstruction(delayInstruction, action));
 		}
 
-		public static void CallAfterFixedUpdate(object key, Action action)
+		public static void CallAfterFixedUpdate(this object key, Action action)
 		{
 			CoroutineManager.StartCoroutine(key, CallAfterYieldInstruction(new WaitForFixedUpdate(), action));
 		}
 
-		public static void CallNextFrame(object key, Action action)
+		public static void CallNextFrame(this object key, Action action)
 		{
 			CoroutineManager.StartCoroutine(key, CallAfterYieldInstruction(new WaitForEndOfFrame(), action));
 		}
 
-		public static void CallWhenTrue(object key, Func<bool> query, Action action)
+		public static void CallWhenTrue(this object key, Func<bool> query, Action action)
 		{
 			CoroutineManager.StartCoroutine(key, CallAfterYieldInstruction(new WaitUntilTrue(query), action));
 		}
 
-		public static void CallWhenTrue(object key, Func<bool> query, float timeoutSeconds, Action action, Action actionTimedOut)
+		public static void CallWhenTrue(this object key, Func<bool> query, float timeoutSeconds, Action action, Action actionTimedOut)
 		{
 			WaitUntilTrue waitUntilTrue = new WaitUntilTrue(timeoutSeconds, query);
 			Action actionToPerform = () =>

@@ -51,6 +51,11 @@ public static class VectorExtensions
 		transform.localPosition = ePos;
 	}
 
+	public static void SetLocalPosition(this Transform transform, float? positionX = null, float? positionY = null, float? positionZ = null)
+	{
+		transform.SetLocalPosition(positionX ?? float.PositiveInfinity, positionY ?? float.PositiveInfinity, positionZ ?? float.PositiveInfinity);
+	}
+
 	public static void SetLocalScale(this Transform transform, float x = float.PositiveInfinity, float y = float.PositiveInfinity, float z = float.PositiveInfinity)
 	{
 		Vector3 eScale = transform.localScale;

@@ -1,4 +1,4 @@
-// Stand-in for the TapForTap Unity plug-in: preparing an interstitial or app wall makes it ready; showing it reports shown and dismissed.
+// Stand-in for the TapForTap Unity plug-in: preparing an interstitial or app wall makes it ready; showing it reports shown and dismissed; RemoveAdView is counted.
 using UnityEngine;
 
 public interface ITapForTapInterstitial
@@ -55,5 +55,7 @@ public static class TapForTap
         s_appWallListener.OnDismiss();
     }
 
-    public static void RemoveAdView() { }
+    public static int RemoveAdViewCount;
+
+    public static void RemoveAdView() { RemoveAdViewCount++; }
 }

@@ -102,6 +102,18 @@ namespace UnityEngine
         public float length { get { return _length; } set { _length = value; } }
     }
 
+    // The stand-in's current state is the last state Play()ed; its tag is its name; clips last 1 s.
+    public struct AnimatorStateInfo
+    {
+        readonly string _name;
+        readonly float _time;
+        public AnimatorStateInfo(string name, float time) { _name = name; _time = time; }
+        public bool IsName(string name) { return _name != null && _name == name; }
+        public bool IsTag(string tag) { return _name != null && _name == tag; }
+        public float normalizedTime { get { return _time; } }
+        public float length { get { return 1f; } }
+    }
+
     public enum WrapMode { Default = 0, Once = 1, Clamp = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
     public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
     public enum AnimationBlendMode { Blend = 0, Additive = 1 }
@@ -123,8 +135,10 @@ namespace UnityEngine
         public void SetFloat(string name, float value) { _params[name] = value; }
         public void SetFloat(string name, float value, float dampTime, float deltaTime) { _params[name] = value; }
         public void SetInteger(string name, int value) { _params[name] = value; }
-        public void Play(string stateName) { _playedState = stateName; }
-        public void Play(string stateName, int layer) { _playedState = stateName; }
+        internal float _playedAt;
+        public void Play(string stateName) { _playedState = stateName; _playedAt = Time.time; }
+        public void Play(string stateName, int layer) { Play(stateName); }
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo(_playedState, Time.time - _playedAt); }
         public void SetLookAtWeight(float weight) { _lookAtWeight = weight; }
         public void SetLookAtWeight(float weight, float bodyWeight) { _lookAtWeight = weight; }
         public void SetLookAtWeight(float weight, float bodyWeight, float headWeight) { _lookAtWeight = weight; }

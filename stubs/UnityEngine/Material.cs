@@ -34,6 +34,9 @@ namespace UnityEngine
         public void SetInt(string propertyName, int value) { SetFloat(propertyName, value); }
         public Texture GetTexture(string propertyName) { Texture t; return _textures.TryGetValue(propertyName, out t) ? t : null; }
         public void SetTexture(string propertyName, Texture texture) { _textures[propertyName] = texture; }
+        Dictionary<string, Vector2> _offsets = new Dictionary<string, Vector2>();
+        public Vector2 GetTextureOffset(string propertyName) { Vector2 v; return _offsets.TryGetValue(propertyName, out v) ? v : Vector2.zero; }
+        public void SetTextureOffset(string propertyName, Vector2 offset) { _offsets[propertyName] = offset; }
     }
 
     public sealed class Shader : Object

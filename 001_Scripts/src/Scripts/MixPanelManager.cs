@@ -336,6 +336,7 @@ public class MixPanelManager : MonoBehaviour
                         if (www.error != null)
                         {
                             LogWarning("Error sending MixPanel event: {0}", www.error);
+                            AddFailedSendEventToCache(cachedEvent);
                         }
                         else if (www.text.Trim() == "0")
                         {
@@ -365,6 +366,7 @@ public class MixPanelManager : MonoBehaviour
         if (www.error != null)
         {
             LogWarning("Error sending MixPanel event: {0}", www.error);
+            AddFailedSendEventToCache(url);
         }
         else if (www.text.Trim() == "0")
         {

@@ -13,7 +13,7 @@ public class OpenClikManager : MonoBehaviour {
     public enum AdType
     {
         bannerBottom,
-        interstitial,
+        Interstitial,
         bannerTop,
         iconTopLeft,
         iconTopRight,

@@ -126,7 +126,7 @@ public class JoinMailingListService : SingletonMonoBehaviour<JoinMailingListServ
 	#endregion
 
 
-	public enum ResponseCode { error, subscribed, pending_verification };
+	public enum ResponseCode { error, subscribed, pending_verification, none };
 
 	public delegate void OnServerResponseDelegate(ResponseCode responseCode, string specialReward);
 

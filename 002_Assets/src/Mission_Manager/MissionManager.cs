@@ -120,10 +120,14 @@ public class MissionManager : SingletonMonoBehaviour<MissionManager> {
   }
 
   private void Mission_OnMissionComplete(Mission mission) {
+    if (mission.HasPlayerBeenRewarded) return;
+    if (mission.HasRewardItem && !PurchaseManager.instance.GetIsPurchased(mission.RewardItem)) PurchaseManager.instance.SetIsPurchased(mission.RewardItem);
+    if (mission.HasRewardCurrency) PurchaseManager.instance.IncrementCurrencyBalance(mission.RewardCurrencyType, mission.RewardCurrencyAmount, CurrencyBalanceChangeReason.CurrencyEarned);
+    mission.HasPlayerBeenRewarded = true;
   }
 
   private void Mission_OnMissionTaskComplete(MissionTask missionTask) {
-    if (AchievementManager.instance != null && missionTask.Achievement != Achievement.None) {
+    if (AchievementManager.instance != null && missionTask.Achievement != AchievementType.None) {
       AchievementManager.instance.UnlockAchievement(missionTask.Achievement);
     }
 
@@ -173,7 +177,7 @@ public class MissionManager : SingletonMonoBehaviour<MissionManager> {
   }
 
   private string GetMissionUpdateSettingKey(int index) {
-    return string.Format("MISSION_HCM_{0:000}", index + 1);
+    return index == ARCADE_MISSION_INDEX_ID ? "MISSION_HCM_ARCADE" : string.Format("MISSION_HCM_{0:000}", index + 1);
   }
 
   private void RebuildAllowedLevelTileAreaLists() {
@@ -200,6 +204,7 @@ public class MissionManager : SingletonMonoBehaviour<MissionManager> {
   }
 
   public void EnsureCorrectGameModeMissionLoaded() {
+    if (CurrentMission != null && CurrentMission.IsComplete && CurrentMission.HasPlayerBeenRewarded && CurrentMissionIndex != ARCADE_MISSION_INDEX_ID) TryLoadNextMission();
     if (MatchSetup.GameMode == ItemType.GameModeArcade && CurrentMissionIndex != ARCADE_MISSION_INDEX_ID) {
       CurrentMissionIndexEndless = CurrentMissionIndex;
       TryLoadMission(ARCADE_MISSION_INDEX_ID, _missionMap);

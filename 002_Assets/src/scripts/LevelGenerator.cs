@@ -778,7 +778,7 @@ public class LevelGenerator : SingletonMonoBehaviour<LevelGenerator>
 			ObjectPoolController.ObjectPool pool = ObjectPoolController._GetPool(poolableObjectPreloadBinding._poolableObjectPrefab);
 			int instancesLeft = poolableObjectPreloadBinding._instanceCount;
 			submitMeshData = poolableObjectPreloadBinding._submitMeshData;
-			while ((pooledInstance = pool.GetPooledInstance(spawnPositon += spawnPositionSpacing, Quaternion.identity)) != null && instancesLeft-- > 0)
+			while (instancesLeft-- > 0 && (pooledInstance = pool.GetPooledInstance(spawnPositon += spawnPositionSpacing, Quaternion.identity)) != null)
 			{
 				instancesSpawned++;
 				

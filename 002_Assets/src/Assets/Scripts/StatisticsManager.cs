@@ -145,6 +145,11 @@ public class StatisticsManager : SingletonMonoBehaviour<StatisticsManager>
         return returnValue == StatisticStoreType.Current ? currentValue : totalValue;
     }
 
+    public int GetStatistic(StatisticType statisticType)
+    {
+        return GetStatistic(statisticType, StatisticStoreType.Total);
+    }
+
     public int GetStatistic(StatisticType statisticType, StatisticStoreType statisticStoreType)
     {
         if (statisticType == StatisticType.PlayTime && _playTimeTimer.IsRunning)
@@ -246,7 +251,7 @@ public class StatisticsManager : SingletonMonoBehaviour<StatisticsManager>
         {
             UpdateStatistic(StatisticType.RevivesUsed, 1);
 
-            _playTimeTimer.Start();
+            _playTimeTimer.Restart();
             _playTimeTimerHighest.Start();
         }
         else

@@ -1,5 +1,4 @@
 using System;
-using EnumExtensions;
 using UnityEngine;
 
 /// <summary>

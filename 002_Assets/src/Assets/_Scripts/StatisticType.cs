@@ -1,4 +1,3 @@
-using EnumExtensions;
 using System;
 
 /// <summary>

@@ -158,7 +158,7 @@ public class MenuPageScrollStore : MenuPageScrollableTabbed
             SKU = SKU.Substring(0, indexOfComma);
             if (EnumUtil.IsDefinedCaseInsensitive(typeof(IconType), storeProductIconString))
             {
-                storeProductIconType = (IconType) Enum.Parse(typeof(IconType), storeProductIconString);
+                storeProductIconType = (IconType) Enum.Parse(typeof(IconType), storeProductIconString, true);
             }
         }
         storeProduct = _storeProducts.Where(delegate(StoreProduct item)
@@ -203,7 +203,7 @@ public class MenuPageScrollStore : MenuPageScrollableTabbed
         }
         else if (EnumUtil.IsDefinedCaseInsensitive(typeof(ItemType), item))
         {
-            storeItemWrapper = new StoreItemWrapperItemType((ItemType) Enum.Parse(typeof(ItemType), item));
+            storeItemWrapper = new StoreItemWrapperItemType((ItemType) Enum.Parse(typeof(ItemType), item, true));
         }
         else if (TryGetStoreProductBySKU(item, out storeProduct, out storeProductIconType))
         {

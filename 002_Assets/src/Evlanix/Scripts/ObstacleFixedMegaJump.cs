@@ -6,7 +6,7 @@ public class ObstacleFixedMegaJump : ObstacleFixed {
   private static int ObstacleEnemyLayerMask {
     get {
       if (OBSTACLE_ENEMY_LAYER_MASK == int.MinValue) {
-        OBSTACLE_ENEMY_LAYER_MASK = LayerMaskUtil.NewWithLayers(LayerMask.NameToLayer("" + ObjectTag.ObstacleEnemy)).value;
+        OBSTACLE_ENEMY_LAYER_MASK = LayerMaskUtil.NewWithLayers(UnityEngine.LayerMask.NameToLayer("" + ObjectTag.ObstacleEnemy)).value;
       }      
       return OBSTACLE_ENEMY_LAYER_MASK;
     }

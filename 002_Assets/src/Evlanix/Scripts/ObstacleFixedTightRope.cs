@@ -33,9 +33,9 @@ public class ObstacleFixedTightRope : ObstacleFixed {
 
     _hasCaughtUpToSplinePoint = false;
 
-    Vector2 splineStart = _spline.nodes[0].ToVector2();
-    Vector2 splineEnd = _spline.nodes[_spline.nodes.Count - 1].ToVector2();
-    Vector2 closestPointOnSpline = EvlanixMath.GetClosestPointOnLine(splineStart, splineEnd, currentPosition.ToVector2());
+    Vector2 splineStart = _spline.nodes[0].ToVector2(true);
+    Vector2 splineEnd = _spline.nodes[_spline.nodes.Count - 1].ToVector2(true);
+    Vector2 closestPointOnSpline = EvlanixMath.GetClosestPointOnLine(splineStart, splineEnd, currentPosition.ToVector2(true));
 
     _splineLength = Vector2.Distance(splineStart, splineEnd);
     _splinePosition = Mathf.Clamp01(Vector2.Distance(splineStart, closestPointOnSpline) / _splineLength);

@@ -64,10 +64,10 @@ public class ButtonGameOverMissionNextReward : ButtonGameOverBase
 			int num = Mathf.Max(0, missionRewardData.RewardItemLevel - 1);
 			IconType icon = missionRewardData.RewardItem.GetIcon(num);
 			this._icon.color = icon.GetTintDark();
-			string key = "LABEL_CURRENCY_" + this._nextMissionRewardData.RewardItem.GetCurrencyType(num).ToString().ToUpper();
+			string key = "LABEL_CURRENCY_" + missionRewardData.RewardItem.GetCurrencyType(num).ToString().ToUpper();
 			string text5 = SingletonMonoBehaviour<LocalizationManager>.instance.Get("MENU_GAME_OVER_NEXT_UNLOCK_BUTTON") + "\n" + SingletonMonoBehaviour<LocalizationManager>.instance.GetEx(key, false, new object[]
 			{
-				this._nextMissionRewardData.RewardItem.GetCost(num)
+				missionRewardData.RewardItem.GetCost(num)
 			}).text;
 			this.Refresh(text, text2, text3, text4, text5, icon, animate);
 		}

@@ -57,10 +57,7 @@ public class ButtonGameOverMonetize : ButtonGameOverBase
 	private Queue<ButtonGameOverMonetize.Mode> BuildModeCycleQueue(string modes)
 	{
 		Queue<ButtonGameOverMonetize.Mode> queue = new Queue<ButtonGameOverMonetize.Mode>();
-		string[] array = modes.SplitByComma(new char[]
-		{
-			','
-		});
+		string[] array = modes.SplitByComma(',');
 		for (int i = 0; i < array.Length; i++)
 		{
 			string text = array[i];

@@ -20,7 +20,7 @@ public static class ColorExtensions
         }
     }
 
-    public static Color FromHex(string color)
+    public static Color FromHex(this string color)
     {
         try
         {
@@ -42,12 +42,12 @@ public static class ColorExtensions
         }
     }
 
-    public static Color CombineRGBAndAlphaColors(Color color, Color alpha)
+    public static Color CombineRGBAndAlphaColors(this Color color, Color alpha)
     {
         return new Color(color.r, color.g, color.b, alpha.a);
     }
 
-    public static Color CombineRGBAndAlphaColors(Color color, float alpha)
+    public static Color CombineRGBAndAlphaColors(this Color color, float alpha)
     {
         return new Color(color.r, color.g, color.b, alpha);
     }

@@ -188,7 +188,7 @@ public class LevelTileFilterStandard : LevelTileFilter
             var lastItemPurchased = UpgradableItem.Skill.GetLastItemPurchased();
 
             var skillTiles = levelAreaCompoundLevelTiles._compoundLevelTiles
-                .Where(skillTile => (skillTile._minimumAgility == ItemType.Any || UpgradableItem.Skill.IsItemAvailable(skillTile._minimumAgility)) && skillTile._warpZoneType == WarpZoneType.None);
+                .Where(skillTile => (skillTile._minimumAgility == ItemType.None || UpgradableItem.Skill.IsItemAvailable(skillTile._minimumAgility)) && skillTile._warpZoneType == WarpZoneType.None);
 
             Log.Debug(this, "Skill tiles: {0}", skillTiles.Count());
 
@@ -515,7 +515,7 @@ public class LevelTileFilterStandard : LevelTileFilter
             var nextCompoundLevelTileEndPosition = GetCompoundLevelTileEndPosition(compoundLevelTileLaid);
             if ((compoundLevelTilePosition + nextCompoundLevelTileEndPosition).z > playerPosition.z)
             {
-                playerPositionLocal = (playerPosition - compoundLevelTilePosition).RoundToInt();
+                playerPositionLocal = EvlanixMath.RoundToInt(playerPosition - compoundLevelTilePosition);
                 compoundLevelTile = compoundLevelTileLaid;
                 break;
             }

@@ -77,7 +77,7 @@ public class LevelTileFilterTutorial : LevelTileFilter
             while (nextCompoundLevelTile == null &&
                 SingletonMonoBehaviour<TutorialController>.instance.IsEnabled && 
                 SingletonMonoBehaviour<TutorialController>.instance.HasRemainingTutorials && 
-                SingletonMonoBehaviour<TutorialController>.instance.TutorialTypeCurrent != TutorialController.TutorialType.Off)
+                SingletonMonoBehaviour<TutorialController>.instance.TutorialTypeCurrent != TutorialController.TutorialType.None)
             {
                 nextCompoundLevelTile = GetCompoundLevelTileForTutorial(SingletonMonoBehaviour<TutorialController>.instance.TutorialTypeCurrent);
                 attemptCounter++;

@@ -315,7 +315,7 @@ public class ObstaclePlacementManager : MonoBehaviour
                 {
                     CoinsPickedUpThisSequence++;
                 }
-                else if (obstacle.GetType() == typeof(ObstacleEnemy))
+                else if (obstacle is ObstacleEnemy)
                 {
                     EnemiesKilledThisSequence++;
                 }
@@ -341,7 +341,7 @@ public class ObstaclePlacementManager : MonoBehaviour
         bool isFirstLoop = true;
         int maxSpawnsPerFrame = 1;
         int spawnsLeftThisFrame = maxSpawnsPerFrame;
-        foreach (KeyValuePair<int, FilteredObstacleSpawnPoint> kvp in thisTilesObstacleDictionary)
+        foreach (KeyValuePair<int, FilteredObstacleSpawnPoint> kvp in new List<KeyValuePair<int, FilteredObstacleSpawnPoint>>(thisTilesObstacleDictionary))
         {
             if (!isFirstLoop && spawnsLeftThisFrame-- <= 0)
             {
@@ -366,6 +366,7 @@ public class ObstaclePlacementManager : MonoBehaviour
                 Log.Debug(this, "Instantiated existing obstacle instance id {0} for {1} on level tile sequence id {2}, has state = {3}", kvp.Key, obstacle.name, currentLevelTileSequenceId, (kvp.Value.State != null));
 
                 obstacle.SetInstanceIdentifiers(kvp.Key, currentLevelTileSequenceId);
+                if (obstacle is ObstaclePickup) currentLevelTileInstance.AddChildObstacleReference(obstacle);
 
                 if (kvp.Value.State != null)
                 {

@@ -22,7 +22,7 @@ public static class Log {
   }
 
   private static bool IsLoggingEnabledForClass (object obj, out System.Type classType) {
-    classType = obj.GetType();
+    classType = obj != null ? obj.GetType() : typeof(Log);
     return LoggableClassTypes.CanLogForClass(classType);
   }
 
@@ -111,7 +111,7 @@ public static class Log {
 
   public static void Error (object callingClass, object message) {
     if ( Log.CanLogForLevel(LogLevel.Error) ) {
-			System.Type classType = callingClass.GetType();
+			System.Type classType = callingClass != null ? callingClass.GetType() : typeof(Log);
       if (ZensaLor.CoroutineManager.IsInBackgroundThread)
       {
         _iLogHandler.LogError(string.Format("BG - {0}: {1}", classType.Name, message));
@@ -129,7 +129,7 @@ public static class Log {
 
   public static void Error (object callingClass, string message, params object[] args) {
     if ( Log.CanLogForLevel(LogLevel.Error) ) {
-			System.Type classType = callingClass.GetType();
+			System.Type classType = callingClass != null ? callingClass.GetType() : typeof(Log);
       if (ZensaLor.CoroutineManager.IsInBackgroundThread)
       {
         _iLogHandler.LogError(string.Format("BG - {0}: {1}", classType.Name, string.Format(message, args)));

@@ -17,6 +17,7 @@ public class AffordableItemTracker {
 
         // remove consumable ItemTypes since ItemTypes are being used to test whether a type has been purchased. also build upgradeLevels dictionary with the next upgrade level for items that can be upgraded
         _upgradeLevelLastCheck = new Dictionary<ItemType, int>();
+        availableItems = new List<ItemType>(availableItems);
         foreach (ItemType itemType in availableItems.ToArray()) {
             var itemTypeData = itemType.GetData();
             if (itemTypeData.IsConsumable) {

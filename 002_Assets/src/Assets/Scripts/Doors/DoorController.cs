@@ -97,7 +97,7 @@ public class DoorController : MonoBehaviour {
         if (_parent == null || !isSmash) {
             OpenDoorsInternal(activator, isSmash);
         } else {
-            AttackType attackSource = activator is PlayerController ? AttackType.SourcePlayer : AttackType.SourceEnemy;
+            AttackType attackSource = activator is PlayerController ? AttackType.DragonDash : AttackType.KnockedIntoEnemy;
             AttackHit.NewAttack(_parent, activator, AttackIdGenerator.GetNextAttackId(), attackSource, ItemType.None, (isSmash)?1:0, 1, 1, null);
         }
     }

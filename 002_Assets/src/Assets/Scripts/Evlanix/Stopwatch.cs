@@ -81,7 +81,7 @@ namespace ZensaLor
         {
             if( _hasStopped )
             {
-                if( timeType == TimeType.Real )
+                if( timeType == TimeType.RealTime )
                 {
                     return _timeElapsedReal;
                 }
@@ -89,7 +89,7 @@ namespace ZensaLor
                 return _timeElapsedGame;
             }
 
-            if ( timeType == TimeType.Real )
+            if ( timeType == TimeType.RealTime )
             {
                 return _timeElapsedReal + Time.realtimeSinceStartup - _timeStartReal;
             }

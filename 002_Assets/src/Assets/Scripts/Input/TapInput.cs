@@ -195,7 +195,7 @@ public class TapInput : SingletonMonoBehaviour<TapInput>
         {
             // Store The Touch in the Dictionary
             case TouchPhase.Began:
-                if (TryProcessPowerupButtonTouches(Input.mousePosition)) {
+                if (TryProcessPowerupButtonTouches(touch.position)) {
                     return;
                 }
                 else {

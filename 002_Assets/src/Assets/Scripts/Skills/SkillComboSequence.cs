@@ -1,5 +1,4 @@
 using System;
-using EnumExtensions;
 using HedgehogTeam.EasyTouch;
 using UnityEngine;
 

@@ -67,7 +67,7 @@ public static class PhysicsUtils
         return null;
     }
 
-    public static bool IsColliderBelowByCapsuleCast(CharacterController source, float distance, bool ignoreTriggers)
+    public static bool IsColliderBelowByCapsuleCast(this CharacterController source, float distance, bool ignoreTriggers)
     {
         Vector3 origin = source.GetWorldCenterPosition();
         float castOffset = source.height / 4;
@@ -78,7 +78,7 @@ public static class PhysicsUtils
         return IsColliderBelowByCapsuleCast(castUpPosition, castDownPosition, source.radius, distance, ignoreTriggers);
     }
 
-    public static bool IsColliderBelowByCapsuleCast(CapsuleCollider source, float distance, bool ignoreTriggers)
+    public static bool IsColliderBelowByCapsuleCast(this CapsuleCollider source, float distance, bool ignoreTriggers)
     {
         Vector3 origin = source.GetWorldCenterPosition();
         float castOffset = source.height / 4;

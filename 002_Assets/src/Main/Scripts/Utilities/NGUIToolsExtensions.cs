@@ -2,7 +2,7 @@ using UnityEngine;
 
 public static class NGUIToolsExtensions
 {
-	public static T DuplicateWidget<T>(T original) where T : UIWidget
+	public static T DuplicateWidget<T>(this T original) where T : UIWidget
 	{
 		var copy = ((GameObject)Object.Instantiate(original.gameObject)).GetComponent<T>();
 

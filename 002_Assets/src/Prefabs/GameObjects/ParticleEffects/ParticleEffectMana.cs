@@ -19,6 +19,7 @@ public class ParticleEffectMana : ParticleEffectShuriken
 
 	protected override void Awake()
 	{
+		base.Awake();
 		_particles = new ParticleSystem.Particle[30];
 
 		_easeFunction = GoTweenUtils.easeFunctionForType(_easeType);
@@ -58,6 +59,7 @@ public class ParticleEffectMana : ParticleEffectShuriken
 			// move particles caller (so that there isn't a leak), then destroy this prefab
 			CameraFollow.OnCameraMoved -= MoveParticles;
 			ObjectPoolController.Destroy(gameObject);
+			return;
 		}
 
 		// Only ever recalculate the spline when the camera rotation has changed
@@ -93,14 +95,11 @@ public class ParticleEffectMana : ParticleEffectShuriken
 						Log.Warning(this, "Found an extra particle, total {0} particles found", _particleHashCodes.Count);
 						ArrayHelper.DeleteArrayElement(ref _particles, i);
 
-						if (i + 1 < particleCount)
-						{
-							// Re-cycle the index since we've removed a particle from the array
-							i--;
+						// Re-cycle the index since we've removed a particle from the array
+						i--;
 
-							// Decrement the particle count by 1
-							particleCount--;
-						}
+						// Decrement the particle count by 1
+						particleCount--;
 
 						continue;
 					}

@@ -30,7 +30,7 @@ public class CharacterShadowProjector : PoolableObject {
 		if(_projector == null) {
 			_projector = GetComponent<Projector>();
 		}
-		_projector.orthoGraphicSize = shadowSize;
+		_projector.orthographicSize = shadowSize;
 		_projector.farClipPlane = farClipPlane;
 
 		UpdateLightAngleOffset();

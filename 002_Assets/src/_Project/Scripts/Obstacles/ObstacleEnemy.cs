@@ -668,7 +668,7 @@ public class ObstacleEnemy : Obstacle,
 	    if (particleEffect != null)
 	    {
 	        var angle = GetAttackHitGibAngle(attackHit, 30f);
-	        particleEffect.transform.SetEulerAngles(angleY: angle);
+	        particleEffect.transform.SetEulerAngles(y: angle);
 	    }
 
 		Die(false, false);
@@ -981,7 +981,7 @@ public class ObstacleEnemy : Obstacle,
 		{
 			attackType = AttackType.KnockedIntoInstantKillTriggerLava;
 		}
-		bool isFloorHit = triggerCollider.gameObject.layer == LayerMask.NameToLayer(ObjectTag.Floor.ToString());
+		bool isFloorHit = triggerCollider.gameObject.layer == UnityEngine.LayerMask.NameToLayer(ObjectTag.Floor.ToString());
         if (CanBeAttackedWithAttackId((int)attackType))
         {
             AttackHit.NewAttack(this,

@@ -173,7 +173,7 @@ public abstract class LevelTileFilter
                 }
 
                 missionTagEnemyFlags |= ObstacleSpawnPointFlag.AllGroups & sp._flags;
-                isMostlyEmptyCompoundLevelTile = ((int)ObstacleSpawnPointFlag.AnyOrientation & (int)sp._flags) == 0;
+                isMostlyEmptyCompoundLevelTile = ((int)ObstacleSpawnPointFlag.AllGroups & (int)sp._flags) == 0;
 
                 sp.PriortyIsDirty = true;
                 _spawnPointBindings.Add(sp);

@@ -509,7 +509,7 @@ public class MenuPageMain : MenuPage
 	{
         SettingsManager.DeleteAll();
         SettingsManager.SetString("UNLOCKED_ACHIEVEMENTS_CACHE", string.Empty);
-        SettingsManager.Save(force: false);
+        SettingsManager.Save(false);
         SingletonMonoBehaviour<StatisticsManager>.instance.FlushStatisticsCache();
         UpgradableItem.RefreshAll();
 

@@ -134,7 +134,7 @@ public class MenuPageMainSetup : MenuPageModalDialog
     {
         base.OnAfterHide(direction);
 
-        MenuPageManager.HideToolbars(show: false);
+        MenuPageManager.HideToolbars(false);
 
         Action<object> callback = (Action<object>)Context;
         ActionUtils.TryCall(callback, _result ? (object)_result : _childCallbackContext);
@@ -144,45 +144,45 @@ public class MenuPageMainSetup : MenuPageModalDialog
     #region UI Events
     private void ButtonPlay_Click()
     {
-        MatchSetup.TryChargeForMatchSetup(isGameStartCharge: false, action: result =>
+        MatchSetup.TryChargeForMatchSetup(false, result =>
         {
             if (result)
             {
-                MenuPageManager.HideToolbars(show: false);
-                Hide(MenuPageStackDirection.Forward);
+                MenuPageManager.HideToolbars(false);
                 _result = true;
+                Hide(MenuPageStackDirection.Forward);
             }
         });
     }
 
     private void ButtonHide_Click()
     {
-        MenuPageManager.HideToolbars(show: false);
-        Hide(MenuPageStackDirection.Forward);
+        MenuPageManager.HideToolbars(false);
         _result = false;
+        Hide(MenuPageStackDirection.Forward);
     }
 
     private void ButtonWeapons_Click()
     {
         _panelWeapons.Show(MenuPageStackDirection.Forward,
-            contextOnComplete: null,
-            contextOnHide: GetChildContextMenuCallback(),
-            screenLocation: new Vector2(_containerButtonWeapons.localPosition.x, 0f));
+            onShowCompleteHandler: null,
+            context: GetChildContextMenuCallback(),
+            offset: new Vector2(_containerButtonWeapons.localPosition.x, 0f));
     }
 
     private void ButtonGameMode_Click()
     {
         _panelGameMode.Show(MenuPageStackDirection.Forward,
-            contextOnComplete: null,
-            contextOnHide: GetChildContextMenuCallback(),
-            screenLocation: new Vector2(_containerButtonGameMode.localPosition.x, 0f));
+            onShowCompleteHandler: null,
+            context: GetChildContextMenuCallback(),
+            offset: new Vector2(_containerButtonGameMode.localPosition.x, 0f));
     }
     private void ButtonPowerUps_Click()
     {
         _panelPowerUps.Show(MenuPageStackDirection.Forward,
-            contextOnComplete: null,
-            contextOnHide: GetChildContextMenuCallback(),
-            screenLocation: new Vector2(_containerButtonPowerUps.localPosition.x, 0f));
+            onShowCompleteHandler: null,
+            context: GetChildContextMenuCallback(),
+            offset: new Vector2(_containerButtonPowerUps.localPosition.x, 0f));
     }
     #endregion
 

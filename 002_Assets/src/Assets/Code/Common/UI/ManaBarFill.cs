@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Linq;
+using ZensaLor;
 
 public class ManaBarFill : MonoBehaviour
 {

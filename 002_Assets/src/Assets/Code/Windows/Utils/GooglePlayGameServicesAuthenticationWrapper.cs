@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using ZensaLor;
 
 
 public static class GooglePlayGameServicesAuthenticationWrapper
@@ -89,6 +90,10 @@ public static class GooglePlayGameServicesAuthenticationWrapper
 		}
 		else if( silent == false ) {
 			PlayGameServices.authenticate();
+		}
+		else {
+			// Silent sign-in is only tried at init: answer at once instead of staying in progress
+			GPGManager_authenticationFailedEvent( "Silent sign-in failed" );
 		}
 	}
 

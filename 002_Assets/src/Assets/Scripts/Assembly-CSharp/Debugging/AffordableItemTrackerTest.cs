@@ -40,7 +40,7 @@ public class AffordableItemTrackerTest : MonoBehaviour
 			foreach (ItemType item in _affordableItemTracker.NewlyAffordableItems)
 			{
 				int level = item.GetIsUpgradable() ? SingletonMonoBehaviour<PurchaseManager>.instance.GetPurchasedUpgradeLevel(item) + 1 : 1;
-				sb.AppendFormat("{0} - L{1} - {2}{3}\n", item, level, item.GetCost(level - 1).ToString("N0"), item.GetCurrencyType(level - 1) == CurrencyType.Zenny ? "ZBC" : "ZBG");
+				sb.AppendFormat("{0} - L{1} - {2}{3}\n", item, level, item.GetCost(level - 1).ToString("N0"), item.GetCurrencyType(level - 1) == CurrencyType.Coins ? "ZBC" : "ZBG");
 			}
 
 			MessageBox.Show(sb.ToString(), "Newly Affordable Items");

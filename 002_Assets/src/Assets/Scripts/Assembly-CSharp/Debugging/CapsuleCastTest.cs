@@ -22,8 +22,8 @@ public class CapsuleCastTest : MonoBehaviour
 		_isColliderBelowWithinDistance = false;
 
 		if (_characterController != null)
-			Log.Debug(this, "CharacterController: IsColliderBelowWithinDistance({0}): {1}", _distance, _characterController.IsColliderBelowByCapsuleCast(_distance));
+			Log.Debug(this, "CharacterController: IsColliderBelowWithinDistance({0}): {1}", _distance, _characterController.IsColliderBelowByCapsuleCast(_distance, true));
 		else
-			Log.Debug(this, "CapsuleCollider: IsColliderBelowWithinDistance({0}): {1}", _distance, _capsuleCollider.IsColliderBelowByCapsuleCast(_distance));
+			Log.Debug(this, "CapsuleCollider: IsColliderBelowWithinDistance({0}): {1}", _distance, _capsuleCollider.IsColliderBelowByCapsuleCast(_distance, true));
 	}
 }

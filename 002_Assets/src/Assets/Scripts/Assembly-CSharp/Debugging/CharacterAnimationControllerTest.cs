@@ -24,7 +24,7 @@ public class CharacterAnimationControllerTest : MonoBehaviour
     {
 		switch (tapInputType)
 		{
-			case TapInput.TapInputType.A:
+			case TapInput.TapInputType.Jump:
 				Log.Debug(this, "Jump");
 				if (animator.GetBool("IsJumping"))
 				{

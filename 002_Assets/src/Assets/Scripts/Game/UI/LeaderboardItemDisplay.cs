@@ -92,7 +92,7 @@ public class LeaderboardItemDisplay : MonoBehaviour, IScrollableMenuElement
         }
 
         _isLoadingAvatar = true;
-        ScoreManager.instance.LoadAvatarAsync(Score.PlayerId, _textureAvatar.transform.localScale.ToVector2()).ContinueWith(
+        ScoreManager.instance.LoadAvatarAsync(Score.PlayerId, _textureAvatar.transform.localScale.ToVector2()).ContinueWithInForeground(
             t =>
             {
                 if(t.IsSuccessful())

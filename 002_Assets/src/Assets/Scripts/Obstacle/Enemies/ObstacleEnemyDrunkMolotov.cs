@@ -17,7 +17,7 @@ public class ObstacleEnemyDrunkMolotov : ObstacleEnemySpecialAttack
 	{
 		get { 
 			if (LAYER_MASK_ARC_CAST == int.MinValue)
-				LAYER_MASK_ARC_CAST = LayerMaskUtil.NewWithLayers(LayerMask.NameToLayer(ObjectTag.Obstacle.ToString())).value;
+				LAYER_MASK_ARC_CAST = LayerMaskUtil.NewWithLayers(UnityEngine.LayerMask.NameToLayer(ObjectTag.Obstacle.ToString())).value;
 			
 			return LAYER_MASK_ARC_CAST;
 		}

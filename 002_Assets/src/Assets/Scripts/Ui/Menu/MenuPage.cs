@@ -134,7 +134,7 @@ public abstract class MenuPage : MonoBehaviour
 		Hide(MenuPageStackDirection.Forward, null);
 	}
 
-	public void Hide(MenuPageStackDirection direction, System.Action<bool> onHideCompleteHandler)
+	public void Hide(MenuPageStackDirection direction, System.Action<bool> onHideCompleteHandler = null)
 	{
 		if (IsShowing == false)
 		{

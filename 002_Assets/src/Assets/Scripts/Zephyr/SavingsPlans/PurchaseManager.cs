@@ -662,7 +662,7 @@ public class PurchaseManager : SingletonMonoBehaviour<PurchaseManager>, ISylatro
 			return true;
 		}
 
-		if (storeProduct.StoreProductType == StoreProductType.None && SettingsManager.AdvertisingRemoveAdsIsPurchased)
+		if (storeProduct.StoreProductType == StoreProductType.RemoveAds && SettingsManager.AdvertisingRemoveAdsIsPurchased)
 		{
 			return true;
 		}
@@ -814,7 +814,7 @@ public class PurchaseManager : SingletonMonoBehaviour<PurchaseManager>, ISylatro
 
 	private void ProcessSDKProductTypePurchases(StoreProduct storeProduct)
 	{
-		if (storeProduct.StoreProductType == StoreProductType.None)
+		if (storeProduct.StoreProductType == StoreProductType.RemoveAds)
 		{
 			Log.Debug(this, "Processed Sylatro SDK store product type of {0}, SKU {1}", storeProduct.StoreProductType,
 				storeProduct.SKU);

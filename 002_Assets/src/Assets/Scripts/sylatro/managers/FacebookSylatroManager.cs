@@ -297,13 +297,13 @@ public class FacebookSylatroManager : SingletonMonoBehaviour<FacebookSylatroMana
 		bool showMessageComposer = SettingsManager.GetInt("FACEBOOK_INVITE_FRIENDS_SHOW_MESSAGE_COMPOSER") == 1;
 		if(showMessageComposer)
 		{
-			InputBox.Show(source: null, titleLocKey: "TITLE_INVITE_FRIENDS_MESSAGE_COMPOSER", messageLocKey: "MESSAGE_INVITE_FRIENDS", callback: (message) => 
+			InputBox.Show(message: "MESSAGE_INVITE_FRIENDS", title: "TITLE_INVITE_FRIENDS_MESSAGE_COMPOSER", onResultCallback: (message) => 
 			{
 				if(!string.IsNullOrEmpty(message))
 				{		
 					ShowFacebookInviteFriendsDialog(message);
 				}
-			}, okLocKey: "BUTTON_OK", cancelLocKey: "BUTTON_CANCEL");
+			}, buttonPositiveText: "BUTTON_OK", buttonNegativeText: "BUTTON_CANCEL");
 		}
 		else
 		{

@@ -397,7 +397,7 @@ public class MenuPageScrollableTabbed : MenuPageScrollable
 
 	protected T AddElementToTab<T>(TabConfiguration tab, T prefab) where T : IScrollableMenuElement
 	{
-		var element = (T) Instantiate(prefab);
+		var element = (T)(object) Instantiate((UnityEngine.Object)(object)prefab);
 		element.transform.parent = tab._content.transform;
 		element.transform.localScale = prefab.transform.localScale;
 		element.name = prefab.name;

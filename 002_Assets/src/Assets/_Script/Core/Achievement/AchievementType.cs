@@ -63,4 +63,24 @@ public static class AchievementTypeExtensions
         AchievementTypeAttribute[] attributes = (AchievementTypeAttribute[])val.GetType().GetField(val.ToString()).GetCustomAttributes(typeof(AchievementTypeAttribute), false);
         return attributes.Length > 0 ? attributes[0].LevelType : ItemType.None;
     }
+
+    public static string GetGoglePlayGameServicesIdenfitier(this AchievementType val)
+    {
+        GooglePlayGameServicesIdentifierAttribute[] attributes = (GooglePlayGameServicesIdentifierAttribute[])val.GetType().GetField(val.ToString()).GetCustomAttributes(typeof(GooglePlayGameServicesIdentifierAttribute), false);
+        return attributes.Length > 0 ? attributes[0].Identifier : string.Empty;
+    }
+
+    public static bool TryGetAchievementTypeByGooglePlayGameServicesId(string googlePlayGameServicesId, out AchievementType achievementType)
+    {
+        achievementType = AchievementType.None;
+        foreach (AchievementType candidate in Enum.GetValues(typeof(AchievementType)))
+        {
+            if (candidate.GetGoglePlayGameServicesIdenfitier() == googlePlayGameServicesId)
+            {
+                achievementType = candidate;
+                break;
+            }
+        }
+        return achievementType != AchievementType.None;
+    }
 }

@@ -159,7 +159,7 @@ public class MenuPageNotificationWindow : MenuPage
 	
 	protected override void OnAfterHide(MenuPageStackDirection direction)
 	{
-		base.OnAfterShow(direction);
+		base.OnAfterHide(direction);
 		
 		// We have another queued notification to show:
 		if (_notificationQueue.Count > 0)

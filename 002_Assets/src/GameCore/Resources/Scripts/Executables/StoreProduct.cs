@@ -37,7 +37,7 @@ public abstract class StoreProduct
                 if (match.Groups[2].Length > 0)
                 {
                     Quantity = int.Parse(match.Groups[2].Value);
-                    if (match.Groups[4].Value == "k")
+                    if (match.Groups[4].Value.ToLower() == "k")
                     {
                         QuantityInK = true;
                         Quantity *= 1000;

@@ -12,7 +12,7 @@ public static class StoreProductReceiptValidationHelper
     /// <remarks>Will assume any value returned that cannot be parsed to the parameter value as StoreProductReceiptValidationResult.Error.</remarks>
     /// <returns>The receipt validation result from server response.</returns>
     /// <param name="jsonString">Json string.</param>
-    public static StoreProductReceiptValidationResult GetReceiptValidationResultFromServerResponse(string jsonString)
+    public static StoreProductReceiptValidationResult GetReceiptValidationResultFromServerResponse(this string jsonString)
     {
         StoreProductReceiptValidationResult result = StoreProductReceiptValidationResult.Error;
 

@@ -10,7 +10,7 @@ public class StoreProductTestBench : StoreProduct
     {
         _title = GetFormattedTitle(title);
         _description = GetFormattedDescription("Description");
-        _price = _randomPrices[Random.Range(0, _randomPrices.Length - 1)];
+        _price = _randomPrices[Random.Range(0, _randomPrices.Length)];
     }
 
     private static string[] _randomPrices = {"$0.99", "$1.99", "$2.99", "$3.99", "$19.99"};

@@ -279,6 +279,7 @@ public class ScoreManager : SingletonMonoBehaviour<ScoreManager>, ISylatroManage
 	private void SaveHighScoresToHandler(IScoreHandler scoreHandler, Action onCompleteCallback)
 	{
 		int scoresLeftToSave = _scores.Count;
+		if (scoresLeftToSave == 0) onCompleteCallback.TryCall();
 		Action trySaveNextScore = () =>
 		{
 			if (--scoresLeftToSave == 0)
@@ -313,6 +314,10 @@ public class ScoreManager : SingletonMonoBehaviour<ScoreManager>, ISylatroManage
 				Log.Error(this, "Failed to authenticate player with score handler {0} and system {1}. {2}", new object[] { _iScoreHandlers[0].GetType().Name, _iScoreHandlers[0].ScoringSystem, error });
 				OnPlayerNotAuthenticated.TryCall();
 			});
+		}
+		else
+		{
+			this.CallNextFrame(() => OnPlayerAuthenticated.TryCall());
 		}
 	}
 	public CurrentScore GetScore(ScoreType scoreType)

@@ -84,8 +84,8 @@ public class SwipeInput : MonoBehaviour
                 }
                 else
                 {
-                    float xSwipeDist = _lastSwipePosition.x - touch.position.x;
-                    float ySwipeDist = _lastSwipePosition.y - touch.position.y;
+                    float xSwipeDist = touch.position.x - _lastSwipePosition.x;
+                    float ySwipeDist = touch.position.y - _lastSwipePosition.y;
 
                     if (Mathf.Abs(xSwipeDist) >= _minSwipePixels)
                     {

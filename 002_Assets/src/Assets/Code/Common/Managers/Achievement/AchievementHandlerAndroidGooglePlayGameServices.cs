@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using ZensaLor;
 
 
 public class AchievementHandlerAndroidGooglePlayGameServices : IAchievementHandler
@@ -111,7 +112,7 @@ public class AchievementHandlerAndroidGooglePlayGameServices : IAchievementHandl
 			AchievementType achievementType = AchievementType.None;
 			if( achievementMetadata.state == (double)GPGAchievementState.Unlocked ) {
 				if( AchievementTypeExtensions.TryGetAchievementTypeByGooglePlayGameServicesId( achievementMetadata.achievementId, out achievementType ) ) {
-					Log.Warning( this, "Found local achievement with google play game services id {0} to unlock matching {0}", achievementMetadata.achievementId, achievementType );
+					Log.Warning( this, "Found local achievement with google play game services id {0} to unlock matching {1}", achievementMetadata.achievementId, achievementType );
 					unlockedAchievements.Add( achievementType );
 				}
 				else {

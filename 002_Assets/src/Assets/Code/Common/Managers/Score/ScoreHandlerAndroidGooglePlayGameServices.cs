@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using ZensaLor;
 
 
 public class ScoreHandlerAndroidGooglePlayGameServices : IScoreHandler
@@ -36,10 +38,10 @@ public class ScoreHandlerAndroidGooglePlayGameServices : IScoreHandler
 
 	private Action _authenticateUser_UserAuthenticatedCallback = null;
 	private Action<string> _authenticateUser_UserNotAuthenticatedCallback = null;
-	public void AuthenticateUser( bool silent, Action userAuthenticatedCallback, Action<string> userNotAuthenticatedCallback )
+	public void AuthenticatePlayer( bool silent, Action userAuthenticatedCallback, Action<string> userNotAuthenticatedCallback )
 	{
-		GPGManager.authenticationSucceededEvent += AuthenticateUser_GPGManager_authenticationSucceededEvent;
-		GPGManager.authenticationFailedEvent += AuthenticateUser_GPGManager_authenticationFailedEvent;
+		GooglePlayGameServicesAuthenticationWrapper.AuthenticationSucceededEvent += AuthenticateUser_GPGManager_authenticationSucceededEvent;
+		GooglePlayGameServicesAuthenticationWrapper.AuthenticationFailedEvent += AuthenticateUser_GPGManager_authenticationFailedEvent;
 		_authenticateUser_UserAuthenticatedCallback = userAuthenticatedCallback;
 		_authenticateUser_UserNotAuthenticatedCallback = userNotAuthenticatedCallback;
 		GooglePlayGameServicesAuthenticationWrapper.AuthenticateUser( silent );
@@ -48,8 +50,8 @@ public class ScoreHandlerAndroidGooglePlayGameServices : IScoreHandler
 	private void AuthenticateUser_CleanupAndCallback( string errorMessage = null )
 	{
 		Log.Debug( this, "AuthenticateUser_CleanUpAndCallBack()" );
-		GPGManager.authenticationSucceededEvent -= AuthenticateUser_GPGManager_authenticationSucceededEvent;
-		GPGManager.authenticationFailedEvent -= AuthenticateUser_GPGManager_authenticationFailedEvent;
+		GooglePlayGameServicesAuthenticationWrapper.AuthenticationSucceededEvent -= AuthenticateUser_GPGManager_authenticationSucceededEvent;
+		GooglePlayGameServicesAuthenticationWrapper.AuthenticationFailedEvent -= AuthenticateUser_GPGManager_authenticationFailedEvent;
 		var capturedCallback = _authenticateUser_UserAuthenticatedCallback;
 		_authenticateUser_UserAuthenticatedCallback = null;
 		var capturedErrorCallback = _authenticateUser_UserNotAuthenticatedCallback;
@@ -80,27 +82,43 @@ public class ScoreHandlerAndroidGooglePlayGameServices : IScoreHandler
 		get { return true; }
 	}
 
-	public bool IsUserAuthenticated
+	public bool IsPlayerAuthenticated
 	{
 		get { return GooglePlayGameServicesAuthenticationWrapper.IsUserAuthenticated; }
 	}
 
-	public void LoadHighscores( Action<Dictionary<ScoreType, long>> scoresLoadedCallback, Action<string> scoresNotLoadedCallback )
+	public string PlayerId { get { return IsPlayerAuthenticated ? GooglePlayGameServicesAuthenticationWrapper.PlayerId : string.Empty; } }
+	public string PlayerName { get { return string.Empty; } }
+	public bool SupportsScoreRanks { get { return false; } }
+	public bool CanLoadGetLeaderboardScores { get { return false; } }
+
+	public void LoadLeaderboardScores( ScoreType scoreType, ScoreRankType scoreRankType, ScoreTimeScope scoreTimeScope, Action<List<Score>> scoresLoadedCallback, Action<string> scoresNotLoadedCallback )
+	{
+		ActionUtils.CallNextFrame( SingletonMonoBehaviour<ScoreManager>.instance, () => ActionUtils.TryCall( scoresNotLoadedCallback, "Google Play Game Services shows its own leaderboards only" ) );
+	}
+
+	// Google Play keeps the high scores but does not hand them back: every type is reported as not loaded.
+	public void LoadHighScores( ScoreType[] scoreTypes, Action<List<Score>, Dictionary<ScoreType, string>> scoresLoadedCallback )
 	{
 		ActionUtils.CallNextFrame( SingletonMonoBehaviour<ScoreManager>.instance, () =>
 		{
-			ActionUtils.TryCall( scoresLoadedCallback, new Dictionary<ScoreType, long>() );
+			ActionUtils.TryCall( scoresLoadedCallback, null, scoreTypes.ToDictionary( item => item, item => "Google Play Game Services does not load high scores" ) );
 		} );
 	}
 
-	public void SaveHighscore( ScoreType scoreType, long score )
+	public void SaveHighScore( Score score, Action scoreSavedCallback, Action<string> scoreNotSavedCallback )
 	{
-		string googlePlayGameServicesId = scoreType.GetGoglePlayGameServicesIdenfitier();
-		if( !string.IsNullOrEmpty( googlePlayGameServicesId ) ) {
-			PlayGameServices.submitScore( scoreType.GetGoglePlayGameServicesIdenfitier(), score );
+		string googlePlayGameServicesId = score.ScoreType.GetGoglePlayGameServicesIdenfitier();
+		if( !IsPlayerAuthenticated ) {
+			ActionUtils.CallNextFrame( SingletonMonoBehaviour<ScoreManager>.instance, () => ActionUtils.TryCall( scoreNotSavedCallback, "The player is not signed in" ) );
+		}
+		else if( !string.IsNullOrEmpty( googlePlayGameServicesId ) ) {
+			PlayGameServices.submitScore( googlePlayGameServicesId, score.Value );
+			ActionUtils.CallNextFrame( SingletonMonoBehaviour<ScoreManager>.instance, scoreSavedCallback );
 		}
 		else {
-			Log.Error( this, "Unable to save highscore for {0}, it has no goolge play game services id", scoreType );
+			Log.Error( this, "Unable to save highscore for {0}, it has no goolge play game services id", score.ScoreType );
+			ActionUtils.CallNextFrame( SingletonMonoBehaviour<ScoreManager>.instance, () => ActionUtils.TryCall( scoreNotSavedCallback, "No google play game services id" ) );
 		}
 	}
 

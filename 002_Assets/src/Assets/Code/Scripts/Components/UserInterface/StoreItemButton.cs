@@ -217,6 +217,6 @@ public class StoreItemButton :
 
     private string GetLocalizedCost(int cost, CurrencyType currencyType)
     {
-        return LocalizationManager.instance.GetEx("LABEL_CURRENCY_" + currencyType.ToString().ToUpper(), args: new object[] { cost }).text;
+        return LocalizationManager.instance.GetEx("LABEL_CURRENCY_" + currencyType.ToString().ToUpper(), false, cost).text;
     }
 }

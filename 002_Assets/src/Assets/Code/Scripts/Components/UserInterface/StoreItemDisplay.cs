@@ -93,7 +93,7 @@ public class StoreItemDisplay :
         else if (StoreItemWrapper.IsPurchasedAndFullyUpgraded)
         {
             _background.ColorTo(0.3f, Color.green);
-            transform.PunchLocalScale(0.3f);
+            transform.PunchLocalScale(0.3f, 1.2f);
             _wasPurchasedAtInitialization = true;
         }
 

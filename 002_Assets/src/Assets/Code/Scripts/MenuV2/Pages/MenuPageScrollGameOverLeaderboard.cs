@@ -126,7 +126,7 @@ public class MenuPageScrollGameOverLeaderboard : MenuPageScrollableTabbed
 				}
 				else
 					return TaskExtensions.FromException<List<Score>>(t.Exception);
-			}).Unwrap().ContinueWithInForeground(t =>
+			}, TaskContinuationOptions.ExecuteSynchronously).Unwrap().ContinueWithInForeground(t =>
 			{
 				if(!IsShowing)
 					return;

@@ -103,19 +103,19 @@ public class MenuPageScrollMatchSetup : MenuPageScroll
 
 	private void ButtonWeapons_Click()
 	{
-		_panelWeapons.Show(MenuPageStackDirection.Forward, context: null, childContextMenuCallback: GetChildContextMenuCallback(),
-			showFromPosition: new Vector2(_containerButtonWeapons.localPosition.x, -_containerContents.transform.localPosition.y));
+		_panelWeapons.Show(MenuPageStackDirection.Forward, onShowCompleteHandler: null, context: GetChildContextMenuCallback(),
+			offset: new Vector2(_containerButtonWeapons.localPosition.x, -_containerContents.transform.localPosition.y));
 	}
 
 	private void ButtonGameMode_Click()
 	{
-		_panelGameMode.Show(MenuPageStackDirection.Forward, context: null, childContextMenuCallback: GetChildContextMenuCallback(),
-            showFromPosition: new Vector2(_containerButtonGameMode.localPosition.x, -_containerContents.transform.localPosition.y));
+		_panelGameMode.Show(MenuPageStackDirection.Forward, onShowCompleteHandler: null, context: GetChildContextMenuCallback(),
+            offset: new Vector2(_containerButtonGameMode.localPosition.x, -_containerContents.transform.localPosition.y));
 	}
 
 	private void ButtonPowerUps_Click()
 	{
-		_panelPowerUps.Show(MenuPageStackDirection.Forward, context: null, childContextMenuCallback: GetChildContextMenuCallback(),
-            showFromPosition: new Vector2(_containerButtonPowerUps.localPosition.x, -_containerContents.transform.localPosition.y));
+		_panelPowerUps.Show(MenuPageStackDirection.Forward, onShowCompleteHandler: null, context: GetChildContextMenuCallback(),
+            offset: new Vector2(_containerButtonPowerUps.localPosition.x, -_containerContents.transform.localPosition.y));
 	}
 }

@@ -93,7 +93,7 @@ public class AdvertisingHandlerHeyZap : IAdvertisingHandler
 			
 			var callbackVideoResult = this._callbackShowVideo;
 			this._callbackShowVideo = null;
-			callbackVideoResult.TryCall (hasCompleteVideo.Value ? ShowVideoResult.Success : ShowVideoResult.Failed);
+			callbackVideoResult.TryCall (hasCompleteVideo.Value ? ShowVideoResult.Success : ShowVideoResult.Failed, null);
 		}
 	}
 

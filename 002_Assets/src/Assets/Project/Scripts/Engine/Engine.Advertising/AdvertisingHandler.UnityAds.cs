@@ -65,7 +65,7 @@ public class AdvertisingHandlerUnityAds : IAdvertisingHandler, IHeyZayMediatable
 			resultCallback = (ShowResult result) => {
 				var callbackVideoResult = ShowResultToShowVideoResult(result);
 				Log.Debug (this, "ShowVideo-Result: {0}", callbackVideoResult);
-				callback.TryCall (callbackVideoResult);
+				callback.TryCall (callbackVideoResult, null);
 			}
 		});
 	}

@@ -62,7 +62,7 @@ public class AdvertisingHandlerVungle : IAdvertisingHandler, IHeyZayMediatableAd
 
 		var callbackVideoResult = this._callbackShowVideo;
 		this._callbackShowVideo = null;
-		callbackVideoResult.TryCall (hasCompleteVideo ? ShowVideoResult.Success : ShowVideoResult.Failed);
+		callbackVideoResult.TryCall (hasCompleteVideo ? ShowVideoResult.Success : ShowVideoResult.Failed, null);
 	}
 
 	#endregion

@@ -111,8 +111,8 @@ public class ButtonGameOverRecommendedItem : ButtonGameOverBase
             var footer = itemType.GetName(0);
             var subfooterFooter = itemType.GetIsUpgradable() ? SingletonMonoBehaviour<LocalizationManager>.instance.GetEx("LABEL_REWARD_LEVEL", true, itemTypeLevel).text : string.Empty;
             var icon = itemType.GetIcon(Mathf.Max(0, itemTypeLevel - 1));
-            var formattedCostHeader = @"LABEL_CURRENCY_" + itemType.GetCurrencyType(_recommendedItemLevel - 1).ToString().ToUpper();
-            var formattedCostFooter = SingletonMonoBehaviour<LocalizationManager>.instance.Get("MENU_GAME_OVER_NEXT_UNLOCK_BUTTON") + "\n" + SingletonMonoBehaviour<LocalizationManager>.instance.GetEx(formattedCostHeader, false, _recommendedItem.GetCost(_recommendedItemLevel - 1)).text;
+            var formattedCostHeader = @"LABEL_CURRENCY_" + itemType.GetCurrencyType(itemTypeLevel - 1).ToString().ToUpper();
+            var formattedCostFooter = SingletonMonoBehaviour<LocalizationManager>.instance.Get("MENU_GAME_OVER_NEXT_UNLOCK_BUTTON") + "\n" + SingletonMonoBehaviour<LocalizationManager>.instance.GetEx(formattedCostHeader, false, itemType.GetCost(itemTypeLevel - 1)).text;
 
             Refresh(header, null, footer, subfooterFooter, formattedCostFooter, icon, animate);
         }

@@ -103,9 +103,9 @@ public abstract class TutorialStep : MonoBehaviour {
         ResetWidgetsToOriginalColor();
         _isFadingOut = false;
         _isVisible = false;
-        _tutorialController_onTutorialStepHide();
+        ActionUtils.TryCall(_tutorialController_onTutorialStepHide);
         if (isStepComplete) {
-            _tutorialController_onTutorialStepComplete(TutorialType);
+            ActionUtils.TryCall(_tutorialController_onTutorialStepComplete, TutorialType);
         }
     }
 

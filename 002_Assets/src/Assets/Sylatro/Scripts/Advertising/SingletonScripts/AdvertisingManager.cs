@@ -229,6 +229,7 @@ public class AdvertisingManager : SingletonMonoBehaviour<AdvertisingManager>, IS
                 ShowInterstitial(AdvertisingPoint.game_relaunch);
             }
 	    }
+	    else if (didPause == false) { _ignoreNextApplicationUnpause = false; }
 	}
 	
 	private string GetAdvertisingConfigurationFileText()
@@ -742,7 +743,7 @@ public class AdvertisingManager : SingletonMonoBehaviour<AdvertisingManager>, IS
     {
         rewardItem = null;
         
-        if (result == ShowVideoResult.Finished && _showVideoRewardItem != null)
+        if (result == ShowVideoResult.Success && _showVideoRewardItem != null)
         {
             rewardItem = _showVideoRewardItem;
             rewardItem.Consume();

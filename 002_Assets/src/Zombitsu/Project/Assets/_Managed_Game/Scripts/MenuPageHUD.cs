@@ -226,7 +226,7 @@ public class MenuPageHUD : MenuPage
 	{
 		if (manaPercentChangeReason == PlayerController.ManaPercentChangeReason.Reset)
 		{
-			_vitalityBar.UpdateDisplayMana(0f, 0f, 0f, updateImmediate: false, updateChange: false, 0f, 0f);
+			_vitalityBar.UpdateDisplayMana(0f, 0f, 0f, forceUpdate: false, useLinear: false, 0f, 0f);
 			_powerupIndicator.Reset();
 		}
 		if (!gameObject.activeInHierarchy)
@@ -273,20 +273,20 @@ public class MenuPageHUD : MenuPage
 				animationChangeDelay = 0f;
 			}
 		}
-		_vitalityBar.UpdateDisplayMana(manaPercent, animationChangeDelay, animationChangeDuration, updateImmediate, updateChange, changeDelay, changeDuration);
+		_vitalityBar.UpdateDisplayMana(manaPercent, animationChangeDuration, animationChangeDelay, updateImmediate, updateChange, changeDelay, changeDuration);
 	}
 
 	private void PlayerController_OnPowerupPercentChanged(float powerupPercent)
 	{
 		if (gameObject.activeInHierarchy && !(PlayerController.PowerupManager.CurrentPowerup == ItemType.PowerupKnockbackInvincibility) && PlayerController.PowerupManager.CurrentPowerup != ItemType.None)
 		{
-			_vitalityBar.UpdateDisplayMana(powerupPercent, 0f, 0f, updateImmediate: true, updateChange: true, 0f, 0f);
+			_vitalityBar.UpdateDisplayMana(powerupPercent, 0f, 0f, forceUpdate: true, useLinear: true, 0f, 0f);
 		}
 	}
 
 	private void PlayerController_OnHitPointsPercentChanged(float healthPercent, PlayerController.ManaPercentChangeReason manaPercentChangeReason)
 	{
-		_vitalityBar.UpdateDisplayHealth(healthPercent, 2f, 0f, updateImmediate: true, showMax: false);
+		_vitalityBar.UpdateDisplayHealth(healthPercent, 2f, 0f, ForceUpdate: true, useLinear: false);
 	}
 
 	private void ObstaclePickup_OnPickupRemoved(ObstaclePickup obstaclePickup)
@@ -322,7 +322,7 @@ public class MenuPageHUD : MenuPage
 	{
 		if (!PerformanceManager.UseLightmaps)
 		{
-			_warpZoneDarkness.FlashOut(Color.black, forceComplete: false);
+			_warpZoneDarkness.FlashOut(Color.black, immediate: false);
 		}
 	}
 
@@ -330,7 +330,7 @@ public class MenuPageHUD : MenuPage
 	{
 		if (compoundLevelTile._warpZoneType == WarpZoneType.Landing)
 		{
-			_warpZoneDarkness.FlashOut(Color.black, forceComplete: false);
+			_warpZoneDarkness.FlashOut(Color.black, immediate: false);
 		}
 	}
 

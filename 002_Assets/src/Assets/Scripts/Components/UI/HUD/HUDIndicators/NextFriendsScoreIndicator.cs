@@ -114,7 +114,7 @@ public class NextFriendsScoreIndicator : MonoBehaviour
 
     private void ShowScoreToBeat(Score score)
     {
-        SingletonMonoBehaviour<ScoreManager>.instance.LoadAvatarAsync(score.PlayerId, _avatar.transform.localScale.ToVector2(false)).ContinueWith(delegate(Task<Texture2D> t)
+        SingletonMonoBehaviour<ScoreManager>.instance.LoadAvatarAsync(score.PlayerId, _avatar.transform.localScale.ToVector2(false)).ContinueWithInForeground(delegate(Task<Texture2D> t)
         {
             var avatar = t.IsSuccessful() ? t.Result : _blankAvatar;
             _scoreToBeat = score;

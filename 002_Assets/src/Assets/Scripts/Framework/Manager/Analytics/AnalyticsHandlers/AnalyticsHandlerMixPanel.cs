@@ -188,7 +188,7 @@ public class AnalyticsHandlerMixPanel: IAnalyticsHandler
 
         bool autoFlushCache = !_mixPanelEnabled.HasValue ? true : true;    //Buffered events cannot be sent with iOS_Lib, only updated properties
         bool forceNonBufferSendingOfDataOnly = _mixPanelEnabled != null; //This allows us to avoid caching updated properties until we determine the MixPanel enabled status.
-        MixPanelManager.CreateInstance(mixPanelAPIKey, autoFlushCache, forceNonBufferSendingOfDataOnly, CACHE_EVENTS);
+        MixPanelManager.CreateInstance(mixPanelAPIKey, CACHE_EVENTS, autoFlushCache, UnityEngine.Debug.isDebugBuild);
         MixPanelManager.Instance.transform.parent = AnalyticsManager.instance.transform;
 
         _hasInitialized = true;

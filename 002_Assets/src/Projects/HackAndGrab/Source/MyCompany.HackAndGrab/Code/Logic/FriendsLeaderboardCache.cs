@@ -38,7 +38,7 @@ public class FriendsLeaderboardCache
 				ActionUtils.TryCall(OnCacheUpdated);
 			}
 			return t;
-		}).Unwrap();
+		}, TaskContinuationOptions.ExecuteSynchronously).Unwrap();
 	}
 
 	public bool HasCacheExpired

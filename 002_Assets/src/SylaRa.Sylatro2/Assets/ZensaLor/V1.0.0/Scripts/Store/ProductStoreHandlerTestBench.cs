@@ -99,7 +99,7 @@ public class ProductStoreHandlerTestBench : IProductStoreHandler
         Log.Debug(this, "Purchasing product {0} in {1} seconds...", storeProduct.SKU, SylatroTest_ProcessDelay);
         this.CallDelayed(SylatroTest_ProcessDelay, () =>
         {
-            var transactionResult = SylatroTest_FailOnPurchases ? StoreProductPurchaseTransactionResult.Failed : StoreProductPurchaseTransactionResult.Succeeded;
+            var transactionResult = SylatroTest_FailOnPurchases ? StoreProductPurchaseTransactionResult.Failed : StoreProductPurchaseTransactionResult.Successful;
             string transactionMessage = SylatroTest_FailOnPurchases ? "Computer says no!" : string.Empty;
 
             StoreProductPurchaseTransaction transaction = new StoreProductPurchaseTransaction(storeProduct, UnityEngine.Random.Range(Int32.MinValue, Int32.MaxValue).ToString(), transactionResult, transactionMessage);
@@ -124,7 +124,7 @@ public class ProductStoreHandlerTestBench : IProductStoreHandler
                 int transactionId = 0;
                 foreach (var storeProduct in storeProductsAvailableToRestore)
                 {
-                    restoredTransactions.Add(new StoreProductPurchaseTransaction(storeProduct, (transactionId++).ToString(), failedTransaction ? StoreProductPurchaseTransactionResult.Failed : StoreProductPurchaseTransactionResult.Succeeded, failedTransaction ? "Failed because every second transaction in the test bench is meant to fail :p" : string.Empty));
+                    restoredTransactions.Add(new StoreProductPurchaseTransaction(storeProduct, (transactionId++).ToString(), failedTransaction ? StoreProductPurchaseTransactionResult.Failed : StoreProductPurchaseTransactionResult.Successful, failedTransaction ? "Failed because every second transaction in the test bench is meant to fail :p" : string.Empty));
                     failedTransaction = !failedTransaction;
                 }
 

@@ -100,7 +100,7 @@ public class ProductStoreHandlerAndroidGooglePlay : IProductStoreHandler
 
 		GoogleIABManager.purchaseCompleteAwaitingVerificationEvent += (data, signature) =>
 		{
-			Log.Debug(this, "GoogleIABManager.purchaseCompleteAwaitingVerificationEvent(data: {0}, signature: {1})");
+			Log.Debug(this, "GoogleIABManager.purchaseCompleteAwaitingVerificationEvent(data: {0}, signature: {1})", data, signature);
 		};
 
 		_purchase_StoreProduct = storeProduct;
@@ -398,7 +398,7 @@ public class ProductStoreHandlerAndroidGooglePlay : IProductStoreHandler
 		//get the correct url
 		string url = SettingsManager.GetSiteUrl(SettingsManager.SiteUrl.receiptvalidator);
 
-		Log.Debug(this, "Sending receipt validation request of [jsonData: {0}, receiptData: {2}], to {2}", jsonData, googleTransaction.GooglePurchase.originalJson, url);
+		Log.Debug(this, "Sending receipt validation request of [jsonData: {0}, receiptData: {1}], to {2}", jsonData, googleTransaction.GooglePurchase.originalJson, url);
 
 		Stopwatch sw = Stopwatch.StartNew();
 		WWWForm formData = new WWWForm();

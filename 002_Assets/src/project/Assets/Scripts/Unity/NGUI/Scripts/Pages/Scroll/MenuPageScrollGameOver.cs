@@ -1,12 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Com.DorsaNia.Evvazo.Data.Player.Battle;
-using Com.DorsaNia.Evvazo.Data.Player.Economics;
-using Com.DorsaNia.Evvazo.Data.Service.Economics;
-using Com.DorsaNia.Evvazo.Decorators;
-using Com.DorsaNia.Evvazo.Organisms;
-using P31RestKit.Utils.Extensions;
 using UnityEngine;
 
 public class MenuPageScrollGameOver : MenuPageScroll
@@ -347,9 +341,9 @@ public class MenuPageScrollGameOver : MenuPageScroll
         _labelNewHighscoreExplosion.transform.localScale = GetAnimationProperty(_labelNewHighscoreExplosion, AnimationPropertyType.ScaleStart);
         _labelNewHighscoreExplosion.transform.localPosition = GetAnimationProperty(_labelNewHighscoreExplosion, AnimationPropertyType.PositionStart);
 
-        _buttonMonetize.Refresh(refreshForReward: true);
-        _buttonMissionNextReward.Refresh();
-        _buttonRecommendedItem.Refresh();
+        _buttonMonetize.Refresh(isMenuRefresh: true, animate: false);
+        _buttonMissionNextReward.Refresh(false);
+        _buttonRecommendedItem.Refresh(false);
         PrePositionWidgets(_gameOverResults.HasPlayerBeenRewarded);
     }
 
@@ -419,7 +413,7 @@ public class MenuPageScrollGameOver : MenuPageScroll
     {
         base.OnBeforeHide(direction);
 
-        SettingsManager.Save(force: true);
+        SettingsManager.Save(true);
 
         if (_rewardTween != null)
         {
@@ -621,7 +615,7 @@ public class MenuPageScrollGameOver : MenuPageScroll
             {
                 MenuPageManager.ShowMenu("Store", true, itemType);
             }
-        }, iconTexture: icon);
+        }, context: icon);
 
         return true;
     }

@@ -1,0 +1,5 @@
+public interface IActivityDialogHandler
+{
+    void Show(string title);
+    void Hide();
+}

@@ -1,0 +1,20 @@
+public enum AnalyticsParameterType
+{
+    LevelType = 0,
+    ItemType = 1,
+    Score = 2,
+    Accuracy = 3,
+    EarnedCoins = 4,
+    NagId = 5,
+    EndReason = 6,
+    TotalInstalledDays = 7,
+    TotalSessionMinutes = 8,
+    LocalNotificationId = 9,
+    LocalNotificationDays = 10,
+    CoinAmount = 11,
+    WasSkipped = 12,
+    PlaySeconds = 13,
+    JoinMailingListRewardItem = 14,
+    ConsumableQuantity = 15,
+    UpgradeLevel = 16,
+}

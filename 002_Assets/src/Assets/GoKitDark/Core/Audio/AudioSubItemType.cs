@@ -1,0 +1,5 @@
+public enum AudioSubItemType
+{
+    Clip = 0,
+    Item = 1,
+}

@@ -1,0 +1,5 @@
+public enum CurrencyType
+{
+    Coins = 0,
+    Gems = 1,
+}

@@ -1,0 +1,6 @@
+public enum DeploymentPlatform
+{
+    iOSAppStore = 1,
+    AndroidGooglePlay = 2,
+    AndroidAmazon = 3,
+}

@@ -1,0 +1,7 @@
+public static partial class SylatroConfigurationAndroid
+{
+    public static ISettingsStorageHandler GetSettingsStorageHandler()
+    {
+        return new CloudPrefsSettingsStorageHandler();
+    }
+}

@@ -1,0 +1,59 @@
+// Test base: each test gets a fresh engine stand-in (scene, Time, PlayerPrefs in a temp GAME_DATA_PATH) and runs on one
+// dedicated foreground thread, the game's "main thread" (CoroutineManager refuses thread-pool threads).
+using System;
+using System.IO;
+using System.Runtime.ExceptionServices;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public abstract class GameTest
+{
+    static readonly BlockingQueue Main = new BlockingQueue();
+
+    protected GameTest()
+    {
+        string data = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(data);
+        Environment.SetEnvironmentVariable("GAME_DATA_PATH", data);
+        OnMain(Engine.Reset);
+    }
+
+    // Runs the action on the main thread and rethrows what it threw.
+    protected static void OnMain(Action action)
+    {
+        Exception error = null;
+        using (ManualResetEventSlim done = new ManualResetEventSlim())
+        {
+            Main.Add(() => { try { action(); } catch (Exception e) { error = e; } finally { done.Set(); } });
+            done.Wait();
+        }
+        if (error != null) ExceptionDispatchInfo.Capture(error).Throw();
+    }
+
+    sealed class BlockingQueue
+    {
+        readonly System.Collections.Concurrent.BlockingCollection<Action> _items = new System.Collections.Concurrent.BlockingCollection<Action>();
+
+        public BlockingQueue()
+        {
+            // background while idle so that it never holds the test host open; foreground while it runs game code
+            Thread thread = new Thread(() =>
+            {
+                foreach (Action a in _items.GetConsumingEnumerable())
+                {
+                    Thread.CurrentThread.IsBackground = false;
+                    a();
+                    Thread.CurrentThread.IsBackground = true;
+                }
+            });
+            thread.IsBackground = true;
+            thread.Name = "Main";
+            thread.Start();
+        }
+
+        public void Add(Action action) { _items.Add(action); }
+    }
+}

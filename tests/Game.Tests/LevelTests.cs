@@ -1,0 +1,186 @@
+// The level (issue 7): endless streaming, tutorial track, obstacle placement, difficulty, enemies, pickups, doors, revive;
+// each test starts the Player's scenes and a run from the main menu as the game does.
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class LevelTests : GameTest
+{
+    static void StartRun(bool keepTutorials = false)
+    {
+        Program.Start();
+        Engine.RunSeconds(15);
+        TutorialController.instance.IsEnabled = keepTutorials;
+        Engine.Exceptions.Clear();
+        GameStatus.instance.StartGame();
+        Engine.RunFrames(2);
+    }
+
+    static List<T> Active<T>() where T : Component
+    {
+        return Object.FindObjectsOfType(typeof(T)).Cast<T>().Where(o => o.gameObject.activeInHierarchy).ToList();
+    }
+
+    static float PlayerZ { get { return PlayerController.instance.transform.position.z; } }
+
+    static int Statistic(StatisticType type)
+    {
+        return StatisticsManager.instance.GetStatistic(type, StatisticStoreType.Current);
+    }
+
+    [Fact]
+    public void EndlessStreaming_LaysTilesAheadAndPoolsThePassedOnes()
+    {
+        OnMain(() =>
+        {
+            StartRun();
+            Engine.RunSeconds(8);
+            List<LevelTile> tiles = Active<LevelTile>();
+            Assert.True(tiles.Max(t => t.GetLevelTileEndPosition(t.transform.position).z) - PlayerZ >= 6 * 6f);
+            Assert.All(tiles, t => Assert.True(PlayerZ - t.GetLevelTileEndPosition(t.transform.position).z < 2 * 6f));
+            Assert.DoesNotContain(tiles, t => t.transform.position.z == 0f);
+            Assert.Equal(LevelTileArea.Castle, LevelGenerator.instance.CurrentLevelTileArea);
+            Assert.Equal("MusicCastle", AudioController.Instance.CurrentMusic);
+            Assert.Equal(new Color(0.2f, 0.2f, 0.3f, 1f), RenderSettings.fogColor);
+            Assert.Empty(Engine.Exceptions);
+        });
+    }
+
+    [Fact]
+    public void TutorialTrack_IsLaidWhileTutorialsRemain()
+    {
+        OnMain(() =>
+        {
+            StartRun(true);
+            Assert.Equal(LevelTileArea.Tutorial, LevelGenerator.instance.CurrentLevelTileArea);
+            Assert.Equal("MusicTutorial", AudioController.Instance.CurrentMusic);
+        });
+    }
+
+    [Fact]
+    public void ObstaclePlacement_SpendsTheSpawnBudgetOnPooledObstacles()
+    {
+        OnMain(() =>
+        {
+            StartRun();
+            Engine.RunSeconds(6);
+            Assert.Equal(9, LevelGenerator.instance.ObstacleSpawnRateCalculator.GetSpawnRate(ObstacleType.PickupCoin, 3f));
+            Assert.True(ObstaclePlacementManager.CoinsSpawnedThisSequence > 0);
+            Assert.True(ObstaclePlacementManager.EnemiesSpawnedThisSequence > 0);
+            Assert.NotEmpty(Active<ObstaclePickupCoin>());
+            Assert.Empty(Engine.Exceptions);
+        });
+    }
+
+    [Fact]
+    public void ManaPickup_IsSwappedWhenManaIsFull()
+    {
+        OnMain(() =>
+        {
+            StartRun();
+            ObstaclePickupMana mana = null;
+            for (int i = 0; i < 60 && mana == null; i++)
+            {
+                Engine.RunSeconds(0.5f);
+                mana = Active<ObstaclePickupMana>().FirstOrDefault(m => m.transform.position.z > PlayerZ + 20f);
+            }
+            Assert.NotNull(mana);
+            PlayerController.OnManaPercentChanged(1f, PlayerController.ManaPercentChangeReason.Pickup);
+            Engine.RunSeconds(0.5f);
+            Assert.False(mana.gameObject.activeInHierarchy);
+        });
+    }
+
+    [Fact]
+    public void Difficulty_RisesOverARun()
+    {
+        OnMain(() =>
+        {
+            DifficultyFlowLinearPerlin flow = new DifficultyFlowLinearPerlin(0f);
+            float early = 0f;
+            for (int frame = 1; frame <= 60 * 60; frame++)
+            {
+                Engine.RunFrames(1);
+                flow.LateUpdate();
+                if (frame == 60 * 10) early = flow.Difficulty;
+            }
+            Assert.InRange(early, 0.01f, 0.1f);
+            Assert.InRange(flow.Difficulty, 0.2f, 0.35f);
+        });
+    }
+
+    [Fact]
+    public void Enemy_KilledByTheSword_IsCountedAndLeavesTheScene()
+    {
+        OnMain(() =>
+        {
+            StartRun();
+            Engine.RunSeconds(1);
+            Obstacle prefab = LevelGenerator.instance._obstacleTypeToPrefabBindings.First(b => b._obstaclePrefab.GetType() == typeof(ObstacleEnemy))._obstaclePrefab;
+            ObstacleEnemy enemy = ObjectPoolController.Instantiate(prefab.gameObject, new Vector3(0f, 0f, PlayerZ + 20f), Quaternion.identity).GetComponent<ObstacleEnemy>();
+            Engine.RunFrames(2);
+            int killed = Statistic(StatisticType.EnemyKilled);
+            List<Obstacle> hidden = new List<Obstacle>();
+            Obstacle.OnObstacleHidden += hidden.Add;
+            AttackHit hit = AttackHit.NewAttack(enemy, PlayerController.instance, AttackIdGenerator.GetNextAttackId(), AttackType.SwordSwing, ItemType.WeaponKatana, 1f, 1f, 1f);
+            Assert.True(hit.IsKillHit);
+            Engine.RunSeconds(6);
+            Obstacle.OnObstacleHidden -= hidden.Add;
+            Assert.Contains(enemy, hidden);
+            Assert.Equal(killed + 1, Statistic(StatisticType.EnemyKilled));
+        });
+    }
+
+    [Fact]
+    public void Pickups_AreCollectedOnContactAndLeaveTheScene()
+    {
+        OnMain(() =>
+        {
+            StartRun();
+            Engine.RunSeconds(1);
+            ObstaclePickupCoin coin = Active<ObstaclePickupCoin>().Where(c => c.transform.position.z > PlayerZ + 3f).OrderBy(c => c.transform.position.z).First();
+            coin.transform.position = new Vector3(PlayerController.instance.transform.position.x, PlayerController.instance.transform.position.y + 1f, coin.transform.position.z);
+            Engine.RunSeconds(2);
+            Assert.False(coin.gameObject.activeInHierarchy);
+            Assert.True(Statistic(StatisticType.PickedUpCoin) >= 1);
+        });
+    }
+
+    [Fact]
+    public void Door_SmashedByADragonDash_OpensAndIsReported()
+    {
+        OnMain(() =>
+        {
+            StartRun();
+            ObstacleFixedDoor prefab = LevelGenerator.instance._levelAreaCompoundLevelTiles.SelectMany(a => a._compoundLevelTiles).SelectMany(c => c._levelTileBindings)
+                .SelectMany(b => b._obstacleFixedBindings).Select(f => f._obstacleFixedPrefab).OfType<ObstacleFixedDoor>().First();
+            ObstacleFixedDoor door = ObjectPoolController.Instantiate(prefab.gameObject, new Vector3(0f, 0f, PlayerZ + 30f), Quaternion.identity).GetComponent<ObstacleFixedDoor>();
+            List<ObjectTag> smashedBy = new List<ObjectTag>();
+            DoorController.OnDoorSmashed += smashedBy.Add;
+            AttackHit hit = AttackHit.NewAttack(door, PlayerController.instance, AttackIdGenerator.GetNextAttackId(), AttackType.DragonDash, ItemType.None, 1f, 1f, 1f);
+            Assert.True(hit.IsValidHit);
+            Assert.Equal(DoorController.DoorState.Opening, door._doorController.State);
+            Engine.RunSeconds(3);
+            DoorController.OnDoorSmashed -= smashedBy.Add;
+            Assert.Equal(DoorController.DoorState.Opened, door._doorController.State);
+            Assert.Equal(new[] { ObjectTag.Player }, smashedBy);
+        });
+    }
+
+    [Fact]
+    public void Revive_ReplaysTheLaidTilesFromTheStart()
+    {
+        OnMain(() =>
+        {
+            StartRun();
+            Engine.RunSeconds(6);
+            GameStatus.instance.EndGame(true);
+            GameStatus.instance.ReviveGame();
+            Engine.RunFrames(2);
+            Assert.True(GameStatus.instance.IsGamePlaying);
+            Assert.Equal(LevelTileArea.Castle, LevelGenerator.instance.CurrentLevelTileArea);
+            Assert.Contains(Active<LevelTile>(), t => t.transform.position.z == 0f);
+        });
+    }
+}

@@ -1,0 +1,251 @@
+// Menus (issue 5): navigation, the first and later games, pause, death -> mission results -> game over, the HUD,
+// message boxes and toasts, the credits page; each through the scene the Player builds, clicking the buttons by path.
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+public class MenuTests : GameTest
+{
+    static void StartToMain()
+    {
+        ResetStaticPageReferences();
+        Program.Start();
+        Engine.RunSeconds(15);
+        Assert.Equal("Main", MenuPageManager.CurrentMenuName);
+    }
+
+    // The pages' InstanceReference caches live in statics; a fresh scene in the same process needs fresh ones.
+    static void ResetStaticPageReferences()
+    {
+        foreach (System.Type type in new[] { typeof(MenuPageMessageBox), typeof(MenuPageNotificationWindow), typeof(MenuPageScrollGameOver), typeof(MenuPageCurrencyBalance), typeof(MenuPageScrollStore) })
+        {
+            FieldInfo field = type.GetField("_instanceReference", BindingFlags.Static | BindingFlags.NonPublic);
+            field.SetValue(null, System.Activator.CreateInstance(field.FieldType));
+        }
+    }
+
+    static void Click(string path, float seconds = 2f)
+    {
+        GameObject go = GameObject.Find(path);
+        Assert.True(go != null, "nothing at " + path);
+        UICamera.SimulateClick(go);
+        Engine.RunSeconds(seconds);
+    }
+
+    static bool Active(string path)
+    {
+        return GameObject.Find(path) != null;
+    }
+
+    static void StartFirstGame()
+    {
+        Click("UI/Camera/Main/ButtonBackground", 3f);
+        Assert.Equal("HUD", MenuPageManager.CurrentMenuName);
+    }
+
+    [Fact]
+    public void Navigation_MainToCreditsStoreAndBack_ModalDialogKeepsThePageUnderIt()
+    {
+        OnMain(() =>
+        {
+            StartToMain();
+            Click("UI/Camera/Main/ButtonHelp", 3f);
+            Assert.Equal("Credits", MenuPageManager.CurrentMenuName);
+            Assert.False(Active("UI/Camera/Main"));
+            Click("UI/Camera/Credits/tabBackButton", 3f);
+            Assert.Equal("Main", MenuPageManager.CurrentMenuName);
+            Assert.True(Active("UI/Camera/Main"));
+
+            Click("UI/Camera/Main/ButtonStore", 3f);
+            Assert.Equal("Store", MenuPageManager.CurrentMenuName);
+            MenuPageManager.HideCurrentMenu(true);
+            Engine.RunSeconds(3);
+            Assert.Equal("Main", MenuPageManager.CurrentMenuName);
+
+            MessageBox.Show("MSG", "TITLE");
+            Engine.RunSeconds(1);
+            Assert.True(Active("UI/Camera/MessageBox"));
+            Assert.True(Active("UI/Camera/Main"));
+            Assert.Equal("Main", MenuPageManager.CurrentMenuName);
+            Assert.Empty(Engine.Exceptions);
+        });
+    }
+
+    [Fact]
+    public void FirstGame_ClickingTheBackgroundStartsTheGame()
+    {
+        OnMain(() =>
+        {
+            StartToMain();
+            bool started = false;
+            GameStatus.OnGameStart += isRevive => started = true;
+            StartFirstGame();
+            Assert.True(GameStatus.instance.IsGamePlaying);
+            Assert.True(started);
+            Assert.Equal(1f, Time.timeScale);
+            Assert.True(Active("UI/Camera/HUD"));
+            Assert.False(Active("UI/Camera/Main"));
+            Assert.Empty(Engine.Exceptions);
+        });
+    }
+
+    [Fact]
+    public void LaterGame_MatchSetupDialogChargesThePowerupsOnPlay_OrAsksForMoreCurrency()
+    {
+        OnMain(() =>
+        {
+            StartToMain();
+            StatisticsManager.instance.UpdateStatistic(StatisticType.GamePlayed, 1);
+            Click("UI/Camera/Main/ButtonBackground");
+            Assert.True(Active("UI/Camera/MatchSetupDialog"));
+            Assert.Equal("Main", MenuPageManager.CurrentMenuName);
+
+            Click("UI/Camera/MatchSetupDialog/ButtonGameMode");
+            Click("UI/Camera/PanelGameMode/GameModeEndless");
+            Assert.Equal(ItemType.GameModeEndless, MatchSetup.GameMode);
+            MatchSetup.PreLoadedPowerUps = new[] { ItemType.PowerupFireball, ItemType.None, ItemType.None };
+            int coins = PurchaseManager.instance.GetCurrencyBalance(CurrencyType.Coins);
+            PurchaseManager.instance.DecrementCurrencyBalance(CurrencyType.Coins, coins);
+            Click("UI/Camera/MatchSetupDialog/ButtonPlay");
+            Assert.True(Active("UI/Camera/MessageBox"));
+            Assert.False(GameStatus.instance.IsGamePlaying);
+            Click("UI/Camera/MessageBox/containerButtons/buttonNegative");
+
+            PurchaseManager.instance.IncrementCurrencyBalance(CurrencyType.Coins, 1000, CurrencyBalanceChangeReason.CurrencyEarned);
+            Click("UI/Camera/MatchSetupDialog/ButtonPlay", 3f);
+            Assert.True(PurchaseManager.instance.GetCurrencyBalance(CurrencyType.Coins) < 1000);
+            Assert.True(GameStatus.instance.IsGamePlaying);
+            Assert.Equal("HUD", MenuPageManager.CurrentMenuName);
+            Assert.Empty(Engine.Exceptions);
+        });
+    }
+
+    [Fact]
+    public void Pause_ShowsPausedWithItsTabs_PlayResumesRestartRestartsHomeExits()
+    {
+        OnMain(() =>
+        {
+            StartToMain();
+            StartFirstGame();
+            Click("UI/Camera/HUD/buttonPause");
+            Assert.Equal("Paused", MenuPageManager.CurrentMenuName);
+            Assert.Equal(0f, Time.timeScale);
+            Assert.Equal("Missions", ((MenuPageScrollPaused)MenuPageManager.CurrentMenu).CurrentTabName);
+            Click("UI/Camera/Paused/ButtonPlay");
+            Assert.Equal("HUD", MenuPageManager.CurrentMenuName);
+            Assert.Equal(1f, Time.timeScale);
+
+            Click("UI/Camera/HUD/buttonPause");
+            Click("UI/Camera/Paused/ButtonRestart");
+            Assert.Equal("HUD", MenuPageManager.CurrentMenuName);
+            Assert.True(GameStatus.instance.IsGamePlaying);
+
+            Click("UI/Camera/HUD/buttonPause");
+            Click("UI/Camera/Paused/ButtonHome", 3f);
+            Assert.Equal("Main", MenuPageManager.CurrentMenuName);
+            Assert.False(GameStatus.instance.IsGamePlaying);
+            Assert.Empty(Engine.Exceptions);
+        });
+    }
+
+    [Fact]
+    public void Death_ShowsTheMissionResults_ThenGameOverCreditsTheRunDoubled_PlayLeadsToMatchSetup()
+    {
+        OnMain(() =>
+        {
+            StartToMain();
+            PurchaseManager.instance.SetIsPurchased(ItemType.CoinDoubler);
+            StartFirstGame();
+            StatisticsManager.instance.UpdateStatistic(StatisticType.PickedUpCoin, 20);
+            StatisticsManager.instance.UpdateStatistic(StatisticType.PickedUpGem, 2);
+            int coins = PurchaseManager.instance.GetCurrencyBalance(CurrencyType.Coins);
+            int gems = PurchaseManager.instance.GetCurrencyBalance(CurrencyType.Gems);
+            GameStatus.instance.EndGame(false);
+            Engine.RunSeconds(3);
+            Assert.Equal("Mission", MenuPageManager.CurrentMenuName);
+
+            Click("UI/Camera/Mission/ButtonNext", 15f);
+            Assert.Equal("GameOver", MenuPageManager.CurrentMenuName);
+            Assert.Equal(coins + 40, PurchaseManager.instance.GetCurrencyBalance(CurrencyType.Coins));
+            Assert.Equal(gems + 2, PurchaseManager.instance.GetCurrencyBalance(CurrencyType.Gems));
+
+            Click("UI/Camera/GameOver/buttonPlay", 3f);
+            Assert.Equal("MatchSetup", MenuPageManager.CurrentMenuName);
+            Click("UI/Camera/MatchSetup/ButtonHome", 3f);
+            Assert.Equal("Main", MenuPageManager.CurrentMenuName);
+            Assert.Empty(Engine.Exceptions);
+        });
+    }
+
+    [Fact]
+    public void Hud_FollowsTheScoreAndTheCombo()
+    {
+        OnMain(() =>
+        {
+            StartToMain();
+            StartFirstGame();
+            MenuPageHUD hud = (MenuPageHUD)MenuPageManager.CurrentMenu;
+            ScoreManager.OnScoreUpdated(new CurrentScore(ScoreType.Points, 1200, 100));
+            Assert.Equal(string.Format(LocalizationManager.instance.Get("MENU_HUD_SCORE"), 1200L), hud._labelScore.text);
+            Assert.Equal(hud._oldHighscoreBeaten, hud._labelScoreBest.color);
+            ZombitsuScoreManager.OnComboCountUpdated(5, 5);
+            Assert.Equal(string.Format(LocalizationManager.instance.Get("MENU_HUD_COMBO"), 5), hud._labelCombo.text);
+            Assert.Empty(Engine.Exceptions);
+        });
+    }
+
+    [Fact]
+    public void MessageBoxes_AreAnsweredByTheirButtonsOneAfterAnother_ToastsHideThemselves()
+    {
+        OnMain(() =>
+        {
+            StartToMain();
+            bool? first = null, second = null;
+            MessageBox.Show("FIRST", "TITLE", MessageBoxButtonStyle.YesNo, r => first = r);
+            MessageBox.Show("SECOND", "TITLE", MessageBoxButtonStyle.Ok, r => second = r);
+            Engine.RunSeconds(1);
+            MenuPageMessageBox box = (MenuPageMessageBox)MenuPageModalDialog.CurrentModalMenu;
+            Assert.Equal("FIRST", box._labelMessage.text);
+            Assert.Equal(LocalizationManager.instance.Get("BUTTON_YES"), box._labelButtonPositive.text);
+            Click("UI/Camera/MessageBox/containerButtons/buttonPositive", 1f);
+            Assert.True(first);
+            Assert.Equal("SECOND", box._labelMessage.text);
+            Assert.False(Active("UI/Camera/MessageBox/containerButtons/buttonNegative"));
+            Click("UI/Camera/MessageBox/containerButtons/buttonPositive", 1f);
+            Assert.True(second);
+            Assert.False(Active("UI/Camera/MessageBox"));
+
+            MenuPageNotificationWindow.ShowNotificationMessage("Done", "A task");
+            Engine.RunSeconds(1.5f);
+            Assert.True(Active("UI/Camera/Notification"));
+            Engine.RunSeconds(5);
+            Assert.False(Active("UI/Camera/Notification"));
+            Assert.Empty(Engine.Exceptions);
+        });
+    }
+
+    [Fact]
+    public void Credits_AutoScrollsShowsTheStatsAndTogglesSoundAndMusic()
+    {
+        OnMain(() =>
+        {
+            StartToMain();
+            Click("UI/Camera/Main/ButtonHelp", 3f);
+            MenuPageScrollCredits credits = (MenuPageScrollCredits)MenuPageManager.CurrentMenu;
+            float y = credits._draggableScrollPanel.transform.localPosition.y;
+            Engine.RunSeconds(5);
+            Assert.True(credits._draggableScrollPanel.transform.localPosition.y > y);
+
+            credits.ChangeTab("Stats");
+            Engine.RunSeconds(2);
+            Assert.Contains("Total Games Played: 0", credits._statsLabel.text);
+
+            bool music = SettingsManager.MusicEnabled, sound = SettingsManager.SoundEnabled;
+            Click("UI/Camera/Credits/ButtonMusic", 0.5f);
+            Click("UI/Camera/Credits/ButtonSound", 0.5f);
+            Assert.Equal(!music, SettingsManager.MusicEnabled);
+            Assert.Equal(!sound, SettingsManager.SoundEnabled);
+            Assert.Empty(Engine.Exceptions);
+        });
+    }
+}

@@ -1,0 +1,309 @@
+// Statistics, missions and mission tasks, tutorials and hints (issue 11), on the scene the Player builds.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+public class MissionTests : GameTest
+{
+    static void Boot()
+    {
+        const BindingFlags Static = BindingFlags.Static | BindingFlags.NonPublic;
+        Type coroutines = typeof(ZensaLor.CoroutineManager);
+        coroutines.GetField("_hasInstance", Static).SetValue(null, false);
+        coroutines.GetField("_instance", Static).SetValue(null, null);
+        ((System.Collections.IDictionary)coroutines.GetField("_hosts", Static).GetValue(null)).Clear();
+        Mission.OnMissionTaskComplete = null;
+        TutorialController.OnTutorialComplete = null;
+        Program.Start();
+        Engine.RunSeconds(15);
+        for (int i = 0; i < 5 && EtceteraAndroid.OpenDialog != null; i++)
+        {
+            EtceteraAndroid.Answer(0, null);
+            Engine.RunFrames(2);
+        }
+    }
+
+    static StatisticsManager Stats { get { return StatisticsManager.instance; } }
+    static Mission Current { get { return MissionManager.instance.CurrentMission; } }
+
+    static void NoExceptions()
+    {
+        Assert.True(Engine.Exceptions.Count == 0, string.Join("\n", Engine.Exceptions.Select(e => e.ToString())));
+    }
+
+    static string Logged(Action action)
+    {
+        TextWriter output = Console.Out;
+        StringWriter capture = new StringWriter();
+        Console.SetOut(capture);
+        try { action(); } finally { Console.SetOut(output); }
+        return capture.ToString();
+    }
+
+    [Fact]
+    public void Statistics_GameEventsUpdateCurrentAndFoldIntoSavedTotalsShownInCreditsStats()
+    {
+        OnMain(() =>
+        {
+            Boot();
+            GameStatus.OnGameStart(false);
+            DoorController.OnDoorSmashed(ObjectTag.Player);
+            PlayerController.OnDied(StatisticType.PlayerDeathByInstantKillTriggerWater);
+            PlayerController.OnSkillUsed(ItemType.SkillJump);
+            PurchaseManager.instance.IncrementCurrencyBalance(CurrencyType.Coins, 30, CurrencyBalanceChangeReason.CurrencyEarned);
+            Stats.UpdateStatistic(StatisticType.EnemyKilled, 2);
+            Stats.UpdateStatistic(StatisticType.EnemyKilledHighest, 2);
+            Engine.RunSeconds(3);
+            GameStatus.OnGameEnd();
+            Assert.Equal(1, Stats.GetStatistic(StatisticType.DoorSmashedByPlayer, StatisticStoreType.Current));
+            Assert.Equal(1, Stats.GetStatistic(StatisticType.PlayerDeathByInstantKillTrigger, StatisticStoreType.Current));
+            Assert.Equal(1, Stats.GetStatistic(StatisticType.PlayerSkillUsedJump, StatisticStoreType.Current));
+            Assert.Equal(30, Stats.GetStatistic(StatisticType.CurrencyCoinsEarned, StatisticStoreType.Current));
+            Assert.InRange(Stats.GetStatistic(StatisticType.PlayTime, StatisticStoreType.Current), 2, 4);
+
+            GameStatus.OnGameExit();
+            Assert.Equal(0, Stats.GetStatistic(StatisticType.EnemyKilled, StatisticStoreType.Current));
+            Assert.Equal(2, SettingsManager.GetInt("STATISTIC_" + (int)StatisticType.EnemyKilled, 0));
+            Assert.Equal(1, SettingsManager.GetInt("STATISTIC_" + (int)StatisticType.DoorSmashed, 0));
+            Stats.UpdateStatistic(StatisticType.EnemyKilledHighest, 1);
+            GameStatus.OnGameExit();
+            Assert.Equal(2, SettingsManager.GetInt("STATISTIC_" + (int)StatisticType.EnemyKilledHighest, 0));
+
+            MenuPageManager.ShowMenu("Credits");
+            Engine.RunSeconds(2);
+            MenuPageScrollCredits credits = (MenuPageScrollCredits)UnityEngine.Object.FindObjectOfType(typeof(MenuPageScrollCredits));
+            credits.ChangeTab("Stats");
+            Engine.RunSeconds(1);
+            Assert.Contains("Total Zombies Killed: 2", credits._statsLabel.text);
+            NoExceptions();
+        });
+    }
+
+    [Fact]
+    public void Statistics_ARevivedRunCountsItsPlayTimeOnce()
+    {
+        OnMain(() =>
+        {
+            Boot();
+            GameStatus.OnGameStart(false);
+            Engine.RunSeconds(4);
+            GameStatus.OnGameEnd();
+            GameStatus.OnGameStart(true);
+            Engine.RunSeconds(2);
+            GameStatus.OnGameEnd();
+            Assert.InRange(Stats.GetStatistic(StatisticType.PlayTime, StatisticStoreType.Current), 5, 7);
+        });
+    }
+
+    [Fact]
+    public void Missions_CurrentMissionLoadsDrivesTheLevelAndOnCompletionRewardsOnceAndLoadsTheNext()
+    {
+        OnMain(() =>
+        {
+            Boot();
+            Assert.Equal("M001", Current.Id);
+            Assert.Equal(3, Current.Tasks.Count);
+            Assert.Equal(LevelTileArea.Castle, MissionManager.instance.StartArea);
+            Assert.Equal(new[] { EnemyType.ZombieDrunk }, MissionManager.instance.AllowedEnemyTypes);
+            Assert.False(MissionManager.instance.IsAllowedEnemyType(EnemyType.ZombieNinja));
+            int coins = PurchaseManager.instance.GetCurrencyBalance(CurrencyType.Coins);
+
+            Mission mission = Current;
+            Stats.UpdateStatistic(StatisticType.GamePlayed, 1);
+            Stats.UpdateStatistic(StatisticType.GamePlayed, 1);
+            Stats.UpdateStatistic(StatisticType.PlayerSkillUsedJump, 3);
+            Stats.UpdateStatistic(StatisticType.EnemyKilled, 5);
+            Assert.True(mission.IsComplete);
+            Assert.True(mission.HasPlayerBeenRewarded);
+            Assert.Equal(coins + 500, PurchaseManager.instance.GetCurrencyBalance(CurrencyType.Coins));
+            Mission.OnMissionComplete(mission);
+            Assert.Equal(coins + 500, PurchaseManager.instance.GetCurrencyBalance(CurrencyType.Coins));
+
+            MissionManager.instance.EnsureCorrectGameModeMissionLoaded();
+            Assert.Equal("M002", Current.Id);
+            Assert.Equal(1, SettingsManager.GetInt("MISSION_CURRENT_INDEX", 0));
+            Assert.Equal(0.1f, MissionManager.instance.StartDifficulty, 3);
+            NoExceptions();
+        });
+    }
+
+    [Fact]
+    public void Missions_ArcadeModeLoadsTheArcadeMissionAndAValidSettingsOverrideWins()
+    {
+        OnMain(() =>
+        {
+            Boot();
+            string arcade = Resources.Load<TextAsset>("Missions/MissionArcade").text;
+            SettingsManager.SetString("MISSION_HCM_ARCADE", arcade.Replace("\"ARCADE\"", "\"ARCADE2\""));
+            SettingsManager.SetString("MISSION_HCM_002", "{not json");
+            MatchSetup.GameMode = ItemType.GameModeArcade;
+            MissionManager.instance.EnsureCorrectGameModeMissionLoaded();
+            Assert.Equal("ARCADE2", Current.Id);
+            Assert.Equal(-1, SettingsManager.GetInt("MISSION_CURRENT_INDEX", 0));
+
+            MatchSetup.GameMode = ItemType.GameModeEndless;
+            MissionManager.instance.EnsureCorrectGameModeMissionLoaded();
+            Assert.Equal("M001", Current.Id);
+            MissionManager.instance.TryLoadNextMission();
+            Assert.Equal("M002", Current.Id);
+            Assert.Equal(1, SettingsManager.GetInt("MISSION_CURRENT_INDEX", 0));
+        });
+    }
+
+    [Fact]
+    public void MissionTasks_ExpressionsOverStatisticsCompleteOnceSavedSkippableAndBadOnesAreInvalid()
+    {
+        OnMain(() =>
+        {
+            Boot();
+            List<MissionTask> completed = new List<MissionTask>();
+            Mission.OnMissionTaskComplete += t => completed.Add(t);
+            MissionTask kills = Current.Tasks[2], games = Current.Tasks[0];
+
+            Stats.UpdateStatistic(StatisticType.EnemyKilled, 4);
+            Assert.False(kills.IsComplete);
+            Stats.UpdateStatistic(StatisticType.EnemyKilled, 1);
+            Assert.True(kills.IsComplete);
+            Stats.UpdateStatistic(StatisticType.EnemyKilled, 1);
+            Assert.Equal(new[] { kills }, completed);
+            Assert.Equal(1, SettingsManager.GetInt("M001_2_IsComplete", 0));
+
+            Stats.UpdateStatistic(StatisticType.GamePlayed, 1);
+            Assert.Equal(0.5f, games.PercentComplete);
+            Assert.Equal(1, games.EventsRemaining);
+            games.TryComplete(true);
+            Assert.True(games.IsComplete && games.WasSkipped);
+            Assert.Equal(1, SettingsManager.GetInt("M001_0_WasSkipped", 0));
+
+            MissionManager.instance.EnsureCorrectGameModeMissionLoaded();
+            Assert.True(Current.Tasks[2].IsComplete);
+            Assert.True(Current.Tasks[0].IsComplete);
+
+            string json = Resources.Load<TextAsset>("Missions/Mission001").text.Replace("EnemyKilledCurrent >= 5", "NoSuchThing > 5").Replace("M001", "BAD");
+            Mission bad = null;
+            string log = Logged(() => bad = new Mission(json));
+            Assert.False(bad.IsValid);
+            Assert.False(bad.Tasks[2].IsValid);
+            Assert.Contains("Error parsing mission task 'BAD_2' expression", log);
+        });
+    }
+
+    [Fact]
+    public void MissionTasks_IsItemPurchasedCompletesOnThePurchase()
+    {
+        OnMain(() =>
+        {
+            Boot();
+            SettingsManager.SetInt("MISSION_CURRENT_INDEX", 1);
+            MissionManager.instance.TryLoadNextMission();
+            Assert.Equal("M003", Current.Id);
+            Assert.False(Current.Tasks[0].IsComplete);
+            PurchaseManager.instance.SetIsPurchased(ItemType.SkillHammerChopAttack);
+            PurchaseManager.OnTryPurchase(ItemType.SkillHammerChopAttack, true);
+            Assert.True(Current.Tasks[0].IsComplete);
+        });
+    }
+
+    [Fact]
+    public void MissionRows_InThePauseMenuShowDescriptionProgressIconAndAnimateToComplete()
+    {
+        OnMain(() =>
+        {
+            Boot();
+            Stats.UpdateStatistic(StatisticType.GamePlayed, 1);
+            MenuPageManager.ShowMenu("Paused");
+            Engine.RunSeconds(2);
+            MissionTaskDisplay[] rows = UnityEngine.Object.FindObjectsOfType(typeof(MissionTaskDisplay)).Cast<MissionTaskDisplay>()
+                .Where(r => r.gameObject.activeInHierarchy).OrderBy(r => -r.transform.localPosition.y).ToArray();
+            Assert.Equal(3, rows.Length);
+            Assert.Equal("Play 2 games", rows[0]._description.text);
+            Assert.Equal("1 to go", rows[0]._descriptionRemainder.text);
+            Assert.Equal(0.5f, rows[0]._backgroundIncompleteProgressBar.sliderValue);
+            Assert.Equal("IconZombieHead", rows[0]._iconIncomplete.spriteName);
+
+            MissionTask task = Current.Tasks[2];
+            task.TryComplete(true);
+            rows[2].GetUpdateStateToCompleteAnimation(task).play();
+            Engine.RunSeconds(2);
+            Assert.True(task.HasPlayerBeenRewarded);
+            Assert.Equal(1, SettingsManager.GetInt("M001_2_Rewarded", 0));
+            Assert.True(rows[2]._iconComplete.gameObject.activeSelf);
+            NoExceptions();
+        });
+    }
+
+    [Fact]
+    public void Tutorials_TheTurnStepShowsReactsToTiltCompletesIsSavedAndDoesNotComeBack()
+    {
+        OnMain(() =>
+        {
+            Boot();
+            List<TutorialController.TutorialType> done = new List<TutorialController.TutorialType>();
+            TutorialController.OnTutorialComplete += t => done.Add(t);
+            GameStatus.instance.StartGame();
+            TutorialStepTurn turn = (TutorialStepTurn)UnityEngine.Object.FindObjectOfType(typeof(TutorialStepTurn));
+            for (int i = 0; i < 600 && !turn.IsVisible; i++) Engine.RunFrames(5);
+            Assert.True(turn.IsVisible);
+            Assert.Equal(TutorialController.TutorialType.Turn, TutorialController.instance.TutorialTypeCurrent);
+            Engine.RunSeconds(2);
+            for (int i = 0; i < 3; i++)
+            {
+                Input.SetAcceleration(new Vector3(-0.6f, 0f, 0f));
+                Engine.RunSeconds(0.5f);
+                Input.SetAcceleration(new Vector3(0.6f, 0f, 0f));
+                Engine.RunSeconds(0.5f);
+            }
+            Input.SetAcceleration(Vector3.zero);
+            Engine.RunSeconds(2);
+            Assert.Equal(new[] { TutorialController.TutorialType.Turn }, done);
+            Assert.False(turn.gameObject.activeSelf);
+            Assert.Contains("Turn", SettingsManager.GetString("TUTORIALS_COMPLETE", ""));
+            Assert.NotEqual(TutorialController.TutorialType.Turn, TutorialController.instance.TutorialTypeCurrent);
+
+            TutorialController.instance.SkipCurrentTutorial();
+            Assert.Contains("Jump", SettingsManager.GetString("TUTORIALS_COMPLETE", ""));
+            TutorialController.instance.ResetTutorials();
+            Assert.Equal("", SettingsManager.GetString("TUTORIALS_COMPLETE", ""));
+            Assert.True(TutorialController.instance.HasRemainingTutorials);
+            NoExceptions();
+        });
+    }
+
+    [Fact]
+    public void Tutorials_AStepShownOutsideTheControllerHidesWithoutIt()
+    {
+        OnMain(() =>
+        {
+            Boot();
+            TutorialStepTurn turn = (TutorialStepTurn)UnityEngine.Object.FindObjectOfType(typeof(TutorialStepTurn));
+            turn.SetCallBackHandlers(null, null);
+            turn.Show(0f, 0f, 0f, Color.white);
+            turn.Hide(true, true);
+            Assert.False(turn.gameObject.activeSelf);
+        });
+    }
+
+    [Fact]
+    public void Hints_AnArrowShowsAtItsPlaceBouncesAndHidesItself()
+    {
+        OnMain(() =>
+        {
+            Boot();
+            HintArrow prefab = Prefab.Create("HintArrow").AddComponent<HintArrow>();
+            prefab._to = new Vector3(0f, 10f, 0f);
+            GameObject parent = new GameObject("Parent");
+            HintArrow arrow = prefab.Show(parent.transform, new Vector3(5f, 5f, 0f));
+            Assert.Same(parent.transform, arrow.transform.parent);
+            Assert.True(arrow.gameObject.activeInHierarchy);
+            Engine.RunSeconds(0.25f);
+            Assert.True(arrow.transform.localPosition.y > 5f);
+            arrow.HideAndDestroy();
+            Engine.RunSeconds(0.5f);
+            Assert.True(arrow == null);
+        });
+    }
+}

@@ -1,0 +1,254 @@
+// Player (issue 6): taps, combos, tilt, combat, weapons, powerups, camera and particle effects during a game started from the Player.
+using System.Collections.Generic;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+public class PlayerTests : GameTest
+{
+    const float Left = 200f, Right = 1000f;
+
+    // A target standing in the level: the player's sword finds it by its collider, as it finds an enemy.
+    class Target : MonoBehaviour, IAttackHitReceiver, IAttackHitSender
+    {
+        public readonly List<AttackHit> Hits = new List<AttackHit>();
+        public float HitPoints { get { return 10f; } }
+        public bool IsDead { get { return false; } }
+        public bool IsGrounded { get { return true; } }
+        public float LookAngle { get { return 180f; } }
+        public bool ReceiveAttack(AttackHit attackHit) { Hits.Add(attackHit); return true; }
+        public bool CanBeAttackedWithAttackHit(AttackHit attackHit) { return true; }
+        public bool CanBeAttackedWithAttackId(int attackId) { return !Hits.Exists(h => h.AttackId == attackId); }
+        public Vector3 GetWorldCenterPosition() { return transform.position; }
+        public bool HasBeenAttackedBy(AttackType attackType) { return false; }
+        public bool HasBeenAttackedBy(IAttackHitSender sender) { return false; }
+    }
+
+    static PlayerController StartGame()
+    {
+        Program.Start();
+        Engine.RunSeconds(15);
+        GameStatus.instance.StartGame();
+        Engine.RunFrames(2);
+        return PlayerController.instance;
+    }
+
+    // TapInput and ComboInput time taps on the real clock (Time.realtimeSinceStartup), so holds and pauses are real.
+    static void Tap(float x, int holdMilliseconds = 0)
+    {
+        Input.SimulateTouch(0, new Vector2(x, 360f), TouchPhase.Began);
+        Engine.RunFrames(1);
+        Thread.Sleep(holdMilliseconds);
+        Input.SimulateTouch(0, new Vector2(x, 360f), TouchPhase.Stationary);
+        Engine.RunFrames(1);
+        Input.SimulateTouch(0, new Vector2(x, 360f), TouchPhase.Ended);
+        Engine.RunFrames(1);
+    }
+
+    static void Pause()
+    {
+        Thread.Sleep(600);
+        Engine.RunFrames(1);
+    }
+
+    static Target PlaceTarget(PlayerController player, Vector3 offset)
+    {
+        GameObject go = new GameObject("Target");
+        go.AddComponent<BoxCollider>().isTrigger = true;
+        go.transform.position = player.GetWorldCenterPosition() + offset;
+        return go.AddComponent<Target>();
+    }
+
+    [Fact]
+    public void TapInput_LeftJumpsRightAttacksDoubleAndHeldTapsGiveTheirVariants()
+    {
+        OnMain(() =>
+        {
+            PlayerController player = StartGame();
+            var taps = new List<TapInput.TapInputType>();
+            var held = new List<TapInput.TapButtonType>();
+            TapInput.OnTapInput += t => taps.Add(t);
+            TapInput.OnButtonHeldDown += b => held.Add(b);
+
+            Tap(Left);
+            Assert.True(player.IsJumping);
+            Engine.RunSeconds(1.5f);
+            Assert.True(player.IsGrounded);
+            Pause();
+            Tap(Right);
+            Tap(Right);
+            Pause();
+            Tap(Right, 450);
+
+            Assert.Equal(new[] { TapInput.TapInputType.Jump, TapInput.TapInputType.Attack, TapInput.TapInputType.AttackDouble, TapInput.TapInputType.Attack, TapInput.TapInputType.AttackLong }, taps);
+            Assert.Equal(new[] { TapInput.TapButtonType.Attack }, held);
+            Assert.Empty(Engine.Exceptions);
+        });
+    }
+
+    [Fact]
+    public void Combos_BecomeSkillsOnlyWhenTheSkillIsOwned()
+    {
+        OnMain(() =>
+        {
+            PlayerController player = StartGame();
+            var skills = new List<ItemType>();
+            PlayerController.OnSkillUsed += s => skills.Add(s);
+
+            Tap(Right);
+            Tap(Left);
+            Engine.RunSeconds(0.2f);
+            Tap(Left);
+            Engine.RunSeconds(2f);
+            Pause();
+            Assert.Equal(new[] { ItemType.SkillSwordSwingAttack, ItemType.SkillJump }, skills);
+
+            PurchaseManager.instance.SetIsPurchased(ItemType.SkillUppercutAttack);
+            PurchaseManager.instance.SetIsPurchased(ItemType.SkillDoubleJump);
+            UpgradableItem.RefreshAll();
+            skills.Clear();
+            Tap(Right);
+            Tap(Left);
+            Engine.RunSeconds(0.2f);
+            Tap(Left);
+            Assert.Equal(new[] { ItemType.SkillSwordSwingAttack, ItemType.SkillUppercutAttack, ItemType.SkillDoubleJump }, skills);
+            Assert.True(player.IsJumpingDouble);
+            Assert.Empty(Engine.Exceptions);
+        });
+    }
+
+    [Fact]
+    public void TiltSteering_MovesTheRunnerSidewaysWithinPositionXMax()
+    {
+        OnMain(() =>
+        {
+            PlayerController player = StartGame();
+            Input.SetAcceleration(new Vector3(0.5f, -1f, 0f));
+            Engine.RunSeconds(0.5f);
+            float x = player.transform.position.x;
+            Assert.True(x > 0f);
+            Assert.InRange(PlayerController.TiltInput.CurrentInput, 0.5f, 1f);
+            Engine.RunSeconds(3f);
+            Assert.True(player.transform.position.x > x);
+            Assert.True(player.transform.position.x <= player._positionXMax);
+            Assert.Empty(Engine.Exceptions);
+        });
+    }
+
+    [Fact]
+    public void Combat_AttackHitsATargetInSectorAndEnemyHitsKillThePlayerWhichEndsTheGame()
+    {
+        OnMain(() =>
+        {
+            PlayerController player = StartGame();
+            var died = new List<StatisticType>();
+            int hurt = 0;
+            PlayerController.OnDied += d => died.Add(d);
+            PlayerController.OnHurt += () => hurt++;
+            Target ahead = PlaceTarget(player, new Vector3(0f, 0f, 2f));
+            Target behind = PlaceTarget(player, new Vector3(0f, 0f, -2f));
+            Tap(Right);
+            Assert.Single(ahead.Hits);
+            Assert.Empty(behind.Hits);
+            Assert.Equal(AttackType.SwordSwing, ahead.Hits[0].AttackType);
+            Assert.True(ahead.Hits[0].IsKillHit);
+            Assert.Equal(AttackType.SwordSwing.GetScorePoints(), ahead.Hits[0].ScorePoints);
+            Engine.RunSeconds(0.5f);
+
+            AttackHit first = AttackHit.NewAttack(player, ahead, AttackIdGenerator.GetNextAttackId(), AttackType.EnemyCollision, ItemType.None, 1f, 1f, 1f);
+            AttackHit whileFlashing = AttackHit.NewAttack(player, ahead, AttackIdGenerator.GetNextAttackId(), AttackType.EnemyCollision, ItemType.None, 1f, 1f, 1f);
+            Assert.True(first.IsValidHit);
+            Assert.False(whileFlashing.IsValidHit);
+            Assert.Equal(1, hurt);
+            Assert.Equal(2f / 3f, player.HitPointsPercent, 3);
+            Engine.RunSeconds(6f);
+            AttackHit.NewAttack(player, ahead, AttackIdGenerator.GetNextAttackId(), AttackType.EnemyMolotov, ItemType.None, 2f, 1f, 1f);
+            Assert.True(player.IsDead);
+            Assert.Equal(new[] { StatisticType.PlayerDeathByEnemyZombieDrunkMolotovAttack }, died);
+            Engine.RunSeconds(2f);
+            Assert.False(GameStatus.instance.IsGamePlaying);
+            Assert.Empty(Engine.Exceptions);
+        });
+    }
+
+    [Fact]
+    public void Weapons_MatchWeaponIsEquippedAndTheSamuraiSwordWearsOut()
+    {
+        OnMain(() =>
+        {
+            Program.Start();
+            Engine.RunSeconds(15);
+            SettingsManager.SetInt("GAME_STATUS_MATCH_WEAPON", (int)ItemType.WeaponDasher);
+            GameStatus.instance.StartGame();
+            Engine.RunFrames(2);
+            PlayerController player = PlayerController.instance;
+            Assert.Equal(ItemType.WeaponDasher, PlayerController.WeaponManager.CurrentWeapon);
+
+            PlayerController.WeaponManager.ChangeWeapon(ItemType.WeaponSamuraiSword);
+            Target target = PlaceTarget(player, new Vector3(0f, 0f, 2f));
+            for (int i = 0; i < 10; i++)
+            {
+                Assert.Equal(ItemType.WeaponSamuraiSword, PlayerController.WeaponManager.CurrentWeapon);
+                target.transform.position = player.GetWorldCenterPosition() + new Vector3(0f, 0f, 2f);
+                Tap(Right);
+                Engine.RunSeconds(0.6f);
+                Pause();
+            }
+            Assert.Equal(10, target.Hits.Count);
+            Assert.Equal(ItemType.WeaponDasher, PlayerController.WeaponManager.CurrentWeapon);
+            Assert.Empty(Engine.Exceptions);
+        });
+    }
+
+    [Fact]
+    public void Powerups_PickupFillsASlotActivationSpendsTheManaAndTheEffectRunsForItsDuration()
+    {
+        OnMain(() =>
+        {
+            PlayerController player = StartGame();
+            var events = new List<string>();
+            var percents = new List<float>();
+            PlayerController.OnPowerupPickedUp += p => events.Add("picked " + p);
+            PlayerController.OnPowerupActivated += p => events.Add("activated " + p);
+            PlayerController.OnManaFull += () => events.Add("mana full");
+            PlayerController.OnManaExpended += () => events.Add("mana expended");
+            PlayerController.OnPowerupPercentChanged += p => percents.Add(p);
+
+            Assert.True(player.TryPickupPowerup(ItemType.PowerupInvincibilityShield));
+            Assert.Equal(ItemType.PowerupInvincibilityShield, player.PowerupSlots[0]);
+            Assert.False(player.TryActivatePowerupSlotInSlot(0));
+            player.GiveMana(player.ManaPointsMax);
+            Assert.True(player.TryActivatePowerupSlotInSlot(0));
+            Assert.Equal(ItemType.None, player.PowerupSlots[0]);
+            Assert.True(PlayerController.PowerupManager._invincibilityShieldCollider.gameObject.activeSelf);
+            Assert.False(player.IsAttackable);
+
+            Engine.RunSeconds(10f);
+            Assert.InRange(percents[percents.Count - 1], 0.1f, 0.9f);
+            Engine.RunSeconds(40f);
+            Assert.Equal(ItemType.None, PlayerController.PowerupManager.CurrentPowerup);
+            Assert.Equal(0f, player.ManaPercent);
+            Assert.Equal(new[] { "picked PowerupInvincibilityShield", "mana full", "activated PowerupInvincibilityShield", "mana expended" }, events);
+            Assert.Empty(Engine.Exceptions);
+        });
+    }
+
+    [Fact]
+    public void Camera_FollowsTheRunnerAndEffectsPlayByNameWithTheirSound()
+    {
+        OnMain(() =>
+        {
+            PlayerController player = StartGame();
+            Engine.RunSeconds(2f);
+            Vector3 camera = CameraFollow.instance.transform.position;
+            Assert.True(player.transform.position.z > 10f);
+            Assert.InRange(player.transform.position.z - camera.z, 2f, 10f);
+
+            ParticleEffect effect = ParticleEffectManager.Play("WaterSplash", player.transform.position);
+            Assert.IsType<ParticleEffectShuriken>(effect);
+            Assert.Contains("WaterSplash", AudioController.Instance.PlayedAudioIDs);
+            Assert.Null(ParticleEffectManager.Play("NoSuchEffect", Vector3.zero));
+            Assert.Empty(Engine.Exceptions);
+        });
+    }
+}

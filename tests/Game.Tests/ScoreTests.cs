@@ -1,0 +1,399 @@
+// Issue 10: scores, high scores, leaderboards, achievements, Google Play Game Services and Parse: one test a job, then the slips mended.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+public class ScoreTests : GameTest, IDisposable
+{
+    public ScoreTests()
+    {
+        OnMain(Clear);
+    }
+
+    public void Dispose()
+    {
+        OnMain(Clear);
+    }
+
+    // The game's statics outlive a scene: no signed-in player, no subscribers left from an earlier test's objects.
+    static void Clear()
+    {
+        const BindingFlags Static = BindingFlags.Static | BindingFlags.NonPublic;
+        Type coroutines = typeof(ZensaLor.CoroutineManager);
+        coroutines.GetField("_hasInstance", Static).SetValue(null, false);
+        coroutines.GetField("_instance", Static).SetValue(null, null);
+        ((System.Collections.IDictionary)coroutines.GetField("_hosts", Static).GetValue(null)).Clear();
+        GooglePlayGameServicesAuthenticationWrapper.SignOut();
+        ScoreManager.OnLoadLeaderboardScoresSuccess = null;
+        ScoreManager.OnLoadLeaderboardScoresFailed = null;
+        ScoreManager.OnAvatarLoaded = null;
+        ScoreManager.OnAvatarNotLoaded = null;
+        ScoreManager.OnScoreUpdated = null;
+        ScoreManager.OnPlayerAuthenticated = null;
+        ScoreManager.OnPlayerNotAuthenticated = null;
+        FriendsLeaderboardCache.OnCacheUpdated = null;
+        AchievementManager.OnAchievementUnlocked = null;
+        ZombitsuScoreManager.OnComboCountUpdated = null;
+        ZombitsuScoreManager.OnComboEnded = null;
+        ZombitsuScoreManager.OnKillCountUpdated = null;
+    }
+
+    // The start as on a device; the billing alert of the boot (no Google Play store here) is dismissed as a player does.
+    static void Boot()
+    {
+        Program.Start();
+        Engine.RunSeconds(15);
+        for (int i = 0; i < 5 && EtceteraAndroid.OpenDialog != null; i++)
+        {
+            EtceteraAndroid.Answer(0, null);
+            Engine.RunFrames(2);
+        }
+    }
+
+    static ScoreManager Scores { get { return ScoreManager.instance; } }
+
+    // Frames until the condition holds: for answers that come back on other threads (WWW, tasks) or after real time.
+    static void RunUntil(Func<bool> condition)
+    {
+        System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+        while (!condition() && clock.Elapsed.TotalSeconds < 5)
+        {
+            Engine.RunFrames(1);
+            System.Threading.Thread.Sleep(5);
+        }
+    }
+
+    static void NoExceptions()
+    {
+        Assert.True(Engine.Exceptions.Count == 0, string.Join("\n", Engine.Exceptions.Select(e => e.ToString())));
+    }
+
+    // A kill by the player's sword on a fresh enemy: the path AttackHit takes in a run.
+    static AttackHit Kill()
+    {
+        ObstacleEnemy prefab = (ObstacleEnemy)LevelGenerator.instance._obstacleTypeToPrefabBindings.First(b => b._obstacleType == ObstacleType.Enemy)._obstaclePrefab;
+        ObstacleEnemy enemy = (ObstacleEnemy)UnityEngine.Object.Instantiate(prefab);
+        Engine.RunFrames(1);
+        return AttackHit.NewAttack(enemy, PlayerController.instance, AttackIdGenerator.GetNextAttackId(), AttackType.SwordSwing, ItemType.WeaponKatana, 1000f, 1f, 1f);
+    }
+
+    static GameObject Ui(string path)
+    {
+        Transform t = GameObject.Find("UI").transform.Find(path);
+        Assert.True(t != null, path);
+        return t.gameObject;
+    }
+
+    static string MessageBoxText()
+    {
+        MenuPageMessageBox box = Ui("Camera/MessageBox").GetComponent<MenuPageMessageBox>();
+        return box.gameObject.activeSelf ? box._labelMessage.text : null;
+    }
+
+    static void AnswerMessageBox()
+    {
+        UICamera.SimulateClick(Ui("Camera/MessageBox").GetComponent<MenuPageMessageBox>()._buttonPositive.gameObject);
+        Engine.RunSeconds(1);
+    }
+
+    // A primary score handler with a signed-in player ("me") whose leaderboards load: stands for a social network's handler.
+    sealed class LeaderboardHandler : IScoreHandler
+    {
+        public readonly List<Score> Scores = new List<Score>();
+        public ScoringSystem ScoringSystem { get { return ScoringSystem.TestBench; } }
+        public bool ShouldLoadHandler { get { return true; } }
+        public void Setup() { }
+        public void Teardown() { }
+        public void AuthenticatePlayer(bool silent, Action ok, Action<string> failed) { ok(); }
+        public bool IsAvailable { get { return true; } }
+        public bool IsPlayerAuthenticated { get { return true; } }
+        public string PlayerId { get { return "me"; } }
+        public string PlayerName { get { return "Me"; } }
+        public bool SupportsScoreRanks { get { return true; } }
+        public bool CanShowLeaderboard { get { return false; } }
+        public bool CanLoadGetLeaderboardScores { get { return true; } }
+        public void LoadLeaderboardScores(ScoreType type, ScoreRankType rank, ScoreTimeScope scope, Action<List<Score>> ok, Action<string> failed)
+        {
+            ZensaLor.ActionUtils.CallNextFrame(ScoreManager.instance, () => ok(Scores.ToList()));
+        }
+        public void LoadHighScores(ScoreType[] types, Action<List<Score>, Dictionary<ScoreType, string>> done) { done(new List<Score>(), null); }
+        public void SaveHighScore(Score score, Action ok, Action<string> failed) { ok(); }
+        public void ShowLeaderboard(ScoreType type) { }
+    }
+
+    static LeaderboardHandler UseLeaderboardHandler(params Score[] scores)
+    {
+        LeaderboardHandler handler = new LeaderboardHandler();
+        handler.Scores.AddRange(scores);
+        typeof(ScoreManager).GetField("_iScoreHandlers", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(Scores, new IScoreHandler[] { handler });
+        return handler;
+    }
+
+    [Fact]
+    public void InRunScoring_HitsAndKillsAddPointsAndTheComboBonus()
+    {
+        OnMain(() =>
+        {
+            Boot();
+            List<string> events = new List<string>();
+            ZombitsuScoreManager.OnComboEnded += (combo, kills) => events.Add("combo " + combo + "/" + kills);
+            ScoreManager.OnScoreUpdated += score => events.Add(score.ScoreType + " " + score.Value);
+
+            AttackHit hit = Kill();
+            Assert.True(hit.IsKillHit);
+            long points = (long)(AttackType.SwordSwing.GetScorePoints() + 0f);
+            Assert.Equal(1, ZombitsuScoreManager.instance.KillCount);
+            Assert.Equal(1, Scores.GetScore(ScoreType.ZombieKills).Value);
+            long afterHit = Scores.GetScore(ScoreType.Points).Value;
+            Assert.True(afterHit > 0);
+
+            RunUntil(() => events.Contains("combo 1/1"));
+            Assert.Equal(afterHit + 1, Scores.GetScore(ScoreType.Points).Value);
+            Assert.Contains("combo 1/1", events);
+            Assert.Contains("ZombieKills 1", events);
+            NoExceptions();
+        });
+    }
+
+    [Fact]
+    public void HighScores_TheBestSurvivesARestartAndABetterRunSavesToEveryHandler()
+    {
+        OnMain(() =>
+        {
+            Boot();
+            Scores.IncrementScoreValue(ScoreType.Points, 300);
+            StatisticsManager.instance.UpdateStatistic(StatisticType.PointsHighest, 300);
+            ZombitsuScoreManager.instance.Reset(true);
+            StatisticsManager.instance.ResetCurrentStatistics();
+            Assert.Equal(300, Scores.GetScore(ScoreType.Points).HighScore);
+
+            Scores.IncrementScoreValue(ScoreType.Points, 500);
+            StatisticsManager.instance.UpdateStatistic(StatisticType.PointsHighest, 500);
+            Assert.True(Scores.TrySaveHighScore(ScoreType.Points));
+            Engine.RunFrames(5);
+            Assert.Equal(500, StatisticsManager.instance.GetStatistic(StatisticType.PointsHighest, StatisticStoreType.Total));
+            StatisticsManager.instance.ResetCurrentStatistics();
+            Assert.Equal(500, SettingsManager.GetInt("STATISTIC_" + (int)StatisticType.PointsHighest, 0));
+        });
+        OnMain(() =>
+        {
+            Engine.Quit();
+            Engine.Reset();
+            Boot();
+            Assert.Equal(500, Scores.GetScore(ScoreType.Points).HighScore);
+            NoExceptions();
+        });
+    }
+
+    [Fact]
+    public void SignInFromTheLeaderboardButton_SignsInWithGooglePlaySyncsTheScoresAndOpensTheLeaderboard()
+    {
+        OnMain(() =>
+        {
+            Boot();
+            Scores.IncrementScoreValue(ScoreType.Points, 420);
+            Scores.Reset();
+            bool authenticated = false;
+            ScoreManager.OnPlayerAuthenticated += () => authenticated = true;
+
+            UICamera.SimulateClick(Ui("Camera/Main/ButtonLeaderboard"));
+            Engine.RunSeconds(3);
+
+            Assert.True(authenticated);
+            Assert.Equal(PlayGameServices.LocalPlayerId, Scores.PlayerId);
+            Assert.Equal(420, PlayGameServices.SubmittedScores["leaderboard_points"]);
+            Assert.Equal("Leaderboard", MenuPageManager.CurrentMenuName);
+            // Google Play shows its own leaderboards only: the page's load ends in the error message box, which goes back.
+            Assert.Equal("The leaderboard could not be loaded. Please try again later.", MessageBoxText());
+            AnswerMessageBox();
+            Assert.Equal("Main", MenuPageManager.CurrentMenuName);
+            NoExceptions();
+        });
+    }
+
+    [Fact]
+    public void LeaderboardPage_ShowsRankNameAndScoreRowsWithThePlayersRowMarked()
+    {
+        OnMain(() =>
+        {
+            Boot();
+            Score first = new Score(ScoreType.Points, 1234, "f1", "Ann");
+            first.SetRank(ScoreRankType.Friend, new ScoreRank(1));
+            Score me = new Score(ScoreType.Points, 900, "me", "Me");
+            me.SetRank(ScoreRankType.Friend, new ScoreRank(2));
+            UseLeaderboardHandler(first, me);
+
+            MenuPageManager.ShowMenu("Leaderboard", true, ScoreType.Points);
+            Engine.RunSeconds(3);
+
+            LeaderboardItemDisplay[] rows = Ui("Camera/Leaderboard").GetComponentsInChildren<LeaderboardItemDisplay>();
+            Assert.Equal(new[] { "1 Ann 1,234", "2 Me 900" }, rows.Select(r => r._labelRank.text + " " + r._labelName.text + " " + r._labelScore.text).ToArray());
+            Assert.Equal(rows[1]._backgroundColorMe, rows[1]._background.color);
+            Assert.NotEqual(rows[0]._backgroundColorMe, rows[0]._background.color);
+            NoExceptions();
+        });
+    }
+
+    [Fact]
+    public void GameOverFriendsLeaderboardAndNextFriendIndicator_ComeFromTheFriendsCache()
+    {
+        OnMain(() =>
+        {
+            Boot();
+            UseLeaderboardHandler(new Score(ScoreType.Points, 200, "f2", "Bob"), new Score(ScoreType.Points, 100, "f1", "Ann"));
+            ZombitsuScoreManager.instance.Reset(true);
+            Engine.RunFrames(2);
+            Assert.Equal(3, ZombitsuScoreManager.instance.FriendsLeaderboardCache.GetLeaderboard().Count);
+
+            MenuPageManager.ShowMenu("GameOverLeaderboard");
+            Engine.RunSeconds(3);
+            LeaderboardItemDisplay[] rows = Ui("Camera/GameOverLeaderboard").GetComponentsInChildren<LeaderboardItemDisplay>();
+            Assert.Equal(new[] { "1 Bob", "2 Ann", "3 Me" }, rows.Select(r => r._labelRank.text + " " + r._labelName.text).ToArray());
+
+            MenuPageManager.ShowMenu("HUD");
+            Engine.RunSeconds(1);
+            Scores.SetScoreValue(ScoreType.Points, 50);
+            NextFriendsScoreIndicator indicator = Ui("Camera/HUD").GetComponentInChildren<NextFriendsScoreIndicator>();
+            RunUntil(() => indicator._label.text == "100");
+            Engine.RunSeconds(1);
+            Assert.Equal("100", indicator._label.text);
+            Assert.Equal(Vector3.one, indicator.transform.localScale);
+            NoExceptions();
+        });
+    }
+
+    [Fact]
+    public void AvatarDownload_FillsTheLeaderboardRowAndFailsWithoutNetwork()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "score-avatars-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(Path.Combine(folder, "f1"));
+        int port = new Server.StandInServer().Start(folder);
+        Environment.SetEnvironmentVariable("GAME_HOSTS", "graph.facebook.com=127.0.0.1:" + port);
+        try
+        {
+            OnMain(() =>
+            {
+                File.WriteAllBytes(Path.Combine(folder, "f1", "picture"), new Texture2D(64, 64).EncodeToPNG());
+                Boot();
+                Score friend = new Score(ScoreType.Points, 100, "fb:f1", "Ann");
+                UseLeaderboardHandler(friend);
+                MenuPageManager.ShowMenu("Leaderboard", true, ScoreType.Points);
+                Engine.RunSeconds(3);
+                LeaderboardItemDisplay row = Ui("Camera/Leaderboard").GetComponentsInChildren<LeaderboardItemDisplay>().First(r => r.Score.PlayerId == "fb:f1");
+                row.LoadAvatar(true);
+                RunUntil(() => row._textureAvatar.mainTexture != null);
+                Assert.Equal(64, row._textureAvatar.mainTexture.width);
+
+                List<string> notLoaded = new List<string>();
+                ScoreManager.OnAvatarNotLoaded += id => notLoaded.Add(id);
+                Application.internetReachability = NetworkReachability.NotReachable;
+                Scores.LoadAvatar("fb:f2", new Vector2(64, 64));
+                Assert.Equal(new[] { "fb:f2" }, notLoaded);
+                NoExceptions();
+            });
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("GAME_HOSTS", null);
+        }
+    }
+
+    [Fact]
+    public void GooglePlay_SignInAndOutSubmitAScoreShowTheLeaderboardAndAchievements()
+    {
+        OnMain(() =>
+        {
+            Boot();
+            Assert.False(Scores.IsPlayerAuthenticated);
+            Scores.AuthenticatePlayer();
+            Engine.RunFrames(3);
+            Assert.True(Scores.IsPlayerAuthenticated);
+
+            Scores.IncrementScoreValue(ScoreType.ZombieKills, 7);
+            Scores.Reset();
+            Scores.IncrementScoreValue(ScoreType.ZombieKills, 9);
+            Assert.True(Scores.TrySaveHighScore(ScoreType.ZombieKills));
+            Engine.RunFrames(3);
+            Assert.Equal(9, PlayGameServices.SubmittedScores["leaderboard_zombie_kills"]);
+
+            Scores.ShowLeaderboard(ScoreType.Points);
+            Assert.Equal("leaderboard leaderboard_points", PlayGameServices.LastShownView);
+            AchievementManager.instance.ShowAchievementsList();
+            Assert.Equal("achievements", PlayGameServices.LastShownView);
+
+            GooglePlayGameServicesAuthenticationWrapper.SignOut();
+            Assert.False(Scores.IsPlayerAuthenticated);
+            Assert.Equal("", Scores.PlayerId);
+            NoExceptions();
+        });
+    }
+
+    [Fact]
+    public void Achievements_UnlockOncePayTheirCoinsShowTheNotificationAndSyncWithGooglePlay()
+    {
+        OnMain(() =>
+        {
+            Boot();
+            Scores.AuthenticatePlayer();
+            Engine.RunFrames(3);
+            int coins = PurchaseManager.instance.GetCurrencyBalance(CurrencyType.Coins);
+            List<AchievementType> unlocked = new List<AchievementType>();
+            AchievementManager.OnAchievementUnlocked += (type, shown) => unlocked.Add(type);
+
+            Assert.True(AchievementManager.instance.UnlockAchievement(AchievementType.ZombieHunter));
+            Assert.False(AchievementManager.instance.UnlockAchievement(AchievementType.ZombieHunter));
+            MenuPageNotificationWindow window = Ui("Camera/Notification").GetComponent<MenuPageNotificationWindow>();
+            RunUntil(() => window._message.text != "");
+
+            Assert.Equal("1,", SettingsManager.GetString("UNLOCKED_ACHIEVEMENTS_CACHE", ""));
+            Assert.Equal(coins + 500, PurchaseManager.instance.GetCurrencyBalance(CurrencyType.Coins));
+            Assert.Equal(new[] { AchievementType.ZombieHunter }, unlocked);
+            Assert.Contains("achievement_zombie_hunter", PlayGameServices.UnlockedAchievements);
+            Assert.Equal("Zombie Hunter", window._message.text);
+            NoExceptions();
+        });
+    }
+
+    [Fact]
+    public void ParseHighScores_WithoutAParseServerEndInTheErrorCallbacksAndTheLocalScoresHold()
+    {
+        OnMain(() =>
+        {
+            Boot();
+            Scores.IncrementScoreValue(ScoreType.Points, 250);
+            Scores.Reset();
+            ScoreHandlerParse parse = new ScoreHandlerParse();
+            List<string> results = new List<string>();
+
+            parse.SaveHighScore(new Score(ScoreType.Points, 250), () => results.Add("saved"), error => results.Add("save: " + error));
+            parse.LoadHighScores(new[] { ScoreType.Points }, (scores, errors) => results.Add("loaded " + (scores == null)));
+            parse.AuthenticatePlayer(false, () => results.Add("signed in"), error => results.Add("sign-in failed"));
+            RunUntil(() => results.Count == 3);
+
+            Assert.Equal(new[] { "save: Player is not authenticated with parse and facebook", "loaded True", "sign-in failed" }, results);
+            Assert.Equal(250, Scores.GetScore(ScoreType.Points).HighScore);
+            NoExceptions();
+        });
+    }
+
+    [Fact]
+    public void SignIn_ASilentTryDoesNotBlockTheNextAndASignedInPlayerIsAnswered()
+    {
+        OnMain(() =>
+        {
+            Boot();
+            GooglePlayGameServicesAuthenticationWrapper.AuthenticateUser(true);
+            Assert.False(GooglePlayGameServicesAuthenticationWrapper.IsUserAuthenticationInProgress);
+            Scores.AuthenticatePlayer();
+            Engine.RunFrames(3);
+            Assert.True(Scores.IsPlayerAuthenticated);
+            System.Threading.Tasks.Task<bool> signIn = Scores.AuthenticatePlayerAsync();
+            Engine.RunFrames(2);
+            Assert.True(signIn.IsCompleted && signIn.Result);
+        });
+    }
+}
