@@ -59,6 +59,10 @@ public static partial class Scenes
     {
         new GameObject("Startup").AddComponent<Startup>();
         new GameObject("MenuPageMainKickStarter").AddComponent<MenuPageMainKickStarter>();
+        // settings: scene objects, not loader prefabs (CanBeInstantiated=false; PushNotificationManager's static _isFirstStart
+        // guards against the scene loading again, and both need the main level's lifetime for OnSettingsUpdated and resume)
+        new GameObject("NewsManager").AddComponent<NewsManager>();
+        new GameObject("PushNotificationManager").AddComponent<PushNotificationManager>();
     }
 
     // Scene 0 is built once per process start: a start in the same process (tests) begins with the boot classes' statics
@@ -73,6 +77,12 @@ public static partial class Scenes
         SplashScreenManager.OnLoadingDetailsAnimateInComplete = null;
         SplashScreenManager.OnSplashScreenFadeOut = null;
         typeof(SettingsManager).GetProperty("IsDirty", Static).SetValue(null, false);
+        typeof(SettingsUpdateManager).GetField("_settingUpdateLastTime", Static).SetValue(null, float.MinValue);
+        typeof(SettingsUpdateManager).GetField("_isCheckingForUpdate", Static).SetValue(null, false);
+        SettingsUpdateManager.OnSettingsUpdated = null;
+        SettingsUpdateManager.OnSettingsNotUpdated = null;
+        typeof(PushNotificationManager).GetField("_isFirstStart", Static).SetValue(null, true);
+        NewsManager.OnNewNewsItem = null;
     }
 
     static GameObject LocalizationManagerPrefab()

@@ -11,6 +11,7 @@ using UnityEngine;
 public static partial class Scenes
 {
     static GameObject s_uiRoot, s_uiCamera;
+    static UIAtlas s_atlas;
 
     static partial void BuildMenus()
     {
@@ -23,6 +24,7 @@ public static partial class Scenes
         camera.orthographic = true;
         s_uiCamera.AddComponent<UICamera>();
         s_uiRoot.AddComponent<AtlasReferenceMap>();
+        s_atlas = Child(s_uiRoot, "Atlas").AddComponent<UIAtlas>();
 
         List<MenuPageManager.MenuPageReference> references = new List<MenuPageManager.MenuPageReference>();
         List<MonoBehaviour> inactiveSingletons = new List<MonoBehaviour>();
@@ -51,6 +53,9 @@ public static partial class Scenes
         Configure(hud._buttonPause.AddComponent<MenuPageButton>(), "ButtonPause_Click");
         foreach (string widget in new[] { "PowerupButtonController", "PowerupEndingIndicator", "ProjectileTargetCrosshair", "SpecialMoveNotification", "AttackHitPointsNotifierController" })
             AddWidget(hud.gameObject, widget);
+        foreach (string widget in new[] { "PowerupEndingIndicator", "ProjectileTargetCrosshair" })
+            hud.transform.Find(widget).gameObject.AddComponent<UISprite>().atlas = s_atlas;
+        PowerupButtons(hud.transform.Find("PowerupButtonController").GetComponent<PowerupButtonController>());
         references.Add(Reference("HUD", hud));
 
         MenuPageScrollPaused paused = Page<MenuPageScrollPaused>("Paused");
@@ -162,6 +167,37 @@ public static partial class Scenes
         new GameObject("InactiveSingletonMonoBehaviorManager").AddComponent<InactiveSingletonMonoBehaviorManager>()._instances = inactiveSingletons.ToArray();
         new GameObject("GameStatus").AddComponent<GameStatus>();
         new GameObject("PerformanceManager").AddComponent<PerformanceManager>();
+    }
+
+    // The HUD's three powerup buttons: round hit areas on one panel at the bottom centre, and the animations the controller plays
+    // (HideAll/ShowAll fade the panel, HideN fades button N; reversed they show again).
+    static void PowerupButtons(PowerupButtonController controller)
+    {
+        UnityEngine.Object.DestroyImmediate(controller._goAnimator.gameObject);
+        controller._goAnimator = controller.GetComponent<GoAnimator>();
+        UIPanel panel = controller.gameObject.AddComponent<UIPanel>();
+        TapInputButton[] buttons = { controller._buttonPowerup1, controller._buttonPowerup2, controller._buttonPowerup3 };
+        List<GoAnimationConfigurationCollection> animations = new List<GoAnimationConfigurationCollection>
+        {
+            Fade("HideAll", panel, "alpha", 0f), Fade("ShowAll", panel, "alpha", 1f),
+        };
+        for (int i = 0; i < 3; i++)
+        {
+            UnityEngine.Object.DestroyImmediate(buttons[i]._uiPanel.gameObject);
+            buttons[i]._uiPanel = panel;
+            buttons[i]._radius = 60f;
+            buttons[i]._iconMaxDimensions = new Vector2(80f, 80f);
+            buttons[i]._background.transform.localPosition = new Vector3((i - 1) * 150f, -280f, 0f);
+            animations.Add(Fade("Hide" + (i + 1), buttons[i], "Alpha", 0f));
+        }
+        controller._goAnimator._animations = animations.ToArray();
+    }
+
+    static GoAnimationConfigurationCollection Fade(string name, UnityEngine.Object target, string property, float value)
+    {
+        GoAnimationConfigurationCollection animation = new GoAnimationConfigurationCollection(name, null);
+        animation._configurations = new[] { new GoAnimationConfiguration { _animationType = GoAnimationType.FloatProperty, _propertyTarget = target, _propertyName = property, _vector = new Vector4(value, 0f, 0f, 0f) } };
+        return animation;
     }
 
     static MenuPageManager.MenuPageReference Reference(string name, MenuPage page, MenuPageToolbar[] toolbars = null)
@@ -319,6 +355,7 @@ public static partial class Scenes
         if (ft == typeof(GameObject)) return go;
         if (ft == typeof(Transform)) return go.transform;
         Component made = go.AddComponent(ft == typeof(Collider) ? typeof(BoxCollider) : ft);
+        if (made is UISprite) ((UISprite)made).atlas = s_atlas;
         Wire(made, depth + 1);
         return made;
     }

@@ -23,6 +23,19 @@ public static partial class Scenes
         map._missionArcade = Resources.Load<TextAsset>("Missions/MissionArcade");
         missions.AddComponent<MissionManager>()._missionMap = map;
 
+        // The mission rows measure their labels and change their icons' sprites: the row prefabs of the Paused and Mission pages
+        // get a font and a blank atlas.
+        UIAtlas atlas = Child(s_uiRoot, "MissionAtlas").AddComponent<UIAtlas>();
+        UIFont font = Child(s_uiRoot, "MissionFont").AddComponent<UIFont>();
+        MenuPageScrollPaused paused = PageNamed<MenuPageScrollPaused>("Paused");
+        MenuPageScrollMission results = PageNamed<MenuPageScrollMission>("Mission");
+        foreach (MissionTaskDisplay row in new[] { paused != null ? paused._missionTaskDisplayPrefab : null, results != null ? results._missionTaskDisplayPrefab : null })
+            if (row != null)
+            {
+                foreach (UISprite sprite in row.GetComponentsInChildren<UISprite>(true)) if (sprite.atlas == null) sprite.atlas = atlas;
+                foreach (UILabel label in row.GetComponentsInChildren<UILabel>(true)) if (label.font == null) label.font = font;
+            }
+
         GameObject tutorials = Child(s_uiCamera, "Tutorials");
         TutorialStepMana mana = Step<TutorialStepMana>(tutorials, "TUTORIAL_MANA");
         mana._title2.text = "TUTORIAL_MANA_2";

@@ -14,7 +14,8 @@ public static partial class Scenes
         GameObject input = new GameObject("Input");
         TapInput tapInput = input.AddComponent<TapInput>();
         tapInput._touchDeadZones = new Rect[0];
-        PowerupButtonController powerupButtons = (PowerupButtonController)UnityEngine.Object.FindObjectOfType(typeof(PowerupButtonController));
+        MenuPageHUD hud = PageNamed<MenuPageHUD>("HUD");
+        PowerupButtonController powerupButtons = hud != null ? hud.GetComponentsInChildren<PowerupButtonController>(true)[0] : null;
         if (powerupButtons != null)
         {
             tapInput._buttonPowerup1 = powerupButtons._buttonPowerup1;
@@ -132,6 +133,11 @@ public static partial class Scenes
             Effect<ParticleEffectShuriken>("ZombieSwordHitComboLarge", "ZombieSwordHit"),
             Effect<ParticleEffectShuriken>("ZombieSwordHitComboKillLarge", "ZombieSwordHitKill"),
             Effect<ParticleEffectShuriken>("ZombieUppercutHit", "ZombieSwordHit"),
+            Effect<ParticleEffectShuriken>("ZombieGibbedSmall", "ZombieGibbed"),
+            Effect<ParticleEffectShuriken>("RaftSplashWater", "WaterSplash"),
+            Effect<ParticleEffectShuriken>("RaftSplashLava", "LavaSplash"),
+            Effect<ParticleEffectShuriken>("DoorSmash", "DoorSmash"),
+            Effect<ParticleEffectShuriken>("DoorOpen", "DoorOpen"),
         };
     }
 

@@ -10,10 +10,11 @@ namespace UnityEngine
         public static readonly List<int> CancelledNotifications = new List<int>();
         public static readonly List<object[]> PushRegistrations = new List<object[]>();
         public static int ClearedNotificationCount;
+        static readonly List<string> s_payloadsRead = new List<string>();
 
         internal static void Reset()
         {
-            lock (ScheduledNotifications) { ScheduledNotifications.Clear(); CancelledNotifications.Clear(); PushRegistrations.Clear(); ClearedNotificationCount = 0; }
+            lock (ScheduledNotifications) { ScheduledNotifications.Clear(); CancelledNotifications.Clear(); PushRegistrations.Clear(); ClearedNotificationCount = 0; s_payloadsRead.Clear(); }
         }
 
         internal static object Answer(AndroidJavaObject target, string method, object[] args)
@@ -32,7 +33,14 @@ namespace UnityEngine
                     case "TryGetSplashImage": return null;
                     case "CanOpenUrl": return true;
                     case "TryGetPushNotificationData":
-                    case "TryGetLocalNotificationData": return Environment.GetEnvironmentVariable("GAME_NOTIFICATION_PAYLOAD");
+                    case "TryGetLocalNotificationData":
+                        // the start's notification payload (env GAME_NOTIFICATION_PAYLOAD), handed once per kind as the launch intent is
+                        lock (ScheduledNotifications)
+                        {
+                            if (s_payloadsRead.Contains(method)) return null;
+                            s_payloadsRead.Add(method);
+                        }
+                        return Environment.GetEnvironmentVariable("GAME_NOTIFICATION_PAYLOAD");
                     case "ScheduleLocalNotification": lock (ScheduledNotifications) ScheduledNotifications.Add(args); return null;
                     case "CancelLocalNotification":
                         lock (ScheduledNotifications)

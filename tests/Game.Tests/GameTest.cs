@@ -2,6 +2,7 @@
 // dedicated foreground thread, the game's "main thread" (CoroutineManager refuses thread-pool threads).
 using System;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using UnityEngine;
@@ -18,7 +19,14 @@ public abstract class GameTest
         string data = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(data);
         Environment.SetEnvironmentVariable("GAME_DATA_PATH", data);
+        if (Environment.GetEnvironmentVariable("GAME_RESOURCES_PATH") == null)
+            Environment.SetEnvironmentVariable("GAME_RESOURCES_PATH", Path.Combine(RepoRoot(), "002_Assets", "Resources"));
         OnMain(Engine.Reset);
+    }
+
+    protected static string RepoRoot([CallerFilePath] string file = "")
+    {
+        return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(file), "..", ".."));
     }
 
     // Runs the action on the main thread and rethrows what it threw.

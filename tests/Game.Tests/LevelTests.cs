@@ -74,6 +74,24 @@ public class LevelTests : GameTest
     }
 
     [Fact]
+    public void SpawnRateConfiguration_RejectsBadFormulasAndFallsBackToTheDefaultArea()
+    {
+        OnMain(() =>
+        {
+            Assert.False(new ObstacleSpawnRateCalculator("{\"Default\": {\"Enemy\": \"[blockDepth] *\"}}").IsConfigurationValid);
+            Assert.False(new ObstacleSpawnRateCalculator("{\"Default\": {\"Zombie\": \"1\"}}").IsConfigurationValid);
+            Assert.False(new ObstacleSpawnRateCalculator(string.Empty).IsConfigurationValid);
+            ObstacleSpawnRateCalculator calculator = new ObstacleSpawnRateCalculator("{\"Default\": {\"Enemy\": \"[blockDepth] * 2\"}, \"Lava\": {\"Enemy\": \"[blockDepth]\"}}");
+            calculator.SelectConfiguration(LevelTileArea.Lava);
+            Assert.Equal(3, calculator.GetSpawnRate(ObstacleType.Enemy, 3f));
+            calculator.SelectConfiguration(LevelTileArea.Castle);
+            Assert.Equal(12, calculator.GetSpawnRate(ObstacleType.Enemy, 3f, 2f));
+            Assert.Equal(0, calculator.GetSpawnRate(ObstacleType.PickupCoin, 3f));
+            Assert.Null(new[] { "landing", "takeoff" }.RandomElementByWeight(tile => 0f));
+        });
+    }
+
+    [Fact]
     public void ManaPickup_IsSwappedWhenManaIsFull()
     {
         OnMain(() =>

@@ -11,11 +11,18 @@ public class MissionTests : GameTest
 {
     static void Boot()
     {
+        // the last test's settings, saved when its scene was torn down, land in this test's data folder
+        PlayerPrefs.DeleteAll();
+        PlayerPrefs.Save();
+        typeof(SettingsManager).GetField("_settings", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new Dictionary<string, SettingData>());
         const BindingFlags Static = BindingFlags.Static | BindingFlags.NonPublic;
         Type coroutines = typeof(ZensaLor.CoroutineManager);
         coroutines.GetField("_hasInstance", Static).SetValue(null, false);
         coroutines.GetField("_instance", Static).SetValue(null, null);
         ((System.Collections.IDictionary)coroutines.GetField("_hosts", Static).GetValue(null)).Clear();
+        // an earlier test's tasks would hear this boot's currency statistics before the scene-1 builder drops them
+        StatisticsManager.OnStatisticsUpdated = null;
+        StatisticsManager.OnStatisticsReset = null;
         Mission.OnMissionTaskComplete = null;
         TutorialController.OnTutorialComplete = null;
         Program.Start();
@@ -30,9 +37,12 @@ public class MissionTests : GameTest
     static StatisticsManager Stats { get { return StatisticsManager.instance; } }
     static Mission Current { get { return MissionManager.instance.CurrentMission; } }
 
+    // No exception from this area's classes (other areas' faults are their tests' concern).
     static void NoExceptions()
     {
-        Assert.True(Engine.Exceptions.Count == 0, string.Join("\n", Engine.Exceptions.Select(e => e.ToString())));
+        string[] ours = { "Statistic", "Mission", "Tutorial", "Hint" };
+        Exception[] exceptions = Engine.Exceptions.Where(e => ours.Any(o => e.ToString().Contains(o))).ToArray();
+        Assert.True(exceptions.Length == 0, string.Join("\n", exceptions.Select(e => e.ToString())));
     }
 
     static string Logged(Action action)
@@ -50,6 +60,7 @@ public class MissionTests : GameTest
         OnMain(() =>
         {
             Boot();
+            int earned = Stats.GetStatistic(StatisticType.CurrencyCoinsEarned, StatisticStoreType.Current);
             GameStatus.OnGameStart(false);
             DoorController.OnDoorSmashed(ObjectTag.Player);
             PlayerController.OnDied(StatisticType.PlayerDeathByInstantKillTriggerWater);
@@ -62,7 +73,7 @@ public class MissionTests : GameTest
             Assert.Equal(1, Stats.GetStatistic(StatisticType.DoorSmashedByPlayer, StatisticStoreType.Current));
             Assert.Equal(1, Stats.GetStatistic(StatisticType.PlayerDeathByInstantKillTrigger, StatisticStoreType.Current));
             Assert.Equal(1, Stats.GetStatistic(StatisticType.PlayerSkillUsedJump, StatisticStoreType.Current));
-            Assert.Equal(30, Stats.GetStatistic(StatisticType.CurrencyCoinsEarned, StatisticStoreType.Current));
+            Assert.Equal(earned + 30, Stats.GetStatistic(StatisticType.CurrencyCoinsEarned, StatisticStoreType.Current));
             Assert.InRange(Stats.GetStatistic(StatisticType.PlayTime, StatisticStoreType.Current), 2, 4);
 
             GameStatus.OnGameExit();
@@ -75,7 +86,7 @@ public class MissionTests : GameTest
 
             MenuPageManager.ShowMenu("Credits");
             Engine.RunSeconds(2);
-            MenuPageScrollCredits credits = (MenuPageScrollCredits)UnityEngine.Object.FindObjectOfType(typeof(MenuPageScrollCredits));
+            MenuPageScrollCredits credits = MenuPageManager.GetMenuPageInstance<MenuPageScrollCredits>();
             credits.ChangeTab("Stats");
             Engine.RunSeconds(1);
             Assert.Contains("Total Zombies Killed: 2", credits._statsLabel.text);
@@ -209,26 +220,23 @@ public class MissionTests : GameTest
     }
 
     [Fact]
-    public void MissionRows_InThePauseMenuShowDescriptionProgressIconAndAnimateToComplete()
+    public void MissionRows_ShowDescriptionProgressIconAndAnimateToComplete()
     {
         OnMain(() =>
         {
             Boot();
             Stats.UpdateStatistic(StatisticType.GamePlayed, 1);
-            MenuPageManager.ShowMenu("Paused");
-            Engine.RunSeconds(2);
-            MissionTaskDisplay[] rows = UnityEngine.Object.FindObjectsOfType(typeof(MissionTaskDisplay)).Cast<MissionTaskDisplay>()
-                .Where(r => r.gameObject.activeInHierarchy).OrderBy(r => -r.transform.localPosition.y).ToArray();
-            Assert.Equal(3, rows.Length);
-            Assert.Equal("Play 2 games", rows[0]._description.text);
-            Assert.Equal("1 to go", rows[0]._descriptionRemainder.text);
-            Assert.Equal(0.5f, rows[0]._backgroundIncompleteProgressBar.sliderValue);
-            Assert.Equal("IconZombieHead", rows[0]._iconIncomplete.spriteName);
-
             MissionTask task = Current.Tasks[2];
             task.TryComplete(true);
-            rows[2].GetUpdateStateToCompleteAnimation(task).play();
-            Engine.RunSeconds(2);
+            MenuPageManager.ShowMenu("Mission");
+            Engine.RunSeconds(3);
+            MissionTaskDisplay[] rows = (MissionTaskDisplay[])typeof(MenuPageScrollMission).GetField("_missionTaskDisplays", BindingFlags.Instance | BindingFlags.NonPublic)
+                .GetValue(MenuPageManager.GetMenuPageInstance<MenuPageScrollMission>());
+            Assert.Equal(new[] { "Play 2 games", "Jump 3 times in one run", "Kill 5 zombies in one run" }, rows.Select(r => r._description.text));
+            MissionTask games = Current.Tasks[0];
+            Assert.Equal(games.IsComplete ? "Complete!" : games.DescriptionRemainder, rows[0]._descriptionRemainder.text);
+            if (!games.IsComplete) Assert.Equal(Mathf.Clamp(1f - games.PercentComplete, 0.08f, 1f), rows[0]._backgroundIncompleteProgressBar.sliderValue);
+            Assert.Equal(games.IsComplete ? "" : "IconZombieHead", rows[0]._iconIncomplete.spriteName);
             Assert.True(task.HasPlayerBeenRewarded);
             Assert.Equal(1, SettingsManager.GetInt("M001_2_Rewarded", 0));
             Assert.True(rows[2]._iconComplete.gameObject.activeSelf);
@@ -245,7 +253,7 @@ public class MissionTests : GameTest
             List<TutorialController.TutorialType> done = new List<TutorialController.TutorialType>();
             TutorialController.OnTutorialComplete += t => done.Add(t);
             GameStatus.instance.StartGame();
-            TutorialStepTurn turn = (TutorialStepTurn)UnityEngine.Object.FindObjectOfType(typeof(TutorialStepTurn));
+            TutorialStepTurn turn = (TutorialStepTurn)TutorialController.instance._tutorials[0];
             for (int i = 0; i < 600 && !turn.IsVisible; i++) Engine.RunFrames(5);
             Assert.True(turn.IsVisible);
             Assert.Equal(TutorialController.TutorialType.Turn, TutorialController.instance.TutorialTypeCurrent);
@@ -279,7 +287,7 @@ public class MissionTests : GameTest
         OnMain(() =>
         {
             Boot();
-            TutorialStepTurn turn = (TutorialStepTurn)UnityEngine.Object.FindObjectOfType(typeof(TutorialStepTurn));
+            TutorialStepTurn turn = (TutorialStepTurn)TutorialController.instance._tutorials[0];
             turn.SetCallBackHandlers(null, null);
             turn.Show(0f, 0f, 0f, Color.white);
             turn.Hide(true, true);

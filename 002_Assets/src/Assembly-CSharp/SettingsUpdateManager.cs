@@ -142,7 +142,7 @@ public class SettingsUpdateManager : SingletonMonoBehaviour<SettingsUpdateManage
 			{
 				string configJson = TryDecodeConfig(request);
 
-				if(ProcessNewConfig(configJson))
+				if(configJson != null && ProcessNewConfig(configJson))
 				{
 					// Refresh the setting update time				
 					_settingUpdateLastTime = Time.realtimeSinceStartup;

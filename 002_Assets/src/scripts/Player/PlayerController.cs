@@ -548,6 +548,10 @@ public class PlayerController : SingletonMonoBehaviour<PlayerController>, IAttac
                 var enemy = other.GetComponentInCurrentOrParent<ObstacleEnemy>();
                 if (enemy != null && _swordAttackCollider != null) { _swordAttackCollider.OnPlayerCollided(enemy); }
                 break;
+            case ObjectTag.ObstaclePickup:
+                var pickup = other.GetComponentInCurrentOrParent<ObstaclePickup>();
+                if (pickup != null && pickup.CanBePickedUp && !IsDead) { pickup.Pickup(false); }
+                break;
         }
     }
 

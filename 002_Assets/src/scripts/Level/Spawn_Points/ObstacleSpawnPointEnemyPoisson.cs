@@ -43,7 +43,7 @@ public class ObstacleSpawnPointEnemyPoisson : ObstacleSpawnPoint
     // This method is used by the editor, and special care must be taken when picking parameters.
     public override void GetFilteredObstacleSpawnPoints(Action<FilteredObstacleSpawnPoint> filterCallBack, ObstacleSpawnPointBinding obstacleSpawnPointBinding)
     {
-        GetFilteredObstacleSpawnPoints(filterCallBack, obstacleSpawnPointBinding, UnityEngine.Random.Range(1, ChildCount), UnityEngine.Random.value);
+        GetFilteredObstacleSpawnPoints(filterCallBack, obstacleSpawnPointBinding, UnityEngine.Random.Range(1, ChildCount + 1), UnityEngine.Random.value);
     }
 
     public override int ChildCount

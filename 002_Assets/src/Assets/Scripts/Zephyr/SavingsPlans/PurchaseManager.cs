@@ -148,7 +148,6 @@ public class PurchaseManager : SingletonMonoBehaviour<PurchaseManager>, ISylatro
 			Log.Debug(this, "No products SKU's are available, updating settings first...");
 			productsLoadingStarted = true;
 			_isWaitingForSettingsUpdateToLoadProducts = true;
-			SettingsUpdateManager.CheckForUpdates(true);
 		}
 		else if (Time.realtimeSinceStartup - _cachedStoreProductsTimeStamp < SettingsManager.ProductCacheListLifespan)
 		{
@@ -169,6 +168,7 @@ public class PurchaseManager : SingletonMonoBehaviour<PurchaseManager>, ISylatro
 			ShowActivityDialog();
 			_storeProductsLoadedCallback = storeProductsLoadedCallback;
 			_storeProductsNotLoadedCallback = storeProductsNotLoadedCallback;
+			if (_isWaitingForSettingsUpdateToLoadProducts) SettingsUpdateManager.CheckForUpdates(true);
 		}
 	}
 

@@ -83,7 +83,7 @@ public static class UniformPoissonDiskSampler
             {
                 if (!retry)
                 {
-                    var randomPointIndex = Random.Range(0, state.Points.Count - 1);
+                    var randomPointIndex = Random.Range(0, state.Points.Count);
                     var randomPoint = state.Points[randomPointIndex];
                     state.ActivePoints.Add(randomPoint);
                 }
@@ -92,7 +92,7 @@ public static class UniformPoissonDiskSampler
  
                 while (state.ActivePoints.Count != 0)
                 {
-                    var listIndex = Random.Range(0, state.ActivePoints.Count - 1);
+                    var listIndex = Random.Range(0, state.ActivePoints.Count);
                     var point = state.ActivePoints[listIndex];
                     var found = false;
  
@@ -121,7 +121,7 @@ public static class UniformPoissonDiskSampler
  
             while (state.ActivePoints.Count != 0)
             {
-                var listIndex = Random.Range(0, state.ActivePoints.Count - 1);
+                var listIndex = Random.Range(0, state.ActivePoints.Count);
                 var point = state.ActivePoints[listIndex];
                 var found = false;
  
