@@ -12,9 +12,13 @@ public static partial class Scenes
 {
     static GameObject s_uiRoot, s_uiCamera;
     static UIAtlas s_atlas;
+    static UIFont s_font;
 
     static partial void BuildMenus()
     {
+        ResetMenuStatics();
+        DropDeadSubscribers(typeof(ScoreManager), typeof(ZombitsuScoreManager), typeof(StatisticsManager), typeof(MenuPageManager),
+            typeof(PerformanceManager), typeof(VitalityBar));
         s_uiRoot = new GameObject("UI");
         UIRoot uiRoot = s_uiRoot.AddComponent<UIRoot>();
         uiRoot.automatic = false;
@@ -25,6 +29,7 @@ public static partial class Scenes
         s_uiCamera.AddComponent<UICamera>();
         s_uiRoot.AddComponent<AtlasReferenceMap>();
         s_atlas = Child(s_uiRoot, "Atlas").AddComponent<UIAtlas>();
+        s_font = Child(s_uiRoot, "Font").AddComponent<UIFont>();
 
         List<MenuPageManager.MenuPageReference> references = new List<MenuPageManager.MenuPageReference>();
         List<MonoBehaviour> inactiveSingletons = new List<MonoBehaviour>();
@@ -133,6 +138,7 @@ public static partial class Scenes
         setupDialog._panelGameMode = gameMode;
         setupDialog._panelPowerUps = powerUps;
         Buttons(setupDialog, "ButtonWeapons_Click", "ButtonGameMode_Click", "ButtonPowerUps_Click", "ButtonPlay_Click", "ButtonHide_Click");
+        PowerupIcons(setupDialog._iconPowerups);
         references.Add(Reference("MatchSetupDialog", setupDialog));
 
         MenuPageScrollMatchSetup matchSetup = Page<MenuPageScrollMatchSetup>("MatchSetup");
@@ -140,6 +146,7 @@ public static partial class Scenes
         matchSetup._panelGameMode = gameMode;
         matchSetup._panelPowerUps = powerUps;
         Buttons(matchSetup, "ButtonWeapons_Click", "ButtonGameMode_Click", "ButtonPowerUps_Click", "ButtonPlay_Click", "ButtonHome_Click", "ButtonStore_Click");
+        PowerupIcons(matchSetup._iconPowerups);
         references.Add(Reference("MatchSetup", matchSetup, toolbars));
 
         MenuPageMessageBox messageBox = Page<MenuPageMessageBox>("MessageBox");
@@ -169,6 +176,21 @@ public static partial class Scenes
         new GameObject("PerformanceManager").AddComponent<PerformanceManager>();
     }
 
+    // Menu statics a new scene starts without (tests start the game again in one process): dialogs shown and message boxes queued
+    // in the last scene, and the inactive singletons' cached page references.
+    static void ResetMenuStatics()
+    {
+        const BindingFlags Static = BindingFlags.Static | BindingFlags.NonPublic;
+        ((IList)typeof(MenuPageModalDialog).GetField("_showingDialogs", Static).GetValue(null)).Clear();
+        typeof(MessageBox).GetField("_messageBoxQueue", Static).SetValue(null, null);
+        typeof(MessageBox).GetField("_isMessageBoxDisplaying", Static).SetValue(null, false);
+        foreach (string page in new[] { "MenuPageMessageBox", "MenuPageNotificationWindow", "MenuPageScrollGameOver", "MenuPageCurrencyBalance", "MenuPageScrollStore" })
+        {
+            FieldInfo field = GameAssembly.GetType(page) == null ? null : GameAssembly.GetType(page).GetField("_instanceReference", Static);
+            if (field != null) field.SetValue(null, Activator.CreateInstance(field.FieldType));
+        }
+    }
+
     // The HUD's three powerup buttons: round hit areas on one panel at the bottom centre, and the animations the controller plays
     // (HideAll/ShowAll fade the panel, HideN fades button N; reversed they show again).
     static void PowerupButtons(PowerupButtonController controller)
@@ -191,6 +213,24 @@ public static partial class Scenes
             animations.Add(Fade("Hide" + (i + 1), buttons[i], "Alpha", 0f));
         }
         controller._goAnimator._animations = animations.ToArray();
+    }
+
+    // The preloaded-powerup icons of a setup button: three icons and a placement for 0 (the default icon) to 3 powerups.
+    static void PowerupIcons(ButtonPowerupIcons icons)
+    {
+        icons._icons = new UISprite[3];
+        for (int i = 0; i < 3; i++)
+        {
+            icons._icons[i] = Child(icons.gameObject, "Icon" + (i + 1)).AddComponent<UISprite>();
+            icons._icons[i].atlas = s_atlas;
+        }
+        icons._iconPlacementConfigurations = new ButtonPowerupIcons.IconPlacementConfiguration[4];
+        for (int n = 0; n < 4; n++)
+        {
+            Vector3[] positions = new Vector3[Math.Max(1, n)];
+            for (int i = 0; i < positions.Length; i++) positions[i] = new Vector3((i - (positions.Length - 1) / 2f) * 40f, 0f, i);
+            icons._iconPlacementConfigurations[n] = new ButtonPowerupIcons.IconPlacementConfiguration { _iconMaxScale = new Vector2(48f, 48f), _iconPositions = positions };
+        }
     }
 
     static GoAnimationConfigurationCollection Fade(string name, UnityEngine.Object target, string property, float value)
@@ -305,6 +345,13 @@ public static partial class Scenes
             go.AddComponent<GoAnimator>();
             T tile = go.AddComponent<T>();
             Wire(tile, 1);
+            // the tile's button, animator and collider are its own: not the children Wire made for them
+            foreach (string name in new[] { "_button", "_animator", "_boxCollider" })
+            {
+                FieldInfo field = typeof(TileItem).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic);
+                UnityEngine.Object.DestroyImmediate(((Component)field.GetValue(tile)).gameObject);
+                field.SetValue(tile, go.GetComponent(field.FieldType));
+            }
             panel._tiles[i] = tile;
         }
         panel._tileCentered = panel._tiles[0];
@@ -356,6 +403,7 @@ public static partial class Scenes
         if (ft == typeof(Transform)) return go.transform;
         Component made = go.AddComponent(ft == typeof(Collider) ? typeof(BoxCollider) : ft);
         if (made is UISprite) ((UISprite)made).atlas = s_atlas;
+        if (made is UILabel) ((UILabel)made).font = s_font;
         Wire(made, depth + 1);
         return made;
     }

@@ -162,7 +162,7 @@ namespace ZensaLor
 
 		public static void CallInBackground(Action action)
 		{
-			CoroutineManager.StartCoroutine(_coroutineManagerKey, CallBeforeYieldInstruction(null, action));
+			CoroutineManager.StartCoroutine(_coroutineManagerKey, CoroutineManager.ThreadType.Background, CallBeforeYieldInstruction(null, action));
 		}
 
 		private static IEnumerator CallBeforeYieldInstruction(YieldInstruction yieldInstruction, Action action)

@@ -31,13 +31,17 @@ public class BootTests : GameTest
         OnMain(() =>
         {
             Program.Start();
-            Engine.RunSeconds(1);
+            Engine.RunSeconds(0.4f);
             Assert.True(SplashScreenManager.IsSplashScreenVisible);
-            Engine.RunSeconds(14);
+            Assert.Equal(0, Application.loadedLevel);
+            Engine.RunSeconds(14.6f);
             Assert.Equal(1, Application.loadedLevel);
-            Assert.Null(SplashScreenManager.instance);
+            Assert.False(SplashScreenManager.IsSplashScreenVisible);
             Assert.Equal(1f, StartupBase.GameLoadProgress);
             Assert.Equal("Main", MenuPageManager.CurrentMenuName);
+            Thread.Sleep(2100); // the splash fades out over 2 s of real time, then destroys itself
+            Engine.RunFrames(2);
+            Assert.Null(SplashScreenManager.instance);
             Assert.Empty(Engine.Exceptions);
         });
     }
@@ -82,6 +86,21 @@ public class BootTests : GameTest
             Assert.Equal("1.3.0", SettingsManager.InstalledVersion);
             Assert.DoesNotContain("DragonDashAttack", SettingsManager.GetString("TUTORIALS_COMPLETE"));
             Assert.Empty(Engine.Exceptions);
+        });
+    }
+
+    [Fact]
+    public void Startup_HooksABoughtCoinDoublerStoreProductToTheCoinDoublerItem()
+    {
+        OnMain(() =>
+        {
+            StartAndWait();
+            StoreProduct doubler = new StoreProductAndroidGooglePlay(new GoogleSkuInfo { productId = "zombitsuCoinDoubler", title = "", description = "", price = "" });
+            Assert.Equal(StoreProductType.CoinDoubler, doubler.StoreProductType);
+            PurchaseManager.OnTryPurchase(doubler, false);
+            Assert.False(PurchaseManager.instance.GetIsPurchased(ItemType.CoinDoubler));
+            PurchaseManager.OnTryPurchase(doubler, true);
+            Assert.True(PurchaseManager.instance.GetIsPurchased(ItemType.CoinDoubler));
         });
     }
 

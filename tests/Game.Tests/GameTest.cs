@@ -2,11 +2,13 @@
 // dedicated foreground thread, the game's "main thread" (CoroutineManager refuses thread-pool threads).
 using System;
 using System.IO;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using UnityEngine;
 using Xunit;
+using ZensaLor;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -21,7 +23,27 @@ public abstract class GameTest
         Environment.SetEnvironmentVariable("GAME_DATA_PATH", data);
         if (Environment.GetEnvironmentVariable("GAME_RESOURCES_PATH") == null)
             Environment.SetEnvironmentVariable("GAME_RESOURCES_PATH", Path.Combine(RepoRoot(), "002_Assets", "Resources"));
-        OnMain(Engine.Reset);
+        OnMain(() =>
+        {
+            Engine.Reset();
+            // a new process starts without the CoroutineManager host that the reset scene took with it
+            ResetStatics(typeof(CoroutineManager), "_instance", "_hasInstance", "_hasInstanceBeenDestroyed", "_hosts",
+                "_routinesToMoveToBackgroundThread", "_routinesToMoveToForegroundThread", "_routinesToStartInForegroundThread");
+        });
+    }
+
+    // Sets the named static fields back to a new process's state: collections emptied, the rest to their default value.
+    protected static void ResetStatics(Type type, params string[] names)
+    {
+        foreach (string name in names)
+        {
+            FieldInfo field = type.GetField(name, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+            System.Collections.IList list = field.GetValue(null) as System.Collections.IList;
+            System.Collections.IDictionary dictionary = field.GetValue(null) as System.Collections.IDictionary;
+            if (list != null) lock (list) list.Clear();
+            else if (dictionary != null) lock (dictionary) dictionary.Clear();
+            else field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
+        }
     }
 
     protected static string RepoRoot([CallerFilePath] string file = "")

@@ -1,6 +1,6 @@
 // Menus (issue 5): navigation, the first and later games, pause, death -> mission results -> game over, the HUD,
 // message boxes and toasts, the credits page; each through the scene the Player builds, clicking the buttons by path.
-using System.Reflection;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -8,20 +8,9 @@ public class MenuTests : GameTest
 {
     static void StartToMain()
     {
-        ResetStaticPageReferences();
         Program.Start();
         Engine.RunSeconds(15);
         Assert.Equal("Main", MenuPageManager.CurrentMenuName);
-    }
-
-    // The pages' InstanceReference caches live in statics; a fresh scene in the same process needs fresh ones.
-    static void ResetStaticPageReferences()
-    {
-        foreach (System.Type type in new[] { typeof(MenuPageMessageBox), typeof(MenuPageNotificationWindow), typeof(MenuPageScrollGameOver), typeof(MenuPageCurrencyBalance), typeof(MenuPageScrollStore) })
-        {
-            FieldInfo field = type.GetField("_instanceReference", BindingFlags.Static | BindingFlags.NonPublic);
-            field.SetValue(null, System.Activator.CreateInstance(field.FieldType));
-        }
     }
 
     static void Click(string path, float seconds = 2f)
@@ -37,8 +26,10 @@ public class MenuTests : GameTest
         return GameObject.Find(path) != null;
     }
 
-    static void StartFirstGame()
+    // A first game shows the tutorials: while a step shows the HUD hides the combo, and a death with steps left restarts the run.
+    static void StartFirstGame(bool tutorials = true)
     {
+        TutorialController.instance.IsEnabled = tutorials;
         Click("UI/Camera/Main/ButtonBackground", 3f);
         Assert.Equal("HUD", MenuPageManager.CurrentMenuName);
     }
@@ -155,19 +146,24 @@ public class MenuTests : GameTest
         {
             StartToMain();
             PurchaseManager.instance.SetIsPurchased(ItemType.CoinDoubler);
-            StartFirstGame();
+            StartFirstGame(false);
             StatisticsManager.instance.UpdateStatistic(StatisticType.PickedUpCoin, 20);
             StatisticsManager.instance.UpdateStatistic(StatisticType.PickedUpGem, 2);
             int coins = PurchaseManager.instance.GetCurrencyBalance(CurrencyType.Coins);
             int gems = PurchaseManager.instance.GetCurrencyBalance(CurrencyType.Gems);
+            // the run's own pickups and kills (2 coins each) count too
+            int runCoins = StatisticsManager.instance.GetStatistic(StatisticType.PickedUpCoin, StatisticStoreType.Current);
+            int runGems = StatisticsManager.instance.GetStatistic(StatisticType.PickedUpGem, StatisticStoreType.Current);
+            int kills = StatisticsManager.instance.GetStatistic(StatisticType.EnemyKilled, StatisticStoreType.Current);
+            Assert.True(runCoins >= 20 && runGems >= 2);
             GameStatus.instance.EndGame(false);
             Engine.RunSeconds(3);
             Assert.Equal("Mission", MenuPageManager.CurrentMenuName);
 
             Click("UI/Camera/Mission/ButtonNext", 15f);
             Assert.Equal("GameOver", MenuPageManager.CurrentMenuName);
-            Assert.Equal(coins + 40, PurchaseManager.instance.GetCurrencyBalance(CurrencyType.Coins));
-            Assert.Equal(gems + 2, PurchaseManager.instance.GetCurrencyBalance(CurrencyType.Gems));
+            Assert.Equal(coins + runCoins * 2 + kills * 2, PurchaseManager.instance.GetCurrencyBalance(CurrencyType.Coins));
+            Assert.Equal(gems + runGems, PurchaseManager.instance.GetCurrencyBalance(CurrencyType.Gems));
 
             Click("UI/Camera/GameOver/buttonPlay", 3f);
             Assert.Equal("MatchSetup", MenuPageManager.CurrentMenuName);
@@ -183,7 +179,7 @@ public class MenuTests : GameTest
         OnMain(() =>
         {
             StartToMain();
-            StartFirstGame();
+            StartFirstGame(false);
             MenuPageHUD hud = (MenuPageHUD)MenuPageManager.CurrentMenu;
             ScoreManager.OnScoreUpdated(new CurrentScore(ScoreType.Points, 1200, 100));
             Assert.Equal(string.Format(LocalizationManager.instance.Get("MENU_HUD_SCORE"), 1200L), hud._labelScore.text);
@@ -215,10 +211,14 @@ public class MenuTests : GameTest
             Assert.True(second);
             Assert.False(Active("UI/Camera/MessageBox"));
 
+            // a toast waits and shows on the real clock: 0.5 s delay, then its display duration (shortened here as the inspector may)
+            GameObject.Find("UI/Camera").transform.Find("Notification").GetComponent<MenuPageNotificationWindow>()._notificationDisplayDuration = 0.5f;
             MenuPageNotificationWindow.ShowNotificationMessage("Done", "A task");
-            Engine.RunSeconds(1.5f);
+            Thread.Sleep(600);
+            Engine.RunSeconds(1f);
             Assert.True(Active("UI/Camera/Notification"));
-            Engine.RunSeconds(5);
+            Thread.Sleep(600);
+            Engine.RunSeconds(1f);
             Assert.False(Active("UI/Camera/Notification"));
             Assert.Empty(Engine.Exceptions);
         });

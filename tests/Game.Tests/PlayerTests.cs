@@ -141,6 +141,7 @@ public class PlayerTests : GameTest
         OnMain(() =>
         {
             PlayerController player = StartGame();
+            TutorialController.instance.IsEnabled = false; // with tutorial steps left a death restarts the run
             var died = new List<StatisticType>();
             int hurt = 0;
             PlayerController.OnDied += d => died.Add(d);
@@ -161,7 +162,8 @@ public class PlayerTests : GameTest
             Assert.False(whileFlashing.IsValidHit);
             Assert.Equal(1, hurt);
             Assert.Equal(2f / 3f, player.HitPointsPercent, 3);
-            Engine.RunSeconds(6f);
+            // the flashing ends after the knockback invincibility (the level's own enemies may hit the runner meanwhile)
+            for (int frame = 0; frame < 900 && !player.IsAttackable; frame++) Engine.RunFrames(1);
             AttackHit.NewAttack(player, ahead, AttackIdGenerator.GetNextAttackId(), AttackType.EnemyMolotov, ItemType.None, 2f, 1f, 1f);
             Assert.True(player.IsDead);
             Assert.Equal(new[] { StatisticType.PlayerDeathByEnemyZombieDrunkMolotovAttack }, died);

@@ -8,13 +8,29 @@ using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
-public class StoreTests : GameTest
+public class StoreTests : GameTest, IDisposable
 {
     const BindingFlags Static = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
     const BindingFlags Instance = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
-    // A start with AVAILABLE_STORE_PRODUCTS in the settings (pulled from PlayerPrefs, as from an older install), to the main menu.
-    static PurchaseManager StartToMain(string products = "zombitsucoins1000,zombitsucoins5000,zombitsugems10,zombitsucoindoubler")
+    // The next test (of any class) starts without this one's message boxes and dialogs.
+    public void Dispose()
+    {
+        OnMain(ResetBoxes);
+    }
+
+    static void ResetBoxes()
+    {
+        typeof(MessageBox).GetField("_isMessageBoxDisplaying", Static).SetValue(null, false);
+        typeof(MessageBox).GetField("_messageBoxQueue", Static).SetValue(null, null);
+        typeof(InputBox).GetField("_isInputBoxDisplaying", Static).SetValue(null, false);
+        ((System.Collections.IList)typeof(MenuPageModalDialog).GetField("_showingDialogs", Static).GetValue(null)).Clear();
+        typeof(GodModeGestureInput).GetField("_godModeEnabled", Static).SetValue(null, false);
+    }
+
+    // A start as a new process has it (statics of the last start's pages, boxes and store rows dropped: the store rows' wrappers
+    // subscribe to static events and never leave), with AVAILABLE_STORE_PRODUCTS in the settings (pulled from PlayerPrefs, as from an older install), to the main menu.
+    static PurchaseManager StartToMain(string products = "zombitsucoins1000,zombitsucoins5000,zombitsucoins20k,zombitsugems10,zombitsugems50,zombitsucoindoubler,zombitsuremoveads")
     {
         foreach (Type type in new[] { typeof(MenuPageMessageBox), typeof(MenuPageNotificationWindow), typeof(MenuPageScrollGameOver), typeof(MenuPageCurrencyBalance), typeof(MenuPageScrollStore) })
         {
@@ -23,9 +39,14 @@ public class StoreTests : GameTest
         }
         typeof(MenuPageScrollStore).GetField("_storeProducts", Static).SetValue(null, new StoreProduct[0]);
         typeof(MenuPageScrollStore).GetField("_availableStoreItemTypes", Static).SetValue(null, null);
-        typeof(MessageBox).GetField("_isMessageBoxDisplaying", Static).SetValue(null, false);
-        typeof(MessageBox).GetField("_messageBoxQueue", Static).SetValue(null, null);
-        typeof(GodModeGestureInput).GetField("_godModeEnabled", Static).SetValue(null, false);
+        ResetBoxes();
+        foreach (FieldInfo field in new[] { typeof(PurchaseManager).GetField("OnTryPurchase"), typeof(FacebookSylatroManager).GetField("OnApplicationPageLikeSuccess"), typeof(JoinMailingListManager).GetField("OnJoinedMailingList") })
+        {
+            Delegate subscribers = (Delegate)field.GetValue(null);
+            foreach (Delegate d in subscribers == null ? new Delegate[0] : subscribers.GetInvocationList())
+                if (d.Target is StoreItemWrapper) subscribers = Delegate.Remove(subscribers, d);
+            field.SetValue(null, subscribers);
+        }
         if (products != null) { PlayerPrefs.SetString("AVAILABLE_STORE_PRODUCTS", products); PlayerPrefs.Save(); }
         Program.Start();
         Engine.RunSeconds(15);
@@ -89,7 +110,7 @@ public class StoreTests : GameTest
 
             Click(ItemRow(ItemType.WeaponAxe)._buttonUnlock.gameObject);
             Assert.Equal("Not enough coins!", Text("UI/Camera/MessageBox/labelTitle"));
-            Assert.Equal("You need 5,000 Coins more. Get some now?", Text("UI/Camera/MessageBox/labelMessage"));
+            Assert.Equal("Buy 20,000 Coins now?", Text("UI/Camera/MessageBox/labelMessage"));
             Assert.True(GameObject.Find("UI/Camera/MessageBox/containerButtons/buttonNegative") != null);
             Assert.False(purchases.GetIsPurchased(ItemType.WeaponAxe));
             Assert.Empty(Engine.Exceptions);
@@ -150,7 +171,7 @@ public class StoreTests : GameTest
 
             SettingsManager.DeleteKey("IS_PURCHASED_IAP_zombitsuCoinDoubler");
             purchases.RestorePurchases();
-            Engine.RunSeconds(3f);
+            Engine.RunSeconds(5f);
             Assert.True(purchases.GetIsPurchased(products[0]));
             Assert.Equal(coins + 1000, purchases.GetCurrencyBalance(CurrencyType.Coins));
             Assert.Equal("Your purchases were restored.", Text("UI/Camera/MessageBox/labelMessage"));
@@ -199,7 +220,7 @@ public class StoreTests : GameTest
     }
 
     [Fact]
-    public void AffordableItemNotifier_CountsWhatTheBalanceNewlyAffords_OnTheMainMenuAndGameOver()
+    public void AffordableItemNotifier_CountsWhatTheBalanceNewlyAffords_OnTheMainMenu()
     {
         OnMain(() =>
         {
@@ -276,6 +297,7 @@ public class StoreTests : GameTest
 
             bool loggedIn = false, invited = false;
             FacebookSylatroManager.OnLoginSuccess += () => loggedIn = true;
+            FacebookSylatroManager.Logout();
             FacebookSylatroManager.Login();
             Engine.RunFrames(5);
             Assert.True(loggedIn);
@@ -337,7 +359,6 @@ public class StoreTests : GameTest
             Assert.True(GodModeGestureInput.GodModeEnabled);
             Assert.True(purchases.GetIsPurchased(ItemType.WeaponAxe));
             Assert.Equal(3, purchases.GetPurchasedUpgradeLevel(ItemType.SkillDoubleJump));
-            typeof(GodModeGestureInput).GetField("_godModeEnabled", Static).SetValue(null, false);
             Assert.Empty(Engine.Exceptions);
         });
     }

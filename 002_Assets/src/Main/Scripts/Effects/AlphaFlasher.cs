@@ -55,7 +55,7 @@ public class AlphaFlasher : MonoBehaviour
 	public void StartFlashing()
 	{
 		// If we're already playing, just leave it be.
-		if (enabled && _tween != null)
+		if (enabled && _tween != null && IsFlashing)
 		{
 			return;
 		}

@@ -176,6 +176,7 @@ public class VitalityBar : MonoBehaviour
                                         .setEaseType(easeType)));
             
             seq.play();
+            _tweenHealthDisplayPercent = seq;
 
         }
         else
