@@ -2,6 +2,7 @@
 // its inspector fields name, the HUD, the InactiveSingletonMonoBehaviorManager, GameStatus and the PerformanceManager.
 // A page's widgets are children named after the field (e.g. UI/Camera/GameOver/buttonPlay); buttons that are no field are named
 // after their handler (UI/Camera/Main/ButtonStore). Pages of other areas are found by class name and left out with a line if missing.
+// Sprites and labels made here share a blank atlas and font (UI/Atlas, UI/Font), as the game's sprite changes and text measures need.
 using System;
 using System.Collections;
 using System.Collections.Generic;

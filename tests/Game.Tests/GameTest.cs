@@ -1,6 +1,9 @@
 // Test base: each test gets a fresh engine stand-in (scene, Time, PlayerPrefs in a temp GAME_DATA_PATH) and runs on one
 // dedicated foreground thread, the game's "main thread" (CoroutineManager refuses thread-pool threads).
 using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
 using System.IO;
 using System.Reflection;
 using System.Runtime.CompilerServices;
@@ -26,24 +29,60 @@ public abstract class GameTest
         OnMain(() =>
         {
             Engine.Reset();
-            // a new process starts without the CoroutineManager host that the reset scene took with it
-            ResetStatics(typeof(CoroutineManager), "_instance", "_hasInstance", "_hasInstanceBeenDestroyed", "_hosts",
-                "_routinesToMoveToBackgroundThread", "_routinesToMoveToForegroundThread", "_routinesToStartInForegroundThread");
+            ResetGameStatics();
         });
     }
 
-    // Sets the named static fields back to a new process's state: collections emptied, the rest to their default value.
-    protected static void ResetStatics(Type type, params string[] names)
+    // The game's and the SDK stand-ins' static state as a new process has it (the engine's own is Engine.Reset's). The first
+    // test takes each static field's initial value: the game's types with only field initializers first, so that a static
+    // constructor's scene work (Log starting the CoroutineManager) is not taken, then the stand-ins, so that what the game's
+    // static constructors subscribe to them once a process (the Google Play wrapper) is. Each test puts those values back,
+    // refilling collections. RandomQuips is left alone: its static constructor reads the live LocalizationManager.
+    static List<KeyValuePair<FieldInfo, object>> _initialStatics;
+
+    static void ResetGameStatics()
     {
-        foreach (string name in names)
+        if (_initialStatics == null) _initialStatics = TakeInitialStatics();
+        foreach (KeyValuePair<FieldInfo, object> kv in _initialStatics)
         {
-            FieldInfo field = type.GetField(name, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
-            System.Collections.IList list = field.GetValue(null) as System.Collections.IList;
-            System.Collections.IDictionary dictionary = field.GetValue(null) as System.Collections.IDictionary;
-            if (list != null) lock (list) list.Clear();
-            else if (dictionary != null) lock (dictionary) dictionary.Clear();
-            else field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
+            object current = kv.Key.GetValue(null);
+            IList list = current as IList;
+            IDictionary dictionary = current as IDictionary;
+            if (list != null && !(current is Array) && kv.Value is object[]) { list.Clear(); foreach (object o in (object[])kv.Value) list.Add(o); }
+            else if (dictionary != null && kv.Value is DictionaryEntry[])
+            {
+                dictionary.Clear();
+                foreach (DictionaryEntry e in (DictionaryEntry[])kv.Value) dictionary.Add(e.Key, e.Value);
+            }
+            else if (!kv.Key.IsInitOnly) kv.Key.SetValue(null, kv.Value);
         }
+    }
+
+    static List<KeyValuePair<FieldInfo, object>> TakeInitialStatics()
+    {
+        HashSet<Type> types = new HashSet<Type>();
+        foreach (Type type in typeof(SettingsManager).Assembly.GetTypes().Concat(typeof(GPGManager).Assembly.GetTypes()))
+            for (Type t = type; t != null && t.Assembly == type.Assembly; t = t.BaseType)
+                if (!t.IsGenericTypeDefinition && !t.Name.StartsWith("<") && t != typeof(RandomQuips) && t.Namespace != "UnityEngine") types.Add(t);
+        List<KeyValuePair<FieldInfo, object>> initial = new List<KeyValuePair<FieldInfo, object>>();
+        foreach (Type type in types.OrderBy(t => t.Assembly != typeof(SettingsManager).Assembly).ThenBy(t => (t.Attributes & TypeAttributes.BeforeFieldInit) == 0))
+        {
+            RuntimeHelpers.RunClassConstructor(type.TypeHandle);
+            foreach (FieldInfo f in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                if (f.IsLiteral) continue;
+                object value = f.GetValue(null);
+                if (value is IList && !(value is Array)) value = ((IList)value).Cast<object>().ToArray();
+                else if (value is IDictionary)
+                {
+                    List<DictionaryEntry> entries = new List<DictionaryEntry>();
+                    foreach (DictionaryEntry e in (IDictionary)value) entries.Add(e);
+                    value = entries.ToArray();
+                }
+                initial.Add(new KeyValuePair<FieldInfo, object>(f, value));
+            }
+        }
+        return initial;
     }
 
     protected static string RepoRoot([CallerFilePath] string file = "")

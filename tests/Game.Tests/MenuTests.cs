@@ -100,7 +100,9 @@ public class MenuTests : GameTest
             Click("UI/Camera/MatchSetupDialog/ButtonPlay");
             Assert.True(Active("UI/Camera/MessageBox"));
             Assert.False(GameStatus.instance.IsGamePlaying);
-            Click("UI/Camera/MessageBox/containerButtons/buttonNegative");
+            // no currency pack on offer (the store lists no products here): the box only says so, with its Ok button
+            Click("UI/Camera/MessageBox/containerButtons/buttonPositive");
+            Assert.False(GameStatus.instance.IsGamePlaying);
 
             PurchaseManager.instance.IncrementCurrencyBalance(CurrencyType.Coins, 1000, CurrencyBalanceChangeReason.CurrencyEarned);
             Click("UI/Camera/MatchSetupDialog/ButtonPlay", 3f);
@@ -214,11 +216,14 @@ public class MenuTests : GameTest
             // a toast waits and shows on the real clock: 0.5 s delay, then its display duration (shortened here as the inspector may)
             GameObject.Find("UI/Camera").transform.Find("Notification").GetComponent<MenuPageNotificationWindow>()._notificationDisplayDuration = 0.5f;
             MenuPageNotificationWindow.ShowNotificationMessage("Done", "A task");
-            Thread.Sleep(600);
-            Engine.RunSeconds(1f);
-            Assert.True(Active("UI/Camera/Notification"));
-            Thread.Sleep(600);
-            Engine.RunSeconds(1f);
+            bool shown = false;
+            for (int frame = 0; frame < 1000 && !(shown && !Active("UI/Camera/Notification")); frame++)
+            {
+                Thread.Sleep(5);
+                Engine.RunFrames(1);
+                shown |= Active("UI/Camera/Notification");
+            }
+            Assert.True(shown);
             Assert.False(Active("UI/Camera/Notification"));
             Assert.Empty(Engine.Exceptions);
         });

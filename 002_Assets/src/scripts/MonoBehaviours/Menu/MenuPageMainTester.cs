@@ -13,15 +13,15 @@ public class MenuPageMainTester : MenuPage
     {
         base.OnAfterShow(direction);
 
-        System.Action<bool> hideSetupCallback = OnMatchSetupHide;
+        System.Action<object> hideSetupCallback = OnMatchSetupHide;
 
         _panelSetup.Show(direction, null, hideSetupCallback);
     }
     #endregion
 
-    private void OnMatchSetupHide(bool play)
+    private void OnMatchSetupHide(object context)
     {
-        System.Action<bool> callback = OnMatchSetupHide;
+        System.Action<object> callback = OnMatchSetupHide;
 
         System.Action action = () => _panelSetup.Show(MenuPageStackDirection.Forward, null, callback);
 

@@ -1,0 +1,363 @@
+// Developer components A (issue 13): the Debugging components and CryptoPrefsTest, each dropped in, given its inspector values and
+// triggered with the Player's own lines (`add TYPE [PATH] [FIELD=VALUE...]`, `set`, `frames`), in a development build.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+public class DevToolsATests : GameTest, IDisposable
+{
+    public DevToolsATests()
+    {
+        Environment.SetEnvironmentVariable("GAME_DEVELOPMENT_BUILD", "1");
+        // Log's static constructor picks the development level in a development build
+        OnMain(() => typeof(Log).GetField("_currentLogLevel", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, SylatroConfiguration.LOG_LEVEL_DEVELOPMENT));
+    }
+
+    public void Dispose()
+    {
+        Environment.SetEnvironmentVariable("GAME_DEVELOPMENT_BUILD", null);
+        Environment.SetEnvironmentVariable("GAME_HOSTS", null);
+    }
+
+    // The game started to its main menu, or on into a game (runner on the level, HUD shown).
+    static void Boot(bool game = false)
+    {
+        Program.Start();
+        Engine.RunSeconds(15);
+        if (game) Run("click UI/Camera/Main/ButtonBackground", "wait 3");
+    }
+
+    // Runs Player lines; returns what they logged.
+    static string Run(params string[] lines)
+    {
+        TextWriter original = Console.Out;
+        StringWriter log = new StringWriter();
+        Console.SetOut(log);
+        try { foreach (string line in lines) Program.Run(line); }
+        finally { Console.SetOut(original); }
+        return log.ToString();
+    }
+
+    static T Live<T>() where T : Object { return (T)Object.FindObjectOfType(typeof(T)); }
+
+    // Steps frames in real time until the condition holds (work on other threads: HTTP, background parsing).
+    static void StepUntil(Func<bool> done)
+    {
+        for (int i = 0; i < 500 && !done(); i++) { Engine.Step(); Thread.Sleep(10); }
+    }
+
+    [Fact]
+    public void AOTSortTest_LogsItsVectorsSortedByX()
+    {
+        OnMain(() => Assert.Contains("AOTSortTest: [(1.0, 2.0), (2.0, 0.0), (3.0, 1.0)]", Run("add AOTSortTest _stuff=3,1;1,2;2,0")));
+    }
+
+    [Fact]
+    public void AffordableItemTrackerTest_ShowsTheNewlyAffordableItemsInAMessageBox()
+    {
+        OnMain(() =>
+        {
+            Boot();
+            Run("add AffordableItemTrackerTest _itemTypes=SkillDoubleJump;Skill360UppercutAttack;WeaponAxe _includeAllItemsOnFirstCheck=true",
+                "set AffordableItemTrackerTest._testCurrent true", "frames 2");
+            Assert.Equal("Skill360UppercutAttack - L1 - 10ZBG\n", Live<MenuPageMessageBox>()._labelMessage.text);
+        });
+    }
+
+    [Fact]
+    public void BatTriggerTest_PlaysManaParticlesOnTheHud()
+    {
+        OnMain(() =>
+        {
+            Boot(true);
+            Run("add BatTriggerTest UI/Camera/HUD _batCount=5 _trigger=true");
+            Assert.Same(Live<MenuPageHUD>().transform, Live<ParticleEffectMana>().transform.parent);
+            Assert.Empty(Engine.Exceptions);
+        });
+    }
+
+    [Fact]
+    public void CapsuleCastTest_FindsTheGroundBelowTheRunner()
+    {
+        OnMain(() =>
+        {
+            Boot(true);
+            Assert.Contains("CharacterController: IsColliderBelowWithinDistance(5): True", Run("add CapsuleCastTest Player _isColliderBelowWithinDistance=true"));
+        });
+    }
+
+    [Fact]
+    public void CapsuleGroundedTest_RaysFromTheCapsuleBaseFindTheGround()
+    {
+        OnMain(() =>
+        {
+            Boot(true);
+            string log = Run("add UnityEngine.CapsuleCollider Player/Shoulders", "add CapsuleGroundedTest Player/Shoulders _groundBufferDistance=1 _test=true");
+            Assert.Contains("IsGrounded: True, IsColliderBelow(distance:=5): True", log);
+        });
+    }
+
+    [Fact]
+    public void ColliderCenterTest_PutsASphereAtTheTargetsWorldCentre()
+    {
+        OnMain(() =>
+        {
+            Boot();
+            Run("add ColliderCenterTest _target=Player _execute=true");
+            Assert.Equal(new Vector3(0f, 1f, 0f), GameObject.Find("Sphere").transform.position);
+        });
+    }
+
+    [Fact]
+    public void ChangeGameViewResolutionTest_FindsNoGameViewInAPlayer_LogsAnEmptyLineAFrame()
+    {
+        OnMain(() =>
+        {
+            string log = Run("add ChangeGameViewResolutionTest _execute=true", "frames 1");
+            Assert.Equal(2, log.Split('\n').Length - 1);
+            Assert.Equal("", log.Split('\n')[0].Trim());
+        });
+    }
+
+    [Fact]
+    public void CharacterAnimationControllerTest_ATapJumpsTheAnimatorAndLandsItTwoSecondsLater()
+    {
+        OnMain(() =>
+        {
+            Boot();
+            Assert.Contains("CharacterAnimationControllerTest: Jump", Run("add CharacterAnimationControllerTest", "tap 200 360"));
+            Animator animator = Live<CharacterAnimationControllerTest>().animator;
+            Assert.True(animator.GetBool("IsJumping"));
+            Engine.RunSeconds(2.5f);
+            Assert.False(animator.GetBool("IsJumping"));
+            Assert.True(animator.GetBool("IsGrounded"));
+        });
+    }
+
+    [Fact]
+    public void CharacterAnimationTestRig_SlowsTimeAndListsTheRigsClips()
+    {
+        OnMain(() =>
+        {
+            GameObject rig = new GameObject("Rig");
+            rig.SetActive(false);
+            Animation animation = rig.AddComponent<Animation>();
+            animation.clip = new AnimationClip { name = "Idle", length = 1f };
+            animation.AddClip(animation.clip, "Idle");
+            animation.AddClip(new AnimationClip { name = "Run", length = 1f }, "Run");
+            rig.AddComponent<CharacterAnimationTestRig>();
+            rig.SetActive(true);
+            Engine.RunFrames(2);
+            Assert.Equal(0.2f, Time.timeScale);
+            Assert.Equal(new[] { "", "Idle", "Run" }, typeof(CharacterAnimationTestRig).GetField("_animationNames", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(rig.GetComponent<CharacterAnimationTestRig>()));
+            Assert.Empty(Engine.Exceptions);
+        });
+    }
+
+    [Fact]
+    public void CharacterControllerSlideTest_FallsWithGravity_LoggingEachFrame()
+    {
+        OnMain(() =>
+        {
+            Assert.Contains("CharacterControllerSlideTest: Not Slide Frame", Run("add CharacterControllerSlideTest", "frames 2"));
+            Assert.True(Live<CharacterControllerSlideTest>().transform.position.y < 0f);
+        });
+    }
+
+    [Fact]
+    public void ComboInputTest_ShowsTheTappedButtonsAndTheEnteredSkill()
+    {
+        OnMain(() =>
+        {
+            Boot(true);
+            Run("add ComboInputTest _inputDisplay=UI/Camera/HUD/labelCombo _comboHistory=UI/Camera/HUD/labelScore", "tap 1000 360", "tap 200 360", "wait 0.2");
+            ComboInputTest test = Live<ComboInputTest>();
+            Assert.Equal("[0000FF]X[-]", test._inputDisplay.text);
+            Assert.EndsWith("\n" + ItemType.SkillWallJumpAttack.GetName(), test._comboHistory.text);
+        });
+    }
+
+    [Fact]
+    public void CompressionTest_DownloadsAndInflatesTheTestFile()
+    {
+        string site = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(Path.Combine(site, "compressiontest"));
+        File.WriteAllBytes(Path.Combine(site, "compressiontest", "test.php"), CompressionUtils.ZlibCompress("Hello, compressed"));
+        Server.StandInServer server = new Server.StandInServer();
+        Environment.SetEnvironmentVariable("GAME_HOSTS", "localhost=127.0.0.1:" + server.Start(site));
+        try
+        {
+            OnMain(() =>
+            {
+                StringWriter log = new StringWriter();
+                TextWriter original = Console.Out;
+                Console.SetOut(log);
+                try { Program.Run("add CompressionTest _download=true"); StepUntil(() => log.ToString().Contains("Decompressed")); }
+                finally { Console.SetOut(original); }
+                Assert.Contains("CompressionTest: Decompressed data: Hello, compressed", log.ToString());
+            });
+        }
+        finally { server.Stop(); }
+    }
+
+    [Fact]
+    public void TrivialComponents_KickStartCoroutineManager_DeactivateOnAwake_FaceUpAndJoystiqRunQuietly()
+    {
+        OnMain(() =>
+        {
+            Run("add CoroutineManagerKickStarter");
+            Assert.NotNull(GameObject.Find("CoroutineManager"));
+            Run("add DeactivateOnAwake");
+            Assert.Null(Live<DeactivateOnAwake>());
+            Run("add FaceUpTest", "add JoystiqMenuTest", "key Space", "frames 2");
+            Assert.Empty(Engine.Exceptions);
+        });
+    }
+
+    [Fact]
+    public void CryptoPrefsTest_RoundTripsAesPullsPlayerPrefsAndReadsSavedSettings()
+    {
+        OnMain(() =>
+        {
+            Boot();
+            string log = Run("add CryptoPrefsTest _test=true _pullData=true _saveData=true", "set CryptoPrefsTest._readData true", "frames 1");
+            Assert.Contains("CryptoPrefsTest: Decrypted text: Hello World", log);
+            Assert.Contains("CryptoPrefsTest: PPSTRING via CryptoPrefs is BOOOOOYAH", log);
+            Assert.Contains("CryptoPrefsTest: Saved NAME data was: Hello my name is John!", log);
+            Assert.Contains("CryptoPrefsTest: Saved FLOAT as INT data was: 0", log);
+        });
+    }
+
+    [Fact]
+    public void DoorActivator_OpensTheDoorsItsRunnerMeets_AndResetsThemAfterTheirOpenTime()
+    {
+        OnMain(() =>
+        {
+            Boot();
+            Run("add DoorActivator Player", "add DoorController _durationOpen=1");
+            List<DoorController.DoorState> states = new List<DoorController.DoorState>();
+            Live<DoorController>().OnDoorStateChanged += states.Add;
+            Run("set DoorController.gameObject.tag TriggerDoorSmash", "set DoorController.collider.isTrigger true", "frames 1");
+            Assert.Equal(new[] { DoorController.DoorState.Opening }, states);
+            Engine.RunSeconds(1.25f);
+            // closed after 1.2 s; the runner still stands in the trigger, so it opens them again
+            Assert.Equal(new[] { DoorController.DoorState.Opening, DoorController.DoorState.Closed, DoorController.DoorState.Opening }, states);
+        });
+    }
+
+    [Fact]
+    public void ExpressionEvaluatorTest_Runs10kEvaluationsInItsFirstUpdate()
+    {
+        OnMain(() => Assert.Contains("ExpressionEvaluatorTest: x*y+z = 10, 10k evaluations took", Run("add ExpressionEvaluatorTest _expression=x*y+z _x=2 _y=3 _z=4")));
+    }
+
+    [Fact]
+    public void GoAnimatorPlayerTest_PlaysTheNamedAnimation()
+    {
+        OnMain(() =>
+        {
+            Boot(true);
+            Run("add GoAnimatorPlayerTest UI/Camera/HUD/PowerupButtonController _name=HideAll _animate=true", "wait 1");
+            Assert.Equal(0f, Live<PowerupButtonController>()._buttonPowerup1._uiPanel.alpha);
+        });
+    }
+
+    [Fact]
+    public void HintDisplayTest_ShowsAHintFromThePrefabAndHidesIt()
+    {
+        OnMain(() =>
+        {
+            Boot(true);
+            Run("add HintDisplayTest _parent=UI/Camera/HUD _message=Hint _localPosition=10,20");
+            Live<HintDisplayTest>()._hintDisplayPrefab = Live<PowerupButtonController>()._hintDisplayPrefab;
+            Run("set HintDisplayTest._show true", "frames 1");
+            HintDisplay hint = Live<HintDisplay>();
+            Assert.Equal("Hint", hint._label.text);
+            Assert.Equal("HUD", hint.transform.parent.name);
+            Run("set HintDisplayTest._hide true", "frames 2");
+            Assert.Null(Live<HintDisplay>());
+        });
+    }
+
+    [Fact]
+    public void HurtFlasherTriggerTest_FlashesItsWidgetInAndOut()
+    {
+        OnMain(() =>
+        {
+            Assert.Contains("HurtFlasher: Flash()", Run("add HurtFlasherTriggerTest", "set HurtFlasherTriggerTest._trigger true", "wait 0.9"));
+            UIWidget widget = Live<HurtFlasherTriggerTest>().GetComponent<UIWidget>();
+            Assert.True(widget.alpha > 0.5f);
+            Engine.RunSeconds(2.5f);
+            Assert.Equal(0f, widget.alpha);
+        });
+    }
+
+    [Fact]
+    public void ItemTypeExport_ImportRebuildsTheItemCatalogue()
+    {
+        OnMain(() =>
+        {
+            Assert.False(ItemTypeDataStore.IsLoaded);
+            string log = Run("add ItemTypeExport _importTextAsset=ItemTypeData _import=true");
+            StepUntil(() => ItemTypeDataStore.IsLoaded);
+            Console.WriteLine("DBG " + log + " loaded=" + ItemTypeDataStore.IsLoaded + " " + string.Join("\n", Engine.Exceptions));
+            Assert.Equal(500, ItemType.SkillDoubleJump.GetCost(0));
+        });
+    }
+
+    [Fact]
+    public void LevelGeneratorTest_ListsTheTilesUpToItsDifficulty()
+    {
+        OnMain(() =>
+        {
+            Boot();
+            string log = Run("add LevelGeneratorTest _target=LevelGenerator _difficulty=0.5 _levelTileAreas=Castle", "set LevelGeneratorTest._countTiles true", "frames 1");
+            Assert.Contains("Castle: castle-door == Difficulty 0.00, Probability 1.00", log);
+            Assert.Contains("Found 4 available tiles", log);
+        });
+    }
+
+    [Fact]
+    public void MenuPageManagerTest_ShowsAMenuAndGoesBack()
+    {
+        OnMain(() =>
+        {
+            Boot();
+            Run("add MenuPageManagerTest _showMenuName=Credits _showMenuCanGoBack=true _hideCurrentMenuGoBack=true", "set MenuPageManagerTest._showMenu true", "wait 1");
+            Assert.Equal("Credits", MenuPageManager.CurrentMenuName);
+            Run("set MenuPageManagerTest._hideCurrentMenu true", "wait 2");
+            Assert.Equal("Main", MenuPageManager.CurrentMenuName);
+        });
+    }
+
+    [Fact]
+    public void MenuPageTest_ShowsItsPageAfterTheDelay_AndHidesIt()
+    {
+        OnMain(() =>
+        {
+            Boot();
+            Run("add MenuPageTest _target=UI/Camera/PanelGameMode _showDelay=0 _show=true");
+            GameObject page = Live<MenuPageTest>()._target.gameObject;
+            Assert.True(page.activeSelf);
+            Run("set MenuPageTest._hide true", "wait 1");
+            Assert.False(page.activeSelf);
+        });
+    }
+
+    [Fact]
+    public void MessageBoxTest_ShowsABoxWhoseButtonAnswersTheCallback()
+    {
+        OnMain(() =>
+        {
+            Boot();
+            Run("add MessageBoxTest _title=Test _message=Hello", "set MessageBoxTest._show true", "frames 2");
+            Assert.Equal("Hello", Live<MenuPageMessageBox>()._labelMessage.text);
+            Assert.Contains("MessageBoxTest: MessageBox_OnResultCallback(result: True)", Run("click UI/Camera/MessageBox/containerButtons/buttonPositive", "wait 1"));
+        });
+    }
+}
