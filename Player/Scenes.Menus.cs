@@ -27,6 +27,7 @@ public static partial class Scenes
         s_uiCamera = Child(s_uiRoot, "Camera");
         Camera camera = s_uiCamera.AddComponent<Camera>();
         camera.orthographic = true;
+        camera.orthographicSize = 1f; // NGUI's UI camera: the root's 2/height scale makes the virtual screen fill the view
         s_uiCamera.AddComponent<UICamera>();
         s_uiRoot.AddComponent<AtlasReferenceMap>();
         s_atlas = Child(s_uiRoot, "Atlas").AddComponent<UIAtlas>();
@@ -62,6 +63,9 @@ public static partial class Scenes
         foreach (string widget in new[] { "PowerupEndingIndicator", "ProjectileTargetCrosshair" })
             hud.transform.Find(widget).gameObject.AddComponent<UISprite>().atlas = s_atlas;
         PowerupButtons(hud.transform.Find("PowerupButtonController").GetComponent<PowerupButtonController>());
+        hud._vitalityBar._manaPie.type = UISprite.Type.Filled; // the mana pie fills with mana (empty at start), all of it at full mana
+        hud._vitalityBar._manaPie.fillAmount = 0f;
+        hud._vitalityBar._manaPieFullPercent = 1f;
         references.Add(Reference("HUD", hud));
 
         MenuPageScrollPaused paused = Page<MenuPageScrollPaused>("Paused");
@@ -214,6 +218,9 @@ public static partial class Scenes
             animations.Add(Fade("Hide" + (i + 1), buttons[i], "Alpha", 0f));
         }
         controller._goAnimator._animations = animations.ToArray();
+        // the activation hint shows on a HUD panel: under the prefab's own (off-scene) panel it is disabled, destroys itself
+        // at once and its bullet time is never undone
+        controller._hintDisplayPrefab._hintPanel = Child(controller.gameObject, "hintPanel").AddComponent<UIPanel>();
     }
 
     // The preloaded-powerup icons of a setup button: three icons and a placement for 0 (the default icon) to 3 powerups.

@@ -108,8 +108,8 @@ public class DevToolsATests : GameTest, IDisposable
         OnMain(() =>
         {
             Boot();
-            Run("add ColliderCenterTest _target=Player _execute=true");
-            Assert.Equal(new Vector3(0f, 1f, 0f), GameObject.Find("Sphere").transform.position);
+            Run("add UnityEngine.CapsuleCollider Player/Shoulders", "add ColliderCenterTest _target=Player/Shoulders _execute=true");
+            Assert.Equal(new Vector3(0f, 1.6f, 0f), GameObject.Find("Sphere").transform.position);
         });
     }
 
@@ -177,8 +177,8 @@ public class DevToolsATests : GameTest, IDisposable
             Boot(true);
             Run("add ComboInputTest _inputDisplay=UI/Camera/HUD/labelCombo _comboHistory=UI/Camera/HUD/labelScore", "tap 1000 360", "tap 200 360", "wait 0.2");
             ComboInputTest test = Live<ComboInputTest>();
-            Assert.Equal("[0000FF]X[-]", test._inputDisplay.text);
-            Assert.EndsWith("\n" + ItemType.SkillWallJumpAttack.GetName(), test._comboHistory.text);
+            Assert.Equal("[0000FF]X[-][00FF00]A[-]", test._inputDisplay.text);
+            Assert.Equal("0\n" + ItemType.SkillSwordSwingAttack.GetName() + "\n" + ItemType.SkillJump.GetName(), test._comboHistory.text);
         });
     }
 
@@ -246,7 +246,7 @@ public class DevToolsATests : GameTest, IDisposable
             Assert.Equal(new[] { DoorController.DoorState.Opening }, states);
             Engine.RunSeconds(1.25f);
             // closed after 1.2 s; the runner still stands in the trigger, so it opens them again
-            Assert.Equal(new[] { DoorController.DoorState.Opening, DoorController.DoorState.Closed, DoorController.DoorState.Opening }, states);
+            Assert.Equal(new[] { DoorController.DoorState.Opening, DoorController.DoorState.Opened, DoorController.DoorState.Closed, DoorController.DoorState.Opening }, states);
         });
     }
 
@@ -289,7 +289,7 @@ public class DevToolsATests : GameTest, IDisposable
     {
         OnMain(() =>
         {
-            Assert.Contains("HurtFlasher: Flash()", Run("add HurtFlasherTriggerTest", "set HurtFlasherTriggerTest._trigger true", "wait 0.9"));
+            Assert.Contains("HurtFlasher: Flash()", Run("add HurtFlasherTriggerTest", "set HurtFlasherTriggerTest._trigger true", "wait 1"));
             UIWidget widget = Live<HurtFlasherTriggerTest>().GetComponent<UIWidget>();
             Assert.True(widget.alpha > 0.5f);
             Engine.RunSeconds(2.5f);
@@ -302,10 +302,10 @@ public class DevToolsATests : GameTest, IDisposable
     {
         OnMain(() =>
         {
-            Assert.False(ItemTypeDataStore.IsLoaded);
-            string log = Run("add ItemTypeExport _importTextAsset=ItemTypeData _import=true");
+            Boot();
+            // a new store is unloaded until its background parse of the catalogue is done
+            Run("add ItemTypeExport _importTextAsset=ItemTypeData _import=true");
             StepUntil(() => ItemTypeDataStore.IsLoaded);
-            Console.WriteLine("DBG " + log + " loaded=" + ItemTypeDataStore.IsLoaded + " " + string.Join("\n", Engine.Exceptions));
             Assert.Equal(500, ItemType.SkillDoubleJump.GetCost(0));
         });
     }

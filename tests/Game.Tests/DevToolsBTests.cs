@@ -47,7 +47,7 @@ public class DevToolsBTests : GameTest, IDisposable
 
     static void Check(Action test)
     {
-        OnMain(() => { test(); Assert.Empty(Engine.Exceptions); });
+        OnMain(() => { test(); Assert.True(Engine.Exceptions.Count == 0, string.Join("\n", Engine.Exceptions)); });
     }
 
     [Fact]
@@ -121,7 +121,7 @@ public class DevToolsBTests : GameTest, IDisposable
             Coin();
             ObstaclePickupCoin coin = Live<ObstaclePickupCoin>();
             Run("add ObstaclePickupCapsuleColliderTester _castDistance=10", "set ObstaclePickupCapsuleColliderTester._cast true", "wait 1");
-            Assert.False(coin.CanBePickedUp);
+            Assert.True(coin.IsDead);
             Assert.Contains("PickupCoin", AudioController.Instance.PlayedAudioIDs);
         });
     }
@@ -225,10 +225,10 @@ public class DevToolsBTests : GameTest, IDisposable
     {
         Check(() =>
         {
-            Run("add PoissonTest", "add SwooshMoveTest", "add ObstacleFixedTightRope _splineTransforms=PoissonTest;SwooshMoveTest",
+            Run("add PoissonTest", "add RotationTest", "set RotationTest.transform.position 0,2,12", "add ObstacleFixedTightRope _splineTransforms=PoissonTest;RotationTest",
                 "add TightRopeSplineTest _target=ObstacleFixedTightRope", "set TightRopeSplineTest._execute true", "frames 2");
             GoSpline spline = (GoSpline)typeof(TightRopeSplineTest).GetField("_spline", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Live<TightRopeSplineTest>());
-            Assert.Equal(new[] { Vector3.zero, Live<SwooshMoveTest>().transform.position }, spline.nodes.ToArray());
+            Assert.Equal(new[] { Vector3.zero, new Vector3(0f, 2f, 12f) }, spline.nodes.ToArray());
         });
     }
 
@@ -286,13 +286,14 @@ public class DevToolsBTests : GameTest, IDisposable
         Check(() =>
         {
             int coins = PurchaseManager.instance.GetCurrencyBalance(CurrencyType.Coins);
-            string log = Run("add MissionUITest _currencyType=Coins _currencyAmount=100 _itemType=PowerupBomb", "set MissionUITest._incrementCurrency true",
-                "set MissionUITest._purchaseItemType true", "set MissionUITest._completeAllTasksNow true", "set MissionUITest._listPurchases true", "frames 2");
+            Run("add MissionUITest _currencyType=Coins _currencyAmount=100 _itemType=PowerupBomb", "set MissionUITest._incrementCurrency true", "frames 2");
             Assert.Equal(coins + 100, PurchaseManager.instance.GetCurrencyBalance(CurrencyType.Coins));
+            string log = Run("set MissionUITest._purchaseItemType true", "set MissionUITest._completeAllTasksNow true", "set MissionUITest._listPurchases true", "frames 2");
             Assert.Contains("Standard item PowerupBomb is purchased", log);
             Assert.Contains("Mission Complete: M001", log);
+            Assert.True(SettingsManager.HasKey("COIN_BALANCE"));
             Run("set MissionUITest._resetAllSettingsNow true", "frames 2");
-            Assert.False(PurchaseManager.instance.GetIsPurchased(ItemType.PowerupBomb));
+            Assert.False(SettingsManager.HasKey("COIN_BALANCE"));
         });
     }
 

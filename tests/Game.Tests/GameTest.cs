@@ -26,6 +26,7 @@ public abstract class GameTest
         Environment.SetEnvironmentVariable("GAME_DATA_PATH", data);
         if (Environment.GetEnvironmentVariable("GAME_RESOURCES_PATH") == null)
             Environment.SetEnvironmentVariable("GAME_RESOURCES_PATH", Path.Combine(RepoRoot(), "002_Assets", "Resources"));
+        WaitForBackgroundRoutines();
         OnMain(() =>
         {
             Engine.Reset();
@@ -83,6 +84,18 @@ public abstract class GameTest
             }
         }
         return initial;
+    }
+
+    // An earlier test's background routines (a settings save, a catalogue parse) finish before the next test starts.
+    static void WaitForBackgroundRoutines()
+    {
+        FieldInfo field = typeof(CoroutineManager).GetField("_routinesRunningInBackgroundThread", BindingFlags.Static | BindingFlags.NonPublic);
+        IDictionary running = (IDictionary)field.GetValue(null);
+        for (int i = 0; i < 500; i++)
+        {
+            lock (running) if (running.Values.Cast<ICollection>().All(threads => threads.Count == 0)) return;
+            Thread.Sleep(10);
+        }
     }
 
     protected static string RepoRoot([CallerFilePath] string file = "")

@@ -82,6 +82,21 @@ public class PlayerTests : GameTest
 
             Assert.Equal(new[] { TapInput.TapInputType.Jump, TapInput.TapInputType.Attack, TapInput.TapInputType.AttackDouble, TapInput.TapInputType.Attack, TapInput.TapInputType.AttackLong }, taps);
             Assert.Equal(new[] { TapInput.TapButtonType.Attack }, held);
+
+            // with full mana the HUD's powerup buttons show; a tap on the first (bottom centre-left) activates its slot, not a jump
+            var activated = new List<ItemType>();
+            PlayerController.OnPowerupActivated += p => activated.Add(p);
+            player.TryPickupPowerup(ItemType.PowerupMagnet);
+            player.GiveMana(player.ManaPointsMax);
+            Engine.RunSeconds(1f);
+            Input.SimulateTouch(0, new Vector2(490f, 80f), TouchPhase.Began);
+            Engine.RunFrames(1);
+            Input.SimulateTouch(0, new Vector2(490f, 80f), TouchPhase.Ended);
+            Engine.RunFrames(1);
+            Assert.Equal(new[] { ItemType.PowerupMagnet }, activated);
+            Assert.Equal(5, taps.Count);
+            Engine.RunSeconds(1f);
+            Assert.Equal(1f, Time.timeScale); // the activation hint's bullet time is undone
             Assert.Empty(Engine.Exceptions);
         });
     }
