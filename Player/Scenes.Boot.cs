@@ -36,7 +36,6 @@ public static partial class Scenes
 
     static partial void BuildLoaderManagers()
     {
-        ResetProcessStatics();
         GameObject early = new GameObject("_sylatroPrefabLoader_Early");
         early.AddComponent<SylatroMultiLevelGameObjectManager>()._gameObjectPrefabs = new[] { LocalizationManagerPrefab(), SplashScreenManagerPrefab() };
 
@@ -63,26 +62,6 @@ public static partial class Scenes
         // guards against the scene loading again, and both need the main level's lifetime for OnSettingsUpdated and resume)
         new GameObject("NewsManager").AddComponent<NewsManager>();
         new GameObject("PushNotificationManager").AddComponent<PushNotificationManager>();
-    }
-
-    // Scene 0 is built once per process start: a start in the same process (tests) begins with the boot classes' statics
-    // as a new process has them (nothing loaded yet, splash visible, no event subscribers, settings not dirty).
-    static void ResetProcessStatics()
-    {
-        const BindingFlags Static = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
-        ((IList<string>)typeof(MultiLevelGameObjectManager).GetField("_isLoadedRecord", Static).GetValue(null)).Clear();
-        typeof(MainLevelLoader).GetField("_hasStarted", Static).SetValue(null, false);
-        typeof(MainLevelLoader).GetField("_loadLevelOperation", Static).SetValue(null, null);
-        typeof(SplashScreenManager).GetField("_isSplashScreenVisible", Static).SetValue(null, true);
-        SplashScreenManager.OnLoadingDetailsAnimateInComplete = null;
-        SplashScreenManager.OnSplashScreenFadeOut = null;
-        typeof(SettingsManager).GetProperty("IsDirty", Static).SetValue(null, false);
-        typeof(SettingsUpdateManager).GetField("_settingUpdateLastTime", Static).SetValue(null, float.MinValue);
-        typeof(SettingsUpdateManager).GetField("_isCheckingForUpdate", Static).SetValue(null, false);
-        SettingsUpdateManager.OnSettingsUpdated = null;
-        SettingsUpdateManager.OnSettingsNotUpdated = null;
-        typeof(PushNotificationManager).GetField("_isFirstStart", Static).SetValue(null, true);
-        NewsManager.OnNewNewsItem = null;
     }
 
     static GameObject LocalizationManagerPrefab()

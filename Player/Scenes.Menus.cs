@@ -17,9 +17,6 @@ public static partial class Scenes
 
     static partial void BuildMenus()
     {
-        ResetMenuStatics();
-        DropDeadSubscribers(typeof(ScoreManager), typeof(ZombitsuScoreManager), typeof(StatisticsManager), typeof(MenuPageManager),
-            typeof(PerformanceManager), typeof(VitalityBar));
         s_uiRoot = new GameObject("UI");
         UIRoot uiRoot = s_uiRoot.AddComponent<UIRoot>();
         uiRoot.automatic = false;
@@ -179,21 +176,6 @@ public static partial class Scenes
         new GameObject("InactiveSingletonMonoBehaviorManager").AddComponent<InactiveSingletonMonoBehaviorManager>()._instances = inactiveSingletons.ToArray();
         new GameObject("GameStatus").AddComponent<GameStatus>();
         new GameObject("PerformanceManager").AddComponent<PerformanceManager>();
-    }
-
-    // Menu statics a new scene starts without (tests start the game again in one process): dialogs shown and message boxes queued
-    // in the last scene, and the inactive singletons' cached page references.
-    static void ResetMenuStatics()
-    {
-        const BindingFlags Static = BindingFlags.Static | BindingFlags.NonPublic;
-        ((IList)typeof(MenuPageModalDialog).GetField("_showingDialogs", Static).GetValue(null)).Clear();
-        typeof(MessageBox).GetField("_messageBoxQueue", Static).SetValue(null, null);
-        typeof(MessageBox).GetField("_isMessageBoxDisplaying", Static).SetValue(null, false);
-        foreach (string page in new[] { "MenuPageMessageBox", "MenuPageNotificationWindow", "MenuPageScrollGameOver", "MenuPageCurrencyBalance", "MenuPageScrollStore" })
-        {
-            FieldInfo field = GameAssembly.GetType(page) == null ? null : GameAssembly.GetType(page).GetField("_instanceReference", Static);
-            if (field != null) field.SetValue(null, Activator.CreateInstance(field.FieldType));
-        }
     }
 
     // The HUD's three powerup buttons: round hit areas on one panel at the bottom centre, and the animations the controller plays

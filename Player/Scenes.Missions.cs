@@ -12,9 +12,6 @@ public static partial class Scenes
 
     static partial void BuildMissions()
     {
-        DropDeadSubscribers(typeof(GameStatus), typeof(DoorController), typeof(PurchaseManager), typeof(ScoreHandlerStatisticsManager),
-            typeof(Mission), typeof(SettingsUpdateManager), typeof(TutorialController));
-        DropMissionTaskSubscribers(typeof(StatisticsManager), typeof(PurchaseManager), typeof(MenuPageManager));
         if (Object.FindObjectOfType(typeof(StatisticsManager)) == null) new GameObject("StatisticsManager").AddComponent<StatisticsManager>();
 
         GameObject missions = new GameObject("MissionManager");
@@ -78,16 +75,4 @@ public static partial class Scenes
         return step;
     }
 
-    // Mission tasks subscribe to static events and live on in them after their scene: a new scene starts without them.
-    static void DropMissionTaskSubscribers(params Type[] types)
-    {
-        foreach (Type type in types)
-            foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-            {
-                Delegate value = field.GetValue(null) as Delegate;
-                if (value == null) continue;
-                foreach (Delegate d in value.GetInvocationList()) if (d.Target is MissionTask) value = Delegate.Remove(value, d);
-                field.SetValue(null, value);
-            }
-    }
 }

@@ -9,8 +9,6 @@ public static partial class Scenes
 
     static partial void BuildPlayer()
     {
-        DropDeadSubscribers(typeof(PlayerController), typeof(AttackHit), typeof(TapInput), typeof(ComboInput), typeof(PowerupManager),
-            typeof(PowerupProjectile), typeof(WeaponManager), typeof(CameraFollow));
         GameObject input = new GameObject("Input");
         TapInput tapInput = input.AddComponent<TapInput>();
         tapInput._touchDeadZones = new Rect[0];
@@ -155,25 +153,6 @@ public static partial class Scenes
         child.transform.parent = parent.transform;
         child.transform.localPosition = localPosition;
         return child;
-    }
-
-    // Static events outlive a scene: subscribers that were destroyed with the last scene are dropped, as a new process has none.
-    static void DropDeadSubscribers(params Type[] types)
-    {
-        foreach (Type type in types)
-        {
-            foreach (System.Reflection.FieldInfo field in type.GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
-            {
-                Delegate value = field.GetValue(null) as Delegate;
-                if (value == null) continue;
-                foreach (Delegate d in value.GetInvocationList())
-                {
-                    UnityEngine.Object target = d.Target as UnityEngine.Object;
-                    if (!ReferenceEquals(target, null) && target == null) value = Delegate.Remove(value, d);
-                }
-                field.SetValue(null, value);
-            }
-        }
     }
 
     static AttackTypeConfig Attack(AttackType attackType, float hitPoints, float duration, float range, StrikeSector sector)

@@ -16,7 +16,7 @@ public class BootTests : GameTest
 
     static void Restart()
     {
-        Engine.Reset();
+        NewProcess();
         StartAndWait();
     }
 

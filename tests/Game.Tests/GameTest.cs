@@ -27,18 +27,21 @@ public abstract class GameTest
         if (Environment.GetEnvironmentVariable("GAME_RESOURCES_PATH") == null)
             Environment.SetEnvironmentVariable("GAME_RESOURCES_PATH", Path.Combine(RepoRoot(), "002_Assets", "Resources"));
         WaitForBackgroundRoutines();
-        OnMain(() =>
-        {
-            Engine.Reset();
-            ResetGameStatics();
-        });
+        OnMain(NewProcess);
     }
 
-    // The game's and the SDK stand-ins' static state as a new process has it (the engine's own is Engine.Reset's). The first
+    // What a new process of the Player starts from: an empty engine and the game's statics as they first were (call on the main thread).
+    protected static void NewProcess()
+    {
+        Engine.Reset();
+        ResetGameStatics();
+    }
+
+    // The game's, the SDK stand-ins' and the start's static state as a new process has it (the engine's own is Engine.Reset's). The first
     // test takes each static field's initial value: the game's types with only field initializers first, so that a static
     // constructor's scene work (Log starting the CoroutineManager) is not taken, then the stand-ins, so that what the game's
     // static constructors subscribe to them once a process (the Google Play wrapper) is. Each test puts those values back,
-    // refilling collections. RandomQuips is left alone: its static constructor reads the live LocalizationManager.
+    // refilling collections and the fields of the game's own objects. RandomQuips is left alone: its static constructor reads the live LocalizationManager.
     static List<KeyValuePair<FieldInfo, object>> _initialStatics;
 
     static void ResetGameStatics()
@@ -49,24 +52,35 @@ public abstract class GameTest
             object current = kv.Key.GetValue(null);
             IList list = current as IList;
             IDictionary dictionary = current as IDictionary;
+            Tuple<object, object> state = kv.Value as Tuple<object, object>;
             if (list != null && !(current is Array) && kv.Value is object[]) { list.Clear(); foreach (object o in (object[])kv.Value) list.Add(o); }
             else if (dictionary != null && kv.Value is DictionaryEntry[])
             {
                 dictionary.Clear();
                 foreach (DictionaryEntry e in (DictionaryEntry[])kv.Value) dictionary.Add(e.Key, e.Value);
             }
+            else if (state != null)
+            {
+                if (!kv.Key.IsInitOnly) kv.Key.SetValue(null, state.Item1);
+                for (Type t = state.Item1.GetType(); t != null; t = t.BaseType)
+                    foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                        f.SetValue(state.Item1, f.GetValue(state.Item2));
+            }
             else if (!kv.Key.IsInitOnly) kv.Key.SetValue(null, kv.Value);
         }
     }
 
+    static readonly MethodInfo Clone = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
+
     static List<KeyValuePair<FieldInfo, object>> TakeInitialStatics()
     {
+        Assembly[] own = { typeof(SettingsManager).Assembly, typeof(GPGManager).Assembly, typeof(Program).Assembly };
         HashSet<Type> types = new HashSet<Type>();
-        foreach (Type type in typeof(SettingsManager).Assembly.GetTypes().Concat(typeof(GPGManager).Assembly.GetTypes()))
+        foreach (Type type in own.SelectMany(a => a.GetTypes()))
             for (Type t = type; t != null && t.Assembly == type.Assembly; t = t.BaseType)
                 if (!t.IsGenericTypeDefinition && !t.Name.StartsWith("<") && t != typeof(RandomQuips) && t.Namespace != "UnityEngine") types.Add(t);
         List<KeyValuePair<FieldInfo, object>> initial = new List<KeyValuePair<FieldInfo, object>>();
-        foreach (Type type in types.OrderBy(t => t.Assembly != typeof(SettingsManager).Assembly).ThenBy(t => (t.Attributes & TypeAttributes.BeforeFieldInit) == 0))
+        foreach (Type type in types.OrderBy(t => t.Assembly != own[0]).ThenBy(t => (t.Attributes & TypeAttributes.BeforeFieldInit) == 0))
         {
             RuntimeHelpers.RunClassConstructor(type.TypeHandle);
             foreach (FieldInfo f in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
@@ -80,6 +94,8 @@ public abstract class GameTest
                     foreach (DictionaryEntry e in (IDictionary)value) entries.Add(e);
                     value = entries.ToArray();
                 }
+                else if (value != null && own.Contains(value.GetType().Assembly) && !(value is UnityEngine.Object))
+                    value = Tuple.Create(value, Clone.Invoke(value, null)); // an object of the game's own: its fields are put back
                 initial.Add(new KeyValuePair<FieldInfo, object>(f, value));
             }
         }

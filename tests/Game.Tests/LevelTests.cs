@@ -158,8 +158,9 @@ public class LevelTests : GameTest
             StartRun();
             Engine.RunSeconds(1);
             ObstaclePickupCoin coin = Active<ObstaclePickupCoin>().Where(c => c.transform.position.z > PlayerZ + 3f).OrderBy(c => c.transform.position.z).First();
-            coin.transform.position = new Vector3(PlayerController.instance.transform.position.x, PlayerController.instance.transform.position.y + 1f, coin.transform.position.z);
-            Engine.RunSeconds(2);
+            coin.transform.position = PlayerController.instance.transform.position + new Vector3(0f, 1f, 4f);
+            // the collected coin goes back to the pool, which may place it again further on: watch for it leaving
+            for (int i = 0; i < 120 && coin.gameObject.activeInHierarchy; i++) Engine.Step();
             Assert.False(coin.gameObject.activeInHierarchy);
             Assert.True(Statistic(StatisticType.PickedUpCoin) >= 1);
         });

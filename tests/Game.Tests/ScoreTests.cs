@@ -182,7 +182,7 @@ public class ScoreTests : GameTest, IDisposable
         OnMain(() =>
         {
             Engine.Quit();
-            Engine.Reset();
+            NewProcess();
             Boot();
             Assert.Equal(500, Scores.GetScore(ScoreType.Points).HighScore);
             NoExceptions();

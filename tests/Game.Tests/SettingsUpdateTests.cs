@@ -178,7 +178,7 @@ public class SettingsUpdateTests : GameTest
             SettingsManager.SetString("LAST_SETTING_UPDATE_KEYS", "DAILY_REWARD_ITEMS");
             SettingsManager.SetString("INSTALLED_VERSION", "1.2.0");
             SettingsManager.Save();
-            Engine.Reset();
+            NewProcess();
             StartToMainMenu();
             Assert.False(SettingsManager.HasKey("DAILY_REWARD_ITEMS"));
             Assert.False(SettingsManager.HasKey("LAST_SETTING_UPDATE_KEYS"));
@@ -275,7 +275,7 @@ public class SettingsUpdateTests : GameTest
         {
             OnMain(() =>
             {
-                Engine.Reset();
+                NewProcess();
                 StartToMainMenu();
                 int coins = PurchaseManager.instance.GetCurrencyBalance(CurrencyType.Coins);
                 new GameObject("RewardManager").AddComponent<RewardManager>();
