@@ -1,7 +1,8 @@
 // The start's inspector for developer components: `add TYPE [PATH] [FIELD=VALUE ...]` drops a component on a new object with its
 // serialized values set before Awake (null strings/arrays/lists empty, as Unity serializes them), or on the live object at PATH with
 // them set right after its Awake, then runs a frame; `set TYPE.MEMBER[.MEMBER...] VALUE` sets a field or property reached from the first live TYPE; `get TYPE.MEMBER[.MEMBER...]` prints
-// one. Values: plain, enum, "x,y[,z]", ';'-separated arrays, a scene path or a type name for objects, a Resources path for a TextAsset.
+// one. Values: plain, enum, "x,y[,z]", ';'-separated arrays, a scene path, a type name or TYPE.MEMBER[.MEMBER...] (as `get` takes) for
+// objects, a Resources path for a TextAsset.
 using System;
 using System.Globalization;
 using System.Linq;
@@ -84,7 +85,8 @@ public static class DevTools
     }
 
     // "x,y[,z]" for vectors; items split by ';' for arrays; a scene path (inactive objects too) for a GameObject or component,
-    // or a type name for the first live object of that type; a Resources path for a TextAsset.
+    // a type name for the first live object of that type, or TYPE.MEMBER... for the object reached from it (a prefab, a clip); a Resources
+    // path for a TextAsset.
     public static object Convert(string value, Type type)
     {
         if (type.IsArray)
@@ -108,9 +110,9 @@ public static class DevTools
             if (go == null)
             {
                 Type named = TypeNamed(value);
-                if (named == null) return null;
-                UnityEngine.Object live = UnityEngine.Object.FindObjectOfType(named);
-                if (live == null) return null;
+                object live = named != null ? UnityEngine.Object.FindObjectOfType(named) : null;
+                if (named == null && value.IndexOf('.') > 0 && !Walk(value, true, out live)) live = null;
+                if (!(live is Component) && !(live is GameObject)) return type.IsInstanceOfType(live) ? live : null;
                 go = live is Component ? ((Component)live).gameObject : (GameObject)live;
             }
             return type == typeof(GameObject) ? (object)go : go.GetComponent(type);
