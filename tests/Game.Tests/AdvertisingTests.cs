@@ -15,8 +15,7 @@ public class AdvertisingTests : GameTest
     // The game started (no settings site reachable) and at its main menu; 5 s after the settings check the points are cached.
     static void Boot()
     {
-        Program.Start();
-        Engine.RunSeconds(15);
+        StartUntilSplashHides();
     }
 
     // A player who installed long ago, with no show frequency left.

@@ -10,8 +10,7 @@ public class BootTests : GameTest
     // A start of the Player (a new process as far as the game can tell), run until the main menu shows.
     static void StartAndWait()
     {
-        Program.Start();
-        Engine.RunSeconds(15);
+        StartUntilSplashHides();
     }
 
     static void Restart()

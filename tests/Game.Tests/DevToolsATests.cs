@@ -27,8 +27,7 @@ public class DevToolsATests : GameTest, IDisposable
     // The game started to its main menu, or on into a game (runner on the level, HUD shown).
     static void Boot(bool game = false)
     {
-        Program.Start();
-        Engine.RunSeconds(15);
+        StartUntilSplashHides();
         if (game) Run("click UI/Camera/Main/ButtonBackground", "wait 3");
     }
 

@@ -21,8 +21,7 @@ public class DevToolsBTests : GameTest, IDisposable
         {
             // Log's static constructor picks the development level in a development build
             typeof(Log).GetField("_currentLogLevel", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, SylatroConfiguration.LOG_LEVEL_DEVELOPMENT);
-            Program.Start();
-            Engine.RunSeconds(15);
+            StartUntilSplashHides();
         });
     }
 

@@ -35,6 +35,7 @@ public abstract class GameTest
     {
         Engine.Reset();
         ResetGameStatics();
+        UnityEngine.Random.seed = 1; // the same level every time a test runs
     }
 
     // The game's, the SDK stand-ins' and the start's static state as a new process has it (the engine's own is Engine.Reset's). The first
@@ -102,15 +103,39 @@ public abstract class GameTest
         return initial;
     }
 
+    // The start until the splash hides: 15 s of game time, then frames until loading is done (the item catalogue is parsed in
+    // the background on the real clock, which a loaded machine may not have given it yet).
+    protected static void StartUntilSplashHides()
+    {
+        Program.Start();
+        Engine.RunSeconds(15);
+        for (int i = 0; i < 3000 && SplashScreenManager.IsSplashScreenVisible; i++)
+        {
+            Thread.Sleep(1);
+            Engine.Step();
+        }
+    }
+
+    // Frames until the condition holds, for answers that come on the real clock (WWW, background threads): at most 10 s.
+    protected static void RunUntil(Func<bool> condition)
+    {
+        System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+        while (!condition() && clock.Elapsed.TotalSeconds < 10)
+        {
+            Engine.RunFrames(1);
+            Thread.Sleep(5);
+        }
+    }
+
     // An earlier test's background routines (a settings save, a catalogue parse) finish before the next test starts.
     static void WaitForBackgroundRoutines()
     {
         FieldInfo field = typeof(CoroutineManager).GetField("_routinesRunningInBackgroundThread", BindingFlags.Static | BindingFlags.NonPublic);
         IDictionary running = (IDictionary)field.GetValue(null);
-        for (int i = 0; i < 500; i++)
+        for (int i = 0, idle = 0; i < 500 && idle < 3; i++)
         {
-            lock (running) if (running.Values.Cast<ICollection>().All(threads => threads.Count == 0)) return;
             Thread.Sleep(10);
+            lock (running) idle = ThreadPool.PendingWorkItemCount == 0 && running.Values.Cast<ICollection>().All(threads => threads.Count == 0) ? idle + 1 : 0;
         }
     }
 

@@ -9,8 +9,7 @@ public class LevelTests : GameTest
 {
     static void StartRun(bool keepTutorials = false)
     {
-        Program.Start();
-        Engine.RunSeconds(15);
+        StartUntilSplashHides();
         TutorialController.instance.IsEnabled = keepTutorials;
         Engine.Exceptions.Clear();
         GameStatus.instance.StartGame();
@@ -143,10 +142,10 @@ public class LevelTests : GameTest
             Obstacle.OnObstacleHidden += hidden.Add;
             AttackHit hit = AttackHit.NewAttack(enemy, PlayerController.instance, AttackIdGenerator.GetNextAttackId(), AttackType.SwordSwing, ItemType.WeaponKatana, 1f, 1f, 1f);
             Assert.True(hit.IsKillHit);
+            Assert.Equal(killed + 1, Statistic(StatisticType.EnemyKilled)); // counted at once (the body may then knock another down)
             Engine.RunSeconds(6);
             Obstacle.OnObstacleHidden -= hidden.Add;
             Assert.Contains(enemy, hidden);
-            Assert.Equal(killed + 1, Statistic(StatisticType.EnemyKilled));
         });
     }
 

@@ -8,8 +8,7 @@ public class MenuTests : GameTest
 {
     static void StartToMain()
     {
-        Program.Start();
-        Engine.RunSeconds(15);
+        StartUntilSplashHides();
         Assert.Equal("Main", MenuPageManager.CurrentMenuName);
     }
 

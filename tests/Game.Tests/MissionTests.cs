@@ -25,8 +25,7 @@ public class MissionTests : GameTest
         StatisticsManager.OnStatisticsReset = null;
         Mission.OnMissionTaskComplete = null;
         TutorialController.OnTutorialComplete = null;
-        Program.Start();
-        Engine.RunSeconds(15);
+        StartUntilSplashHides();
         for (int i = 0; i < 5 && EtceteraAndroid.OpenDialog != null; i++)
         {
             EtceteraAndroid.Answer(0, null);

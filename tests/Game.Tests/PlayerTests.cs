@@ -26,8 +26,7 @@ public class PlayerTests : GameTest
 
     static PlayerController StartGame()
     {
-        Program.Start();
-        Engine.RunSeconds(15);
+        StartUntilSplashHides();
         GameStatus.instance.StartGame();
         Engine.RunFrames(2);
         return PlayerController.instance;
@@ -193,8 +192,7 @@ public class PlayerTests : GameTest
     {
         OnMain(() =>
         {
-            Program.Start();
-            Engine.RunSeconds(15);
+            StartUntilSplashHides();
             SettingsManager.SetInt("GAME_STATUS_MATCH_WEAPON", (int)ItemType.WeaponDasher);
             GameStatus.instance.StartGame();
             Engine.RunFrames(2);

@@ -45,8 +45,7 @@ public class ScoreTests : GameTest, IDisposable
     // The start as on a device; the billing alert of the boot (no Google Play store here) is dismissed as a player does.
     static void Boot()
     {
-        Program.Start();
-        Engine.RunSeconds(15);
+        StartUntilSplashHides();
         for (int i = 0; i < 5 && EtceteraAndroid.OpenDialog != null; i++)
         {
             EtceteraAndroid.Answer(0, null);
@@ -55,17 +54,6 @@ public class ScoreTests : GameTest, IDisposable
     }
 
     static ScoreManager Scores { get { return ScoreManager.instance; } }
-
-    // Frames until the condition holds: for answers that come back on other threads (WWW, tasks) or after real time.
-    static void RunUntil(Func<bool> condition)
-    {
-        System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
-        while (!condition() && clock.Elapsed.TotalSeconds < 5)
-        {
-            Engine.RunFrames(1);
-            System.Threading.Thread.Sleep(5);
-        }
-    }
 
     static void NoExceptions()
     {

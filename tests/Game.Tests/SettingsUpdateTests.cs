@@ -63,8 +63,7 @@ public class SettingsUpdateTests : GameTest
 
     static void StartToMainMenu()
     {
-        Program.Start();
-        Engine.RunSeconds(15);
+        StartUntilSplashHides();
     }
 
     static int Count(string text, string part)

@@ -48,8 +48,7 @@ public class StoreTests : GameTest, IDisposable
             field.SetValue(null, subscribers);
         }
         if (products != null) { PlayerPrefs.SetString("AVAILABLE_STORE_PRODUCTS", products); PlayerPrefs.Save(); }
-        Program.Start();
-        Engine.RunSeconds(15);
+        StartUntilSplashHides();
         Assert.Equal("Main", MenuPageManager.CurrentMenuName);
         return PurchaseManager.instance;
     }
@@ -334,7 +333,7 @@ public class StoreTests : GameTest, IDisposable
 
                 Click(Row(w => w is StoreItemWrapperJoinMailingList)._buttonUnlock.gameObject);
                 EtceteraAndroid.Answer(0, "ninja@example.com");
-                for (int i = 0; i < 100 && SettingsManager.JoinedMailingListEmail != "ninja@example.com"; i++) Engine.RunSeconds(0.1f);
+                RunUntil(() => SettingsManager.JoinedMailingListEmail == "ninja@example.com");
                 Assert.Equal("ninja@example.com", SettingsManager.JoinedMailingListEmail);
                 Assert.Equal(coins + 5000, purchases.GetCurrencyBalance(CurrencyType.Coins));
                 Assert.Empty(Engine.Exceptions);

@@ -43,7 +43,8 @@ public abstract class StartupBase : MonoBehaviour
 		}
 
 		_gameLoadProgress = Mathf.Clamp01(GetGameLoadProgress());
-		if (_gameLoadProgress >= 1f)
+		// the menus read the item catalogue, which PurchaseManager parses in the background
+		if (_gameLoadProgress >= 1f && ItemTypeDataStore.IsLoaded)
 		{
 			_isGameLoaded = true;
 			Log.Debug(this, "Game loaded, hiding splash screen");
