@@ -11,20 +11,6 @@ public class MissionTests : GameTest
 {
     static void Boot()
     {
-        // the last test's settings, saved when its scene was torn down, land in this test's data folder
-        PlayerPrefs.DeleteAll();
-        PlayerPrefs.Save();
-        typeof(SettingsManager).GetField("_settings", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new Dictionary<string, SettingData>());
-        const BindingFlags Static = BindingFlags.Static | BindingFlags.NonPublic;
-        Type coroutines = typeof(ZensaLor.CoroutineManager);
-        coroutines.GetField("_hasInstance", Static).SetValue(null, false);
-        coroutines.GetField("_instance", Static).SetValue(null, null);
-        ((System.Collections.IDictionary)coroutines.GetField("_hosts", Static).GetValue(null)).Clear();
-        // an earlier test's tasks would hear this boot's currency statistics before the scene-1 builder drops them
-        StatisticsManager.OnStatisticsUpdated = null;
-        StatisticsManager.OnStatisticsReset = null;
-        Mission.OnMissionTaskComplete = null;
-        TutorialController.OnTutorialComplete = null;
         StartUntilSplashHides();
         for (int i = 0; i < 5 && EtceteraAndroid.OpenDialog != null; i++)
         {

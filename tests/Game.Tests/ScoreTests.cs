@@ -7,41 +7,8 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-public class ScoreTests : GameTest, IDisposable
+public class ScoreTests : GameTest
 {
-    public ScoreTests()
-    {
-        OnMain(Clear);
-    }
-
-    public void Dispose()
-    {
-        OnMain(Clear);
-    }
-
-    // The game's statics outlive a scene: no signed-in player, no subscribers left from an earlier test's objects.
-    static void Clear()
-    {
-        const BindingFlags Static = BindingFlags.Static | BindingFlags.NonPublic;
-        Type coroutines = typeof(ZensaLor.CoroutineManager);
-        coroutines.GetField("_hasInstance", Static).SetValue(null, false);
-        coroutines.GetField("_instance", Static).SetValue(null, null);
-        ((System.Collections.IDictionary)coroutines.GetField("_hosts", Static).GetValue(null)).Clear();
-        GooglePlayGameServicesAuthenticationWrapper.SignOut();
-        ScoreManager.OnLoadLeaderboardScoresSuccess = null;
-        ScoreManager.OnLoadLeaderboardScoresFailed = null;
-        ScoreManager.OnAvatarLoaded = null;
-        ScoreManager.OnAvatarNotLoaded = null;
-        ScoreManager.OnScoreUpdated = null;
-        ScoreManager.OnPlayerAuthenticated = null;
-        ScoreManager.OnPlayerNotAuthenticated = null;
-        FriendsLeaderboardCache.OnCacheUpdated = null;
-        AchievementManager.OnAchievementUnlocked = null;
-        ZombitsuScoreManager.OnComboCountUpdated = null;
-        ZombitsuScoreManager.OnComboEnded = null;
-        ZombitsuScoreManager.OnKillCountUpdated = null;
-    }
-
     // The start as on a device; the billing alert of the boot (no Google Play store here) is dismissed as a player does.
     static void Boot()
     {

@@ -8,45 +8,14 @@ using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
-public class StoreTests : GameTest, IDisposable
+public class StoreTests : GameTest
 {
-    const BindingFlags Static = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
     const BindingFlags Instance = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
     // The next test (of any class) starts without this one's message boxes and dialogs.
-    public void Dispose()
-    {
-        OnMain(ResetBoxes);
-    }
-
-    static void ResetBoxes()
-    {
-        typeof(MessageBox).GetField("_isMessageBoxDisplaying", Static).SetValue(null, false);
-        typeof(MessageBox).GetField("_messageBoxQueue", Static).SetValue(null, null);
-        typeof(InputBox).GetField("_isInputBoxDisplaying", Static).SetValue(null, false);
-        ((System.Collections.IList)typeof(MenuPageModalDialog).GetField("_showingDialogs", Static).GetValue(null)).Clear();
-        typeof(GodModeGestureInput).GetField("_godModeEnabled", Static).SetValue(null, false);
-    }
-
-    // A start as a new process has it (statics of the last start's pages, boxes and store rows dropped: the store rows' wrappers
-    // subscribe to static events and never leave), with AVAILABLE_STORE_PRODUCTS in the settings (pulled from PlayerPrefs, as from an older install), to the main menu.
+    // A start with AVAILABLE_STORE_PRODUCTS in the settings (pulled from PlayerPrefs, as from an older install), to the main menu.
     static PurchaseManager StartToMain(string products = "zombitsucoins1000,zombitsucoins5000,zombitsucoins20k,zombitsugems10,zombitsugems50,zombitsucoindoubler,zombitsuremoveads")
     {
-        foreach (Type type in new[] { typeof(MenuPageMessageBox), typeof(MenuPageNotificationWindow), typeof(MenuPageScrollGameOver), typeof(MenuPageCurrencyBalance), typeof(MenuPageScrollStore) })
-        {
-            FieldInfo field = type.GetField("_instanceReference", Static);
-            field.SetValue(null, Activator.CreateInstance(field.FieldType));
-        }
-        typeof(MenuPageScrollStore).GetField("_storeProducts", Static).SetValue(null, new StoreProduct[0]);
-        typeof(MenuPageScrollStore).GetField("_availableStoreItemTypes", Static).SetValue(null, null);
-        ResetBoxes();
-        foreach (FieldInfo field in new[] { typeof(PurchaseManager).GetField("OnTryPurchase"), typeof(FacebookSylatroManager).GetField("OnApplicationPageLikeSuccess"), typeof(JoinMailingListManager).GetField("OnJoinedMailingList") })
-        {
-            Delegate subscribers = (Delegate)field.GetValue(null);
-            foreach (Delegate d in subscribers == null ? new Delegate[0] : subscribers.GetInvocationList())
-                if (d.Target is StoreItemWrapper) subscribers = Delegate.Remove(subscribers, d);
-            field.SetValue(null, subscribers);
-        }
         if (products != null) { PlayerPrefs.SetString("AVAILABLE_STORE_PRODUCTS", products); PlayerPrefs.Save(); }
         StartUntilSplashHides();
         Assert.Equal("Main", MenuPageManager.CurrentMenuName);
