@@ -12,7 +12,6 @@ public class StoreTests : GameTest
 {
     const BindingFlags Instance = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
-    // The next test (of any class) starts without this one's message boxes and dialogs.
     // A start with AVAILABLE_STORE_PRODUCTS in the settings (pulled from PlayerPrefs, as from an older install), to the main menu.
     static PurchaseManager StartToMain(string products = "zombitsucoins1000,zombitsucoins5000,zombitsucoins20k,zombitsugems10,zombitsugems50,zombitsucoindoubler,zombitsuremoveads")
     {
