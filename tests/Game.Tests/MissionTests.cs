@@ -9,16 +9,6 @@ using Xunit;
 
 public class MissionTests : GameTest
 {
-    static void Boot()
-    {
-        StartUntilSplashHides();
-        for (int i = 0; i < 5 && EtceteraAndroid.OpenDialog != null; i++)
-        {
-            EtceteraAndroid.Answer(0, null);
-            Engine.RunFrames(2);
-        }
-    }
-
     static StatisticsManager Stats { get { return StatisticsManager.instance; } }
     static Mission Current { get { return MissionManager.instance.CurrentMission; } }
 
@@ -44,7 +34,7 @@ public class MissionTests : GameTest
     {
         OnMain(() =>
         {
-            Boot();
+            StartUntilSplashHides();
             int earned = Stats.GetStatistic(StatisticType.CurrencyCoinsEarned, StatisticStoreType.Current);
             GameStatus.OnGameStart(false);
             DoorController.OnDoorSmashed(ObjectTag.Player);
@@ -84,7 +74,7 @@ public class MissionTests : GameTest
     {
         OnMain(() =>
         {
-            Boot();
+            StartUntilSplashHides();
             GameStatus.OnGameStart(false);
             Engine.RunSeconds(4);
             GameStatus.OnGameEnd();
@@ -100,7 +90,7 @@ public class MissionTests : GameTest
     {
         OnMain(() =>
         {
-            Boot();
+            StartUntilSplashHides();
             Assert.Equal("M001", Current.Id);
             Assert.Equal(3, Current.Tasks.Count);
             Assert.Equal(LevelTileArea.Castle, MissionManager.instance.StartArea);
@@ -132,7 +122,7 @@ public class MissionTests : GameTest
     {
         OnMain(() =>
         {
-            Boot();
+            StartUntilSplashHides();
             string arcade = Resources.Load<TextAsset>("Missions/MissionArcade").text;
             SettingsManager.SetString("MISSION_HCM_ARCADE", arcade.Replace("\"ARCADE\"", "\"ARCADE2\""));
             SettingsManager.SetString("MISSION_HCM_002", "{not json");
@@ -155,7 +145,7 @@ public class MissionTests : GameTest
     {
         OnMain(() =>
         {
-            Boot();
+            StartUntilSplashHides();
             List<MissionTask> completed = new List<MissionTask>();
             Mission.OnMissionTaskComplete += t => completed.Add(t);
             MissionTask kills = Current.Tasks[2], games = Current.Tasks[0];
@@ -193,7 +183,7 @@ public class MissionTests : GameTest
     {
         OnMain(() =>
         {
-            Boot();
+            StartUntilSplashHides();
             SettingsManager.SetInt("MISSION_CURRENT_INDEX", 1);
             MissionManager.instance.TryLoadNextMission();
             Assert.Equal("M003", Current.Id);
@@ -209,7 +199,7 @@ public class MissionTests : GameTest
     {
         OnMain(() =>
         {
-            Boot();
+            StartUntilSplashHides();
             Stats.UpdateStatistic(StatisticType.GamePlayed, 1);
             MissionTask task = Current.Tasks[2];
             task.TryComplete(true);
@@ -234,7 +224,7 @@ public class MissionTests : GameTest
     {
         OnMain(() =>
         {
-            Boot();
+            StartUntilSplashHides();
             List<TutorialController.TutorialType> done = new List<TutorialController.TutorialType>();
             TutorialController.OnTutorialComplete += t => done.Add(t);
             GameStatus.instance.StartGame();
@@ -271,7 +261,7 @@ public class MissionTests : GameTest
     {
         OnMain(() =>
         {
-            Boot();
+            StartUntilSplashHides();
             TutorialStepTurn turn = (TutorialStepTurn)TutorialController.instance._tutorials[0];
             turn.SetCallBackHandlers(null, null);
             turn.Show(0f, 0f, 0f, Color.white);
@@ -285,7 +275,7 @@ public class MissionTests : GameTest
     {
         OnMain(() =>
         {
-            Boot();
+            StartUntilSplashHides();
             HintArrow prefab = Prefab.Create("HintArrow").AddComponent<HintArrow>();
             prefab._to = new Vector3(0f, 10f, 0f);
             GameObject parent = new GameObject("Parent");

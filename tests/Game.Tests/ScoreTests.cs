@@ -9,17 +9,6 @@ using Xunit;
 
 public class ScoreTests : GameTest
 {
-    // The start as on a device; the billing alert of the boot (no Google Play store here) is dismissed as a player does.
-    static void Boot()
-    {
-        StartUntilSplashHides();
-        for (int i = 0; i < 5 && EtceteraAndroid.OpenDialog != null; i++)
-        {
-            EtceteraAndroid.Answer(0, null);
-            Engine.RunFrames(2);
-        }
-    }
-
     static ScoreManager Scores { get { return ScoreManager.instance; } }
 
     static void NoExceptions()
@@ -93,7 +82,7 @@ public class ScoreTests : GameTest
     {
         OnMain(() =>
         {
-            Boot();
+            StartUntilSplashHides();
             List<string> events = new List<string>();
             ZombitsuScoreManager.OnComboEnded += (combo, kills) => events.Add("combo " + combo + "/" + kills);
             ScoreManager.OnScoreUpdated += score => events.Add(score.ScoreType + " " + score.Value);
@@ -119,7 +108,7 @@ public class ScoreTests : GameTest
     {
         OnMain(() =>
         {
-            Boot();
+            StartUntilSplashHides();
             Scores.IncrementScoreValue(ScoreType.Points, 300);
             StatisticsManager.instance.UpdateStatistic(StatisticType.PointsHighest, 300);
             ZombitsuScoreManager.instance.Reset(true);
@@ -138,7 +127,7 @@ public class ScoreTests : GameTest
         {
             Engine.Quit();
             NewProcess();
-            Boot();
+            StartUntilSplashHides();
             Assert.Equal(500, Scores.GetScore(ScoreType.Points).HighScore);
             NoExceptions();
         });
@@ -149,7 +138,7 @@ public class ScoreTests : GameTest
     {
         OnMain(() =>
         {
-            Boot();
+            StartUntilSplashHides();
             Scores.IncrementScoreValue(ScoreType.Points, 420);
             Scores.Reset();
             bool authenticated = false;
@@ -175,7 +164,7 @@ public class ScoreTests : GameTest
     {
         OnMain(() =>
         {
-            Boot();
+            StartUntilSplashHides();
             Score first = new Score(ScoreType.Points, 1234, "f1", "Ann");
             first.SetRank(ScoreRankType.Friend, new ScoreRank(1));
             Score me = new Score(ScoreType.Points, 900, "me", "Me");
@@ -198,7 +187,7 @@ public class ScoreTests : GameTest
     {
         OnMain(() =>
         {
-            Boot();
+            StartUntilSplashHides();
             UseLeaderboardHandler(new Score(ScoreType.Points, 200, "f2", "Bob"), new Score(ScoreType.Points, 100, "f1", "Ann"));
             ZombitsuScoreManager.instance.Reset(true);
             Engine.RunFrames(2);
@@ -233,7 +222,7 @@ public class ScoreTests : GameTest
             OnMain(() =>
             {
                 File.WriteAllBytes(Path.Combine(folder, "f1", "picture"), new Texture2D(64, 64).EncodeToPNG());
-                Boot();
+                StartUntilSplashHides();
                 Score friend = new Score(ScoreType.Points, 100, "fb:f1", "Ann");
                 UseLeaderboardHandler(friend);
                 MenuPageManager.ShowMenu("Leaderboard", true, ScoreType.Points);
@@ -262,7 +251,7 @@ public class ScoreTests : GameTest
     {
         OnMain(() =>
         {
-            Boot();
+            StartUntilSplashHides();
             Assert.False(Scores.IsPlayerAuthenticated);
             Scores.AuthenticatePlayer();
             Engine.RunFrames(3);
@@ -292,7 +281,7 @@ public class ScoreTests : GameTest
     {
         OnMain(() =>
         {
-            Boot();
+            StartUntilSplashHides();
             Scores.AuthenticatePlayer();
             Engine.RunFrames(3);
             int coins = PurchaseManager.instance.GetCurrencyBalance(CurrencyType.Coins);
@@ -318,7 +307,7 @@ public class ScoreTests : GameTest
     {
         OnMain(() =>
         {
-            Boot();
+            StartUntilSplashHides();
             Scores.IncrementScoreValue(ScoreType.Points, 250);
             Scores.Reset();
             ScoreHandlerParse parse = new ScoreHandlerParse();
@@ -340,7 +329,7 @@ public class ScoreTests : GameTest
     {
         OnMain(() =>
         {
-            Boot();
+            StartUntilSplashHides();
             GooglePlayGameServicesAuthenticationWrapper.AuthenticateUser(true);
             Assert.False(GooglePlayGameServicesAuthenticationWrapper.IsUserAuthenticationInProgress);
             Scores.AuthenticatePlayer();
