@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.Time: fixed 1/60 s game-time step per frame scaled by timeScale; real clock for realtimeSinceStartup.
+// Stand-in for UnityEngine.Time: fixed 1/60 s game-time step per frame scaled by timeScale; realtimeSinceStartup is the real clock,
+// kept at least one frame step ahead at every frame, as a device's clock keeps pace with its frames.
 using System.Diagnostics;
 
 namespace UnityEngine
@@ -7,6 +8,7 @@ namespace UnityEngine
     {
         internal const float FrameStep = 1f / 60f;
         static Stopwatch s_clock = Stopwatch.StartNew();
+        static double s_realOffset, s_lastFrameReal;
         internal static float s_time, s_deltaTime, s_levelLoadTime, s_unscaledTime;
         internal static int s_frameCount;
         static float s_timeScale = 1f;
@@ -18,7 +20,7 @@ namespace UnityEngine
         public static float fixedDeltaTime = FrameStep;
         public static float timeScale { get { return s_timeScale; } set { s_timeScale = value < 0 ? 0 : value; } }
         public static int frameCount { get { return s_frameCount; } }
-        public static float realtimeSinceStartup { get { return (float)s_clock.Elapsed.TotalSeconds; } }
+        public static float realtimeSinceStartup { get { return (float)(s_clock.Elapsed.TotalSeconds + s_realOffset); } }
         public static float timeSinceLevelLoad { get { return s_time - s_levelLoadTime; } }
 
         internal static void Reset()
@@ -27,6 +29,8 @@ namespace UnityEngine
             s_frameCount = 0;
             s_timeScale = 1f;
             fixedDeltaTime = FrameStep;
+            s_clock.Restart();
+            s_realOffset = s_lastFrameReal = 0;
         }
 
         internal static void Advance()
@@ -35,6 +39,9 @@ namespace UnityEngine
             s_deltaTime = FrameStep * s_timeScale;
             s_time += s_deltaTime;
             s_unscaledTime += FrameStep;
+            double wall = s_clock.Elapsed.TotalSeconds;
+            if (wall + s_realOffset < s_lastFrameReal + FrameStep) s_realOffset = s_lastFrameReal + FrameStep - wall;
+            s_lastFrameReal = wall + s_realOffset;
         }
     }
 }

@@ -58,10 +58,10 @@ public class AdvertisingTests : GameTest
             Assert.False(HZInterstitialAd.isAvailable("level_complete"));
 
             bool done = false;
-            Assert.True(AdvertisingManager.CacheAndShowInterstitial(AdvertisingPoint.game_launch, () => done = true));
+            Assert.True(AdvertisingManager.CacheAndShowInterstitial(AdvertisingPoint.pause_menu, () => done = true));
             Engine.RunSeconds(0.2f);
             Assert.True(done);
-            Assert.False(ChartboostHas(AdvertisingPoint.game_launch));
+            Assert.False(ChartboostHas(AdvertisingPoint.pause_menu));
 
             Engine.RunSeconds(6);
             Assert.True(ChartboostHas(AdvertisingPoint.main_menu));
