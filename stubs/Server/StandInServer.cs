@@ -1,10 +1,15 @@
-// Stand-in for the game's web services (settings site, MixPanel, geo-ip, mailing list): files for GET, small fixed answers otherwise.
+// Stand-in for the game's web services (settings site, MixPanel, geo-ip, mailing list, receipt validator): files for GET; each POST
+// answered by its path from what was sent: the mailing list keeps its addresses in the folder (mailinglist.txt), receipt
+// validation answers not valid (billing answers unpaid); any other POST is not found.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.Json;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -13,8 +18,8 @@ namespace Server
     // A plain TCP loop rather than HttpListener: HttpListener rejects the Host names the game's URLs carry (GAME_HOSTS maps them here).
     public class StandInServer
     {
-        public const string SignupResponse = "{\"response\":\"subscribed\",\"specialReward\":\"\"}";
         public const string TrackResponse = "1";
+        public const string ReceiptResponse = "{\"result\":\"Invalid\"}";
 
         TcpListener _listener;
         string _root;
@@ -84,7 +89,7 @@ namespace Server
 
                     int status;
                     string contentType;
-                    byte[] content = Answer(requestLine[0], requestLine[1], out status, out contentType);
+                    byte[] content = Answer(requestLine[0], requestLine[1], body, out status, out contentType);
                     Console.WriteLine("Server: " + lines[0] + " -> " + status);
                     string reason = status == 200 ? "OK" : status == 404 ? "Not Found" : "Method Not Allowed";
                     string header = "HTTP/1.1 " + status + " " + reason + "\r\nContent-Type: " + contentType +
@@ -113,22 +118,27 @@ namespace Server
             return null;
         }
 
-        byte[] Answer(string method, string target, out int status, out string contentType)
+        byte[] Answer(string method, string target, byte[] body, out int status, out string contentType)
         {
             status = 200;
             contentType = "text/plain";
+            int query = target.IndexOf('?');
+            string path = Uri.UnescapeDataString(query < 0 ? target : target.Substring(0, query));
             if (method == "POST")
             {
                 contentType = "application/json";
-                return Encoding.UTF8.GetBytes(SignupResponse);
+                if (path.EndsWith("/emailsignup.php", StringComparison.Ordinal))
+                    return Encoding.UTF8.GetBytes(SignUp(FormField(Encoding.UTF8.GetString(body), "jsonData")));
+                if (path.EndsWith("/go", StringComparison.Ordinal) && FormField(target.Substring(query + 1), "site") == "receiptvalidator")
+                    return Encoding.UTF8.GetBytes(ReceiptResponse);
+                status = 404;
+                return new byte[0];
             }
             if (method != "GET" && method != "HEAD")
             {
                 status = 405;
                 return new byte[0];
             }
-            int query = target.IndexOf('?');
-            string path = Uri.UnescapeDataString(query < 0 ? target : target.Substring(0, query));
             string file = FindFile(path);
             if (file != null)
             {
@@ -138,6 +148,37 @@ namespace Server
             if (path.StartsWith("/track", StringComparison.Ordinal)) return Encoding.UTF8.GetBytes(TrackResponse);
             status = 404;
             return new byte[0];
+        }
+
+        static string FormField(string form, string name)
+        {
+            foreach (string pair in form.Split('&'))
+                if (pair.StartsWith(name + "=", StringComparison.Ordinal))
+                    return WebUtility.UrlDecode(pair.Substring(name.Length + 1));
+            return null;
+        }
+
+        // The mailing list's signup ({"command":"signup","email":...}): a new address is listed and waits for the confirmation
+        // mail (pending_verification), an address already listed is subscribed, a malformed request or address is an error.
+        string SignUp(string json)
+        {
+            string email = null;
+            try
+            {
+                using (JsonDocument request = JsonDocument.Parse(json ?? ""))
+                    if (request.RootElement.GetProperty("command").GetString() == "signup") email = request.RootElement.GetProperty("email").GetString();
+            }
+            catch (Exception e) when (e is JsonException || e is KeyNotFoundException || e is InvalidOperationException) { }
+            string response = "error";
+            if (email != null && Regex.IsMatch(email, @"^[^@\s]+@[^@\s]+\.[^@\s]+$"))
+                lock (this)
+                {
+                    string list = Path.Combine(_root, "mailinglist.txt");
+                    bool listed = File.Exists(list) && File.ReadAllLines(list).Contains(email, StringComparer.OrdinalIgnoreCase);
+                    if (!listed) File.AppendAllLines(list, new[] { email });
+                    response = listed ? "subscribed" : "pending_verification";
+                }
+            return "{\"response\":\"" + response + "\",\"specialReward\":\"\"}";
         }
 
         string FindFile(string path)

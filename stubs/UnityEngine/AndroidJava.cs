@@ -17,6 +17,19 @@ namespace UnityEngine
             lock (ScheduledNotifications) { ScheduledNotifications.Clear(); CancelledNotifications.Clear(); PushRegistrations.Clear(); ClearedNotificationCount = 0; s_payloadsRead.Clear(); }
         }
 
+        // The notification the app was started from, each kind in its own launch extra as the push plug-in (Urban Airship) and the
+        // local-notification plug-in put it (env GAME_PUSH_NOTIFICATION, GAME_LOCAL_NOTIFICATION; unset or empty: none); handed once.
+        static string LaunchNotification(string method, string setting)
+        {
+            string payload = Environment.GetEnvironmentVariable(setting);
+            lock (ScheduledNotifications)
+            {
+                if (string.IsNullOrEmpty(payload) || s_payloadsRead.Contains(method)) return null;
+                s_payloadsRead.Add(method);
+            }
+            return payload;
+        }
+
         internal static object Answer(AndroidJavaObject target, string method, object[] args)
         {
             string cls = target._className;
@@ -32,15 +45,8 @@ namespace UnityEngine
                     case "GetSystemVersion": return "4.4.2";
                     case "TryGetSplashImage": return null;
                     case "CanOpenUrl": return true;
-                    case "TryGetPushNotificationData":
-                    case "TryGetLocalNotificationData":
-                        // the start's notification payload (env GAME_NOTIFICATION_PAYLOAD), handed once per kind as the launch intent is
-                        lock (ScheduledNotifications)
-                        {
-                            if (s_payloadsRead.Contains(method)) return null;
-                            s_payloadsRead.Add(method);
-                        }
-                        return Environment.GetEnvironmentVariable("GAME_NOTIFICATION_PAYLOAD");
+                    case "TryGetPushNotificationData": return LaunchNotification(method, "GAME_PUSH_NOTIFICATION");
+                    case "TryGetLocalNotificationData": return LaunchNotification(method, "GAME_LOCAL_NOTIFICATION");
                     case "ScheduleLocalNotification": lock (ScheduledNotifications) ScheduledNotifications.Add(args); return null;
                     case "CancelLocalNotification":
                         lock (ScheduledNotifications)

@@ -325,19 +325,33 @@ public class ScoreTests : GameTest
     }
 
     [Fact]
-    public void SignIn_ASilentTryDoesNotBlockTheNextAndASignedInPlayerIsAnswered()
+    public void SignIn_ASilentTryDoesNotBlockTheNext_ASignedInPlayerIsAnswered_TheNextStartSignsInSilentlyAndSyncsAchievements()
     {
         OnMain(() =>
         {
             StartUntilSplashHides();
+            AchievementManager.instance.UnlockAchievement(AchievementType.ZombieHunter); // signed out: in the local cache only
             GooglePlayGameServicesAuthenticationWrapper.AuthenticateUser(true);
             Assert.False(GooglePlayGameServicesAuthenticationWrapper.IsUserAuthenticationInProgress);
+            AchievementManager.instance.ShowAchievementsList(); // Google Play's sign-in, then its achievements
+            Engine.RunFrames(3);
+            Assert.True(GooglePlayGameServicesAuthenticationWrapper.IsUserAuthenticated);
             Scores.AuthenticatePlayer();
             Engine.RunFrames(3);
             Assert.True(Scores.IsPlayerAuthenticated);
             System.Threading.Tasks.Task<bool> signIn = Scores.AuthenticatePlayerAsync();
             Engine.RunFrames(2);
             Assert.True(signIn.IsCompleted && signIn.Result);
+            Assert.DoesNotContain("achievement_zombie_hunter", PlayGameServices.UnlockedAchievements);
+            Engine.Quit();
+        });
+        OnMain(() =>
+        {
+            NewProcess();
+            StartUntilSplashHides();
+            Assert.True(GooglePlayGameServicesAuthenticationWrapper.IsUserAuthenticated);
+            Assert.Contains("achievement_zombie_hunter", PlayGameServices.UnlockedAchievements);
+            NoExceptions();
         });
     }
 }

@@ -225,9 +225,12 @@ public class SettingsUpdateTests : GameTest
     }
 
     [Fact]
-    public void Push_TheFirstStartRegistersAndAPayloadWithAUrlOpensIt()
+    public void Push_TheFirstStartRegistersAndAStartFromAPushOpensItsUrl_TheRewardsReadNoLocalNotification()
     {
-        Environment.SetEnvironmentVariable("GAME_NOTIFICATION_PAYLOAD", "{\"cmd\":{\"url\":\"news.example/dojo\"}}");
+        Environment.SetEnvironmentVariable("GAME_PUSH_NOTIFICATION", "{\"cmd\":{\"url\":\"news.example/dojo\"}}");
+        TextWriter console = Console.Out;
+        StringWriter log = new StringWriter();
+        Console.SetOut(TextWriter.Synchronized(log));
         try
         {
             OnMain(() =>
@@ -236,6 +239,11 @@ public class SettingsUpdateTests : GameTest
                 Assert.Single(AndroidDevice.PushRegistrations);
                 Assert.Equal(true, AndroidDevice.PushRegistrations[0][3]);
                 Assert.Equal("http://news.example/dojo", Application.lastOpenedURL);
+                int coins = PurchaseManager.instance.GetCurrencyBalance(CurrencyType.Coins);
+                new GameObject("RewardManager").AddComponent<RewardManager>();
+                Engine.RunFrames(2);
+                Assert.Equal(coins + 500, PurchaseManager.instance.GetCurrencyBalance(CurrencyType.Coins)); // the first day's reward
+                Assert.DoesNotContain("Unknown local notification reward data", log.ToString());
 
                 Application.lastOpenedURL = null;
                 Engine.Pause(true);
@@ -247,7 +255,8 @@ public class SettingsUpdateTests : GameTest
         }
         finally
         {
-            Environment.SetEnvironmentVariable("GAME_NOTIFICATION_PAYLOAD", null);
+            Console.SetOut(console);
+            Environment.SetEnvironmentVariable("GAME_PUSH_NOTIFICATION", null);
         }
     }
 
@@ -269,7 +278,7 @@ public class SettingsUpdateTests : GameTest
             Assert.Equal("", SettingsManager.GetString("LOCAL_NOTIFICATION_IDS"));
         });
 
-        Environment.SetEnvironmentVariable("GAME_NOTIFICATION_PAYLOAD", "{\"RewardItem\":\"Coins2k\",\"Days\":\"3\"}");
+        Environment.SetEnvironmentVariable("GAME_LOCAL_NOTIFICATION", "{\"RewardItem\":\"Coins2k\",\"Days\":\"3\"}");
         try
         {
             OnMain(() =>
@@ -284,7 +293,7 @@ public class SettingsUpdateTests : GameTest
         }
         finally
         {
-            Environment.SetEnvironmentVariable("GAME_NOTIFICATION_PAYLOAD", null);
+            Environment.SetEnvironmentVariable("GAME_LOCAL_NOTIFICATION", null);
         }
     }
 

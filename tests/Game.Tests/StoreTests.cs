@@ -279,7 +279,7 @@ public class StoreTests : GameTest
     }
 
     [Fact]
-    public void MailingList_AValidEmailIsPostedAndRewardedOnSubscribed_AnInvalidOneIsRefused()
+    public void MailingList_ANewAddressIsAskedToConfirm_SentAgainItIsListedAndRewarded_AnInvalidOneIsRefused()
     {
         string folder = Path.Combine(Path.GetTempPath(), "store-server-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(folder);
@@ -301,9 +301,15 @@ public class StoreTests : GameTest
 
                 Click(Row(w => w is StoreItemWrapperJoinMailingList)._buttonUnlock.gameObject);
                 EtceteraAndroid.Answer(0, "ninja@example.com");
+                RunUntil(() => GameObject.Find("UI/Camera/MessageBox") != null);
+                Assert.Equal("Check your email", Text("UI/Camera/MessageBox/labelTitle"));
+                Assert.Equal(coins, purchases.GetCurrencyBalance(CurrencyType.Coins));
+                // OK sends the address again, now on the list: subscribed
+                Click("UI/Camera/MessageBox/containerButtons/buttonPositive", 0f);
                 RunUntil(() => SettingsManager.JoinedMailingListEmail == "ninja@example.com");
                 Assert.Equal("ninja@example.com", SettingsManager.JoinedMailingListEmail);
                 Assert.Equal(coins + 5000, purchases.GetCurrencyBalance(CurrencyType.Coins));
+                Assert.Equal(new[] { "ninja@example.com" }, File.ReadAllLines(Path.Combine(folder, "mailinglist.txt")));
                 Assert.Empty(Engine.Exceptions);
             });
         }
