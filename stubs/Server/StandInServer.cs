@@ -159,7 +159,8 @@ namespace Server
         }
 
         // The mailing list's signup ({"command":"signup","email":...}): a new address is listed and waits for the confirmation
-        // mail (pending_verification), an address already listed is subscribed, a malformed request or address is an error.
+        // mail (pending_verification), an address already listed is subscribed (no mail is sent here: sending it again confirms
+        // it), a malformed request or address is an error.
         string SignUp(string json)
         {
             string email = null;
