@@ -108,6 +108,35 @@ public class StoreTests : GameTest
     }
 
     [Fact]
+    public void RealMoney_APaidGooglePlayPurchaseWhoseReceiptTheServerFindsInvalidFailsUncredited()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "store-server-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        Server.StandInServer server = new Server.StandInServer();
+        Environment.SetEnvironmentVariable("GAME_HOSTS", "sylatro.example=127.0.0.1:" + server.Start(folder));
+        try
+        {
+            OnMain(() =>
+            {
+                PurchaseManager purchases = StartToMain();
+                int coins = purchases.GetCurrencyBalance(CurrencyType.Coins);
+                Click("UI/Camera/CurrencyBalance/buttonCurrencyBalance", 3f);
+                GoogleIAB.SimulateNextPurchaseSucceeds(new GooglePurchase { productId = "zombitsucoins1000", orderId = "GPA.1", signature = "sig", originalJson = "{}" });
+                Click(Row(w => w is StoreItemWrapperStoreProduct && ((StoreItemWrapperStoreProduct)w).StoreProduct.SKU == "zombitsucoins1000")._buttonUnlock.gameObject, 0f);
+                RunUntil(() => !purchases.IsProcessing);
+                Assert.Equal("The purchase failed.", Text("UI/Camera/MessageBox/labelTitle"));
+                Assert.Equal(coins, purchases.GetCurrencyBalance(CurrencyType.Coins));
+                Assert.False(SettingsManager.HasMadeExternalPurchase);
+            });
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("GAME_HOSTS", null);
+            server.Stop();
+        }
+    }
+
+    [Fact]
     public void RealMoney_TheTestBenchStoreCompletesValidatedPurchasesAndRestoresThem()
     {
         OnMain(() =>
