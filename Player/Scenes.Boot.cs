@@ -1,5 +1,6 @@
 // Boot part of the scenes: scene 0 (MainLevelLoader, the early loader with LocalizationManager and SplashScreenManager,
-// the inactive main manager loader) and the start-up objects of scene 1 (Startup, MenuPageMainKickStarter).
+// the inactive main manager loader) and the start-up objects of scene 1 (Startup, MenuPageMainKickStarter, the managers that
+// answer CanBeInstantiated=false).
 // Manager prefabs are named by class: a manager whose class is not in the build yet is left out with a line saying so.
 using System;
 using System.Collections.Generic;
@@ -58,10 +59,11 @@ public static partial class Scenes
     {
         new GameObject("Startup").AddComponent<Startup>();
         new GameObject("MenuPageMainKickStarter").AddComponent<MenuPageMainKickStarter>();
-        // settings: scene objects, not loader prefabs (CanBeInstantiated=false; PushNotificationManager's static _isFirstStart
-        // guards against the scene loading again, and both need the main level's lifetime for OnSettingsUpdated and resume)
+        // settings and rewards: scene objects, not loader prefabs (CanBeInstantiated=false; PushNotificationManager's static _isFirstStart
+        // guards against the scene loading again, and they need the main level's lifetime for OnSettingsUpdated and resume)
         new GameObject("NewsManager").AddComponent<NewsManager>();
         new GameObject("PushNotificationManager").AddComponent<PushNotificationManager>();
+        new GameObject("RewardManager").AddComponent<RewardManager>();
     }
 
     static GameObject LocalizationManagerPrefab()

@@ -37,12 +37,14 @@ public static partial class Scenes
         if (currencyBalance != null) inactiveSingletons.Add((MonoBehaviour)currencyBalance);
 
         MenuPageMain main = Page<MenuPageMain>("Main");
+        main._startHintLabel.transform.parent = main._startHint.transform; // the flasher flashes the labels under it
         main._musicToggleButton._audioToggleType = MenuPageButtonSoundMusicToggle.AudioToggleType.Music;
         main._musicToggleButton._onClickFunctionName = "ButtonMusic_Click";
         main._buttonOpenClose.AddComponent<BoxCollider>();
         Configure(main._buttonOpenClose.AddComponent<MenuPageButton>(), null)._onPressFunctionName = "OpenClose_OnPress";
         Buttons(main, "ButtonBackground_OnClick", "ButtonStore_Click", "ButtonNews_Click", "ButtonRate_Click", "ButtonMoreGames_Click",
-            "ButtonExit_Click", "ButtonHelp_Click", "ButtonLeaderboard_Click", "ButtonTutorial_OnClick", "PanelUnlocksButtonHide_Click");
+            "ButtonExit_Click", "ButtonHelp_Click", "ButtonLeaderboard_Click", "ButtonTutorial_OnClick", "PanelUnlocksButtonHide_Click",
+            "ButtonResetProgress_Click", "ButtonToggleMusic_Click", "ButtonTestRewardItems_Click");
         references.Add(Reference("Main", main, toolbars));
 
         MenuPageHUD hud = Page<MenuPageHUD>("HUD");
@@ -203,6 +205,7 @@ public static partial class Scenes
         // the activation hint shows on a HUD panel: under the prefab's own (off-scene) panel it is disabled, destroys itself
         // at once and its bullet time is never undone
         controller._hintDisplayPrefab._hintPanel = Child(controller.gameObject, "hintPanel").AddComponent<UIPanel>();
+        controller._hintDisplayPrefab.gameObject.SetActive(false); // a copy wakes (and localizes its label) once Show has set the text
     }
 
     // The preloaded-powerup icons of a setup button: three icons and a placement for 0 (the default icon) to 3 powerups.
@@ -317,6 +320,7 @@ public static partial class Scenes
         }
         page._tabButtonPrefab.gameObject.AddComponent<BoxCollider>();
         page._tabButtonPrefab._onClickFunctionName = "ChangeTab";
+        page._tabButtonPrefab.gameObject.AddComponent<ButtonContextName>();
         Configure(page._tabBackButton, "ButtonBack_Click");
         Configure(page._tabHomeButton, "ButtonHome_Click");
     }
@@ -333,6 +337,7 @@ public static partial class Scenes
             button._parentMenuPage = panel;
             go.AddComponent<BoxCollider>();
             go.AddComponent<GoAnimator>();
+            go.AddComponent<ButtonContextName>();
             T tile = go.AddComponent<T>();
             Wire(tile, 1);
             // the tile's button, animator and collider are its own: not the children Wire made for them
@@ -396,5 +401,16 @@ public static partial class Scenes
         if (made is UILabel) ((UILabel)made).font = s_font;
         Wire(made, depth + 1);
         return made;
+    }
+}
+
+// Names its button after the button's context whenever it shows (a tab button after its tab, a setup tile after the item it holds
+// then), so that a click by path reaches what the button shows.
+public class ButtonContextName : MonoBehaviour
+{
+    void OnEnable()
+    {
+        object context = GetComponent<MenuPageButton>().Context;
+        if (context != null) name = context.ToString();
     }
 }

@@ -1,7 +1,6 @@
 // Store part of scene 1: the store page's tabs, its configuration and row prefab (inactive, as its code implies: it finds its
 // page on activation), the mailing-list prefab, the currency balance button, a blank atlas for the sprites that change sprite
 // (rows, affordable-item notifier numbers) and the god-mode gesture input (off while GOD_MODE_GESTURE_SEQUENCE is empty).
-// RewardManager answers CanBeInstantiated=false, so no loader makes it: a run adds it (`add RewardManager`).
 using UnityEngine;
 
 public static partial class Scenes

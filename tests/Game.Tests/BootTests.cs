@@ -55,7 +55,7 @@ public class BootTests : GameTest
             Assert.Equal("SettingsManager", settings.name);
             Assert.Equal("_sylatroPrefabLoader_Main", settings.transform.parent.name);
             Assert.Single(Object.FindObjectsOfType(typeof(LocalizationManager)));
-            Assert.Empty(Object.FindObjectsOfType(typeof(RewardManager)));
+            Assert.Null(settings.transform.parent.Find("RewardManager")); // the scene holds it
 
             GameObject second = new GameObject("_sylatroPrefabLoader_Main");
             second.AddComponent<SylatroMultiLevelGameObjectManager>()._gameObjectPrefabs = new[] { Prefab.Create("Extra") };
@@ -72,7 +72,7 @@ public class BootTests : GameTest
         OnMain(() =>
         {
             StartAndWait();
-            Assert.Equal(200, PurchaseManager.instance.GetCurrencyBalance(CurrencyType.Coins));
+            Assert.Equal(200 + 500, PurchaseManager.instance.GetCurrencyBalance(CurrencyType.Coins)); // and the first day's daily reward
             Assert.Equal(10, PurchaseManager.instance.GetCurrencyBalance(CurrencyType.Gems));
             Assert.Equal("1.3.0", SettingsManager.InstalledVersion);
             Assert.True(SettingsManager.GetInt("INSTALLED_DATE", -1) > 0);
@@ -81,7 +81,7 @@ public class BootTests : GameTest
             SettingsManager.SetString("TUTORIALS_COMPLETE", "DragonDashAttack");
             SettingsManager.Save();
             Restart();
-            Assert.Equal(200, PurchaseManager.instance.GetCurrencyBalance(CurrencyType.Coins));
+            Assert.Equal(200 + 500, PurchaseManager.instance.GetCurrencyBalance(CurrencyType.Coins)); // and the first day's daily reward
             Assert.Equal("1.3.0", SettingsManager.InstalledVersion);
             Assert.DoesNotContain("DragonDashAttack", SettingsManager.GetString("TUTORIALS_COMPLETE"));
             Assert.Empty(Engine.Exceptions);

@@ -64,7 +64,7 @@ public class DevToolsATests : GameTest, IDisposable
             Boot();
             Run("add AffordableItemTrackerTest _itemTypes=SkillDoubleJump;Skill360UppercutAttack;WeaponAxe _includeAllItemsOnFirstCheck=true",
                 "set AffordableItemTrackerTest._testCurrent true", "frames 2");
-            Assert.Equal("Skill360UppercutAttack - L1 - 10ZBG\n", Live<MenuPageMessageBox>()._labelMessage.text);
+            Assert.Equal("Skill360UppercutAttack - L1 - 10ZBG\nSkillDoubleJump - L1 - 500ZBC\n", Live<MenuPageMessageBox>()._labelMessage.text); // 700 coins after the first day's reward
         });
     }
 

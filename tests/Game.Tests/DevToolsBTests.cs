@@ -266,8 +266,8 @@ public class DevToolsBTests : GameTest, IDisposable
     {
         Check(() =>
         {
-            Run("add WidgetPivotTest UI/Camera/Main/startHintLabel _newPivot=TopLeft", "set WidgetPivotTest._execute true", "frames 2");
-            UILabel label = GameObject.Find("UI/Camera/Main/startHintLabel").GetComponent<UILabel>();
+            Run("add WidgetPivotTest UI/Camera/Main/startHint/startHintLabel _newPivot=TopLeft", "set WidgetPivotTest._execute true", "frames 2");
+            UILabel label = GameObject.Find("UI/Camera/Main/startHint/startHintLabel").GetComponent<UILabel>();
             Assert.Equal(UIWidget.Pivot.TopLeft, label.pivot);
             Assert.True(label.transform.localPosition.x < 0f);
         });

@@ -105,9 +105,9 @@ public class MissionTests : GameTest
             Stats.UpdateStatistic(StatisticType.EnemyKilled, 5);
             Assert.True(mission.IsComplete);
             Assert.True(mission.HasPlayerBeenRewarded);
-            Assert.Equal(coins + 500, PurchaseManager.instance.GetCurrencyBalance(CurrencyType.Coins));
+            Assert.Equal(coins + 500 + 500, PurchaseManager.instance.GetCurrencyBalance(CurrencyType.Coins)); // and Zombie Hunter's
             Mission.OnMissionComplete(mission);
-            Assert.Equal(coins + 500, PurchaseManager.instance.GetCurrencyBalance(CurrencyType.Coins));
+            Assert.Equal(coins + 500 + 500, PurchaseManager.instance.GetCurrencyBalance(CurrencyType.Coins));
 
             MissionManager.instance.EnsureCorrectGameModeMissionLoaded();
             Assert.Equal("M002", Current.Id);

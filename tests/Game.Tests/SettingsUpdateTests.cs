@@ -254,10 +254,10 @@ public class SettingsUpdateTests : GameTest
     [Fact]
     public void LocalNotifications_PauseSchedulesTheRewardsResumeCancelsThemAndAStartFromOneCreditsItsReward()
     {
+        int coins = 0;
         OnMain(() =>
         {
             StartToMainMenu();
-            new GameObject("RewardManager").AddComponent<RewardManager>();
             Engine.RunFrames(2);
             Engine.Pause(true);
             Assert.Equal(4, AndroidDevice.ScheduledNotifications.Count);
@@ -267,6 +267,7 @@ public class SettingsUpdateTests : GameTest
             Engine.RunFrames(1);
             Assert.Empty(AndroidDevice.ScheduledNotifications);
             Assert.Equal("", SettingsManager.GetString("LOCAL_NOTIFICATION_IDS"));
+            coins = PurchaseManager.instance.GetCurrencyBalance(CurrencyType.Coins);
         });
 
         Environment.SetEnvironmentVariable("GAME_NOTIFICATION_PAYLOAD", "{\"RewardItem\":\"Coins2k\",\"Days\":\"3\"}");
@@ -276,9 +277,6 @@ public class SettingsUpdateTests : GameTest
             {
                 NewProcess();
                 StartToMainMenu();
-                int coins = PurchaseManager.instance.GetCurrencyBalance(CurrencyType.Coins);
-                new GameObject("RewardManager").AddComponent<RewardManager>();
-                Engine.RunFrames(2);
                 Assert.Equal(coins + 2000, PurchaseManager.instance.GetCurrencyBalance(CurrencyType.Coins));
             });
         }
