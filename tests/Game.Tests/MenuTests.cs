@@ -80,7 +80,7 @@ public class MenuTests : GameTest
     }
 
     [Fact]
-    public void LaterGame_MatchSetupDialogChargesThePowerupsOnPlay_OrAsksForMoreCurrency()
+    public void LaterGame_MatchSetupDialogPicksTheClickedTilesAndChargesOnPlay_OrAsksForMoreCurrency()
     {
         OnMain(() =>
         {
@@ -90,6 +90,14 @@ public class MenuTests : GameTest
             Assert.True(Active("UI/Camera/MatchSetupDialog"));
             Assert.Equal("Main", MenuPageManager.CurrentMenuName);
 
+            // the picked weapon shows in the first tile: each tile is named after the item it shows
+            Click("UI/Camera/MatchSetupDialog/ButtonWeapons");
+            Click("UI/Camera/PanelWeapons/WeaponAxe");
+            Assert.Equal(ItemType.WeaponAxe, MatchSetup.MatchWeapon);
+            Click("UI/Camera/MessageBox/containerButtons/buttonNegative"); // not now: the Hammer Chop that the Axe wants
+            Click("UI/Camera/MatchSetupDialog/ButtonWeapons");
+            Click("UI/Camera/PanelWeapons/WeaponKatana");
+            Assert.Equal(ItemType.WeaponKatana, MatchSetup.MatchWeapon);
             Click("UI/Camera/MatchSetupDialog/ButtonGameMode");
             Click("UI/Camera/PanelGameMode/GameModeEndless");
             Assert.Equal(ItemType.GameModeEndless, MatchSetup.GameMode);
@@ -229,26 +237,99 @@ public class MenuTests : GameTest
     }
 
     [Fact]
-    public void Credits_AutoScrollsShowsTheStatsAndTogglesSoundAndMusic()
+    public void Credits_AutoScrollsShowsTheSavedStatsOfAGameAndTogglesSoundAndMusic()
     {
         OnMain(() =>
         {
             StartToMain();
+            StartFirstGame(false);
+            Click("UI/Camera/HUD/buttonPause");
+            Click("UI/Camera/Paused/ButtonHome", 3f);
             Click("UI/Camera/Main/ButtonHelp", 3f);
             MenuPageScrollCredits credits = (MenuPageScrollCredits)MenuPageManager.CurrentMenu;
             float y = credits._draggableScrollPanel.transform.localPosition.y;
             Engine.RunSeconds(5);
             Assert.True(credits._draggableScrollPanel.transform.localPosition.y > y);
 
-            credits.ChangeTab("Stats");
-            Engine.RunSeconds(2);
-            Assert.Contains("Total Games Played: 0", credits._statsLabel.text);
+            Click("UI/Camera/Credits/tabButtonsAnchor/Stats"); // a tab button is named after its tab
+            Assert.Equal("Stats", credits.CurrentTabName);
+            Assert.Contains("Total Games Played: 1", credits._statsLabel.text);
 
             bool music = SettingsManager.MusicEnabled, sound = SettingsManager.SoundEnabled;
             Click("UI/Camera/Credits/ButtonMusic", 0.5f);
             Click("UI/Camera/Credits/ButtonSound", 0.5f);
             Assert.Equal(!music, SettingsManager.MusicEnabled);
             Assert.Equal(!sound, SettingsManager.SoundEnabled);
+            Assert.Empty(Engine.Exceptions);
+        });
+    }
+
+    [Fact]
+    public void StartHint_TapToStartFlashesOnTheMainPage()
+    {
+        OnMain(() =>
+        {
+            StartToMain();
+            UILabel hint = GameObject.Find("UI/Camera/Main/startHint/startHintLabel").GetComponent<UILabel>();
+            Assert.Equal(LocalizationManager.instance.Get("MENU_SPLASH_HINT"), hint.text);
+            float min = 1f, max = 0f;
+            for (int i = 0; i < 30; i++)
+            {
+                Engine.RunSeconds(0.1f);
+                min = Mathf.Min(min, hint.alpha);
+                max = Mathf.Max(max, hint.alpha);
+            }
+            Assert.True(min < 0.5f && max > 0.9f, min + ".." + max);
+        });
+    }
+
+    [Fact]
+    public void PowerupHint_ShowsItsTextWhenManaFillsWithAPowerupInASlot()
+    {
+        OnMain(() =>
+        {
+            StartToMain();
+            StartFirstGame(false);
+            PlayerController player = PlayerController.instance;
+            player.TryPickupPowerup(ItemType.PowerupMagnet);
+            player.GiveMana(player.ManaPointsMax);
+            Engine.RunSeconds(1f);
+            UILabel label = GameObject.Find("UI/Camera/HUD/PowerupButtonController/hintPanel/hintDisplayPrefab(Clone)/label").GetComponent<UILabel>();
+            Assert.Equal(LocalizationManager.instance.Get("LABEL_HINT_ACTIVATE_POWERUP"), label.text);
+            Assert.NotEqual("LABEL_HINT_ACTIVATE_POWERUP", label.text);
+            Assert.Empty(Engine.Exceptions);
+        });
+    }
+
+    // The Main page's dev-mode buttons: Reset asks, then resets the progress; Toggle Music toggles it; Test Reward Items asks, then
+    // consumes the reward codes it tries (Coins200 and Coins2k credit their coins).
+    [Fact]
+    public void DevModeButtons_ResetAsksThenResetsTheProgress_MusicToggles_TestRewardItemsCreditsTheValidCodes()
+    {
+        OnMain(() =>
+        {
+            StartToMain();
+            StartFirstGame(false);
+            Click("UI/Camera/HUD/buttonPause");
+            Click("UI/Camera/Paused/ButtonHome", 3f);
+            Assert.Equal(1, StatisticsManager.instance.GetStatistic(StatisticType.GamePlayed, StatisticStoreType.Total));
+            Click("UI/Camera/Main/ButtonResetProgress");
+            MenuPageMessageBox box = (MenuPageMessageBox)MenuPageModalDialog.CurrentModalMenu;
+            Assert.Equal("DEV MODE", box._labelTitle.text);
+            Assert.Equal(1, StatisticsManager.instance.GetStatistic(StatisticType.GamePlayed, StatisticStoreType.Total));
+            Click("UI/Camera/MessageBox/containerButtons/buttonPositive");
+            Assert.Equal(0, StatisticsManager.instance.GetStatistic(StatisticType.GamePlayed, StatisticStoreType.Total));
+            Assert.Equal("Reset Complete", box._labelTitle.text);
+            Click("UI/Camera/MessageBox/containerButtons/buttonPositive");
+
+            bool music = SettingsManager.MusicEnabled;
+            Click("UI/Camera/Main/ButtonToggleMusic");
+            Assert.Equal(!music, SettingsManager.MusicEnabled);
+
+            int coins = PurchaseManager.instance.GetCurrencyBalance(CurrencyType.Coins);
+            Click("UI/Camera/Main/ButtonTestRewardItems");
+            Click("UI/Camera/MessageBox/containerButtons/buttonPositive");
+            Assert.Equal(coins + 200 + 2000, PurchaseManager.instance.GetCurrencyBalance(CurrencyType.Coins));
             Assert.Empty(Engine.Exceptions);
         });
     }
