@@ -209,19 +209,22 @@ public class StoreTests : GameTest
     }
 
     [Fact]
-    public void DailyReward_AStartTheDayAfterPlayingCreditsTheNextDaysReward()
+    public void DailyReward_AFirstStartCreditsTheFirstDaysReward_AStartTheDayAfterTheNextDays()
     {
         OnMain(() =>
         {
             PurchaseManager purchases = StartToMain();
-            int coins = purchases.GetCurrencyBalance(CurrencyType.Coins);
-            SettingsManager.SetInt("REWARD_CURRENT_DAY", 0);
-            SettingsManager.SetInt("REWARD_LAST_PLAY_DATE", DateTime.Now.Date.AddDays(-1).DateTimeToUTCSeconds());
-            new GameObject("RewardManager").AddComponent<RewardManager>();
-            Engine.RunFrames(2);
-            Assert.Equal(1, SettingsManager.GetInt("REWARD_CURRENT_DAY"));
-            Assert.Equal(coins + 1000, purchases.GetCurrencyBalance(CurrencyType.Coins));
+            Assert.Equal(200 + 500, purchases.GetCurrencyBalance(CurrencyType.Coins)); // the new install's coins and day 0's Coins500
+            Assert.Equal(0, SettingsManager.GetInt("REWARD_CURRENT_DAY"));
             Assert.Equal(DateTime.Now.Date.DateTimeToUTCSeconds(), SettingsManager.GetInt("REWARD_LAST_PLAY_DATE"));
+
+            // a day later: the saved play date a day back, as the clock a day on would have it
+            SettingsManager.SetInt("REWARD_LAST_PLAY_DATE", DateTime.Now.Date.AddDays(-1).DateTimeToUTCSeconds());
+            SettingsManager.Save();
+            NewProcess();
+            purchases = StartToMain(null);
+            Assert.Equal(1, SettingsManager.GetInt("REWARD_CURRENT_DAY"));
+            Assert.Equal(700 + 1000, purchases.GetCurrencyBalance(CurrencyType.Coins));
             Assert.Empty(Engine.Exceptions);
         });
     }
