@@ -219,6 +219,63 @@ public class MissionTests : GameTest
         });
     }
 
+    // Mission001's "Kill 5 zombies in one run", killed by the runner's attacks in a game from the main menu, unlocks Zombie Hunter:
+    // its 500 coins and its toast. The runner has a tester's 30 hit points, so that zombies that get through do not end the run first.
+    [Fact]
+    public void ZombieHunter_FiveKillsInAMission001RunUnlockItWith500CoinsAndAToast()
+    {
+        OnMain(() =>
+        {
+            StartUntilSplashHides();
+            TutorialController.instance.IsEnabled = false;
+            Program.Run("set PlayerController._vitality._hitPointsMax 30");
+            Program.Run("click UI/Camera/Main/ButtonBackground");
+            int coins = PurchaseManager.instance.GetCurrencyBalance(CurrencyType.Coins);
+            for (int i = 0; i < 300 && !Current.Tasks[2].IsComplete; i++)
+            {
+                Program.Run("tap 1000 360");
+                Program.Run("wait 0.35");
+            }
+            Assert.True(AchievementManager.instance.IsAchievementUnlocked(AchievementType.ZombieHunter));
+            Assert.Equal(coins + 500, PurchaseManager.instance.GetCurrencyBalance(CurrencyType.Coins));
+            UILabel message = GameObject.Find("UI/Camera").transform.Find("Notification/message").GetComponent<UILabel>();
+            RunUntil(() => message.gameObject.activeInHierarchy && message.text == "Zombie Hunter");
+            Assert.Equal("Zombie Hunter", message.text);
+            NoExceptions();
+        });
+    }
+
+    // Mission003's first task (buy the Hammer Chop) is a visit-store task: after a death in it the game-over page points at its
+    // Store button. The install has reached Mission003 (its index in the prefs, as from an older install).
+    [Fact]
+    public void VisitStoreTask_TheGameOverPagePointsAtTheStoreWhileMission003WantsTheHammerChop()
+    {
+        OnMain(() =>
+        {
+            PlayerPrefs.SetInt("MISSION_CURRENT_INDEX", 2);
+            PlayerPrefs.Save();
+            StartUntilSplashHides();
+            Assert.Equal("M003", Current.Id);
+            TutorialController.instance.IsEnabled = false;
+            Program.Run("click UI/Camera/Main/ButtonBackground");
+            for (int i = 0; i < 120 && MenuPageManager.CurrentMenuName == "HUD"; i++) Engine.RunSeconds(1f);
+            Engine.RunSeconds(3f);
+            // on to the game-over page by the Next buttons of the pages before it
+            for (int i = 0; i < 3 && MenuPageManager.CurrentMenuName != "GameOver"; i++)
+            {
+                Program.Run("click UI/Camera/" + MenuPageManager.CurrentMenuName + "/ButtonNext");
+                Engine.RunSeconds(3f);
+            }
+            Assert.Equal("GameOver", MenuPageManager.CurrentMenuName);
+            Assert.NotNull(GameObject.Find("UI/Camera/GameOver/hintArrowPrefab(Clone)"));
+            Engine.RunSeconds(10f); // the count-up of the run's results
+            Program.Run("click UI/Camera/GameOver/buttonStore");
+            Engine.RunSeconds(3f);
+            Assert.Equal("Store", MenuPageManager.CurrentMenuName);
+            NoExceptions();
+        });
+    }
+
     [Fact]
     public void Tutorials_TheTurnStepShowsReactsToTiltCompletesIsSavedAndDoesNotComeBack()
     {
