@@ -109,6 +109,7 @@ public static partial class Scenes
             Configure(button._button, "Button_Click")._callFunctionOnSelf = true;
             button._button.transform.parent = button.transform;
         }
+        Child(gameOver._hintArrowPrefab.gameObject, "arrow").AddComponent<UISprite>().atlas = s_atlas; // the store hint's arrow art
         references.Add(Reference("GameOver", gameOver, toolbars));
         inactiveSingletons.Add(gameOver);
 
