@@ -1,7 +1,8 @@
 // Menus part of scene 1: the NGUI root and camera, the MenuPageManager with its page references, every page with the widgets
 // its inspector fields name, the HUD, the InactiveSingletonMonoBehaviorManager, GameStatus and the PerformanceManager.
 // A page's widgets are children named after the field (e.g. UI/Camera/GameOver/buttonPlay); buttons that are no field are named
-// after their handler (UI/Camera/Main/ButtonStore). Pages of other areas are found by class name and left out with a line if missing.
+// after their handler (UI/Camera/Main/ButtonStore), tab buttons and setup tiles after what they show (UI/Camera/Credits/tabButtonsAnchor/Stats,
+// UI/Camera/PanelWeapons/WeaponAxe). Pages of other areas are found by class name and left out with a line if missing.
 // Sprites and labels made here share a blank atlas and font (UI/Atlas, UI/Font), as the game's sprite changes and text measures need.
 using System;
 using System.Collections;
