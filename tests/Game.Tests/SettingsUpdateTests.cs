@@ -263,10 +263,10 @@ public class SettingsUpdateTests : GameTest
     [Fact]
     public void LocalNotifications_PauseSchedulesTheRewardsResumeCancelsThemAndAStartFromOneCreditsItsReward()
     {
+        int coins = 0;
         OnMain(() =>
         {
             StartToMainMenu();
-            new GameObject("RewardManager").AddComponent<RewardManager>();
             Engine.RunFrames(2);
             Engine.Pause(true);
             Assert.Equal(4, AndroidDevice.ScheduledNotifications.Count);
@@ -276,6 +276,7 @@ public class SettingsUpdateTests : GameTest
             Engine.RunFrames(1);
             Assert.Empty(AndroidDevice.ScheduledNotifications);
             Assert.Equal("", SettingsManager.GetString("LOCAL_NOTIFICATION_IDS"));
+            coins = PurchaseManager.instance.GetCurrencyBalance(CurrencyType.Coins);
         });
 
         Environment.SetEnvironmentVariable("GAME_LOCAL_NOTIFICATION", "{\"RewardItem\":\"Coins2k\",\"Days\":\"3\"}");
@@ -285,9 +286,6 @@ public class SettingsUpdateTests : GameTest
             {
                 NewProcess();
                 StartToMainMenu();
-                int coins = PurchaseManager.instance.GetCurrencyBalance(CurrencyType.Coins);
-                new GameObject("RewardManager").AddComponent<RewardManager>();
-                Engine.RunFrames(2);
                 Assert.Equal(coins + 2000, PurchaseManager.instance.GetCurrencyBalance(CurrencyType.Coins));
             });
         }
