@@ -1,5 +1,5 @@
 // Scores part of the scenes: scene 1's ZombitsuScoreManager (after the StatisticsManager it reads), the tabs and buttons of the
-// Leaderboard and GameOverLeaderboard pages, the HUD's next-friend indicator; scene 0's ParseManager prefab link.
+// Leaderboard and GameOverLeaderboard pages and their invite-friends buttons, the HUD's next-friend indicator; scene 0's ParseManager prefab link.
 using UnityEngine;
 
 public static partial class Scenes
@@ -11,7 +11,11 @@ public static partial class Scenes
         new GameObject("ZombitsuScoreManager").AddComponent<ZombitsuScoreManager>();
 
         MenuPageScrollLeaderboard leaderboard = PageNamed<MenuPageScrollLeaderboard>("Leaderboard");
-        if (leaderboard != null) Tabs(leaderboard, "Friend", "Friend", "Global");
+        if (leaderboard != null)
+        {
+            Tabs(leaderboard, "Friend", "Friend", "Global");
+            InviteButton(leaderboard._buttonInviteFriendsPrefab);
+        }
 
         MenuPageScrollGameOverLeaderboard gameOverLeaderboard = PageNamed<MenuPageScrollGameOverLeaderboard>("GameOverLeaderboard");
         if (gameOverLeaderboard != null)
@@ -19,10 +23,18 @@ public static partial class Scenes
             Tabs(gameOverLeaderboard, "Connect", "Friend", "Connect");
             Buttons(gameOverLeaderboard, "ButtonConnectFacebook_Click", "ButtonNext_Click");
             Configure(gameOverLeaderboard._buttonLeaderboard, "ButtonLeaderboard_Click");
+            InviteButton(gameOverLeaderboard._buttonInviteFriends);
+            gameOverLeaderboard._loadingMessageLabel.transform.parent = gameOverLeaderboard._loadingMessage.transform;
         }
 
         MenuPageHUD hud = PageNamed<MenuPageHUD>("HUD");
         if (hud != null) AddWidget(hud.gameObject, "NextFriendsScoreIndicator");
+    }
+
+    // The button calls its own ButtonInviteFriends_Click.
+    static void InviteButton(ButtonInviteFriends button)
+    {
+        Configure(button.gameObject.AddComponent<MenuPageButton>(), "ButtonInviteFriends_Click")._callFunctionOnSelf = true;
     }
 
     static T PageNamed<T>(string name) where T : Component

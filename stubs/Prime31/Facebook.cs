@@ -1,7 +1,9 @@
 // Stand-in for Prime31's Facebook plug-in (Android): a login the player asks for succeeds with a local player;
-// graph requests for "me" and "me/friends" answer from that player, others complete with an error.
+// graph requests for "me", "me/friends" and "me/apprequests" (none) answer from that player, others complete with an error.
+// The session is remembered with the data (FacebookSession under persistentDataPath), as the SDK keeps its access token on a device.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using UnityEngine;
 
 namespace Prime31
@@ -71,19 +73,27 @@ namespace Prime31
         public const string LocalPlayerName = "Local Player";
         public static readonly string[][] LocalFriends = { new[] { "100000000000002", "Local Friend One" }, new[] { "100000000000003", "Local Friend Two" } };
 
-        static bool s_session;
+        const string AccessToken = "local-access-token";
+
+        static string SessionPath { get { return Path.Combine(Application.persistentDataPath, "FacebookSession"); } }
 
         public static string getAppLaunchUrl() { return null; }
-        public static bool isSessionValid() { return s_session; }
-        public static string getAccessToken() { return s_session ? "local-access-token" : string.Empty; }
+        public static bool isSessionValid() { return File.Exists(SessionPath); }
+        public static string getAccessToken() { return isSessionValid() ? File.ReadAllText(SessionPath) : string.Empty; }
 
         public static void login()
         {
-            s_session = true;
+            File.WriteAllText(SessionPath, AccessToken);
             P31NextFrame.Call(FacebookManager.RaiseSessionOpened);
         }
 
-        public static void logout() { s_session = false; }
+        public static void logout() { File.Delete(SessionPath); }
+
+        // The id and name of the player a valid access token belongs to (as Facebook answers a server's token check), else null.
+        internal static string[] PlayerOfToken(string token)
+        {
+            return isSessionValid() && token == getAccessToken() ? new[] { LocalPlayerId, LocalPlayerName } : null;
+        }
 
         public static void showDialog(string dialogType, Dictionary<string, string> options)
         {
@@ -100,9 +110,10 @@ namespace Prime31
             int query = path.IndexOf('?');
             if (query >= 0) path = path.Substring(0, query);
             path = path.TrimEnd('/');
-            if (!s_session) error = "No valid Facebook session";
+            if (!isSessionValid()) error = "No valid Facebook session";
             else if (!string.Equals(method, "GET", StringComparison.OrdinalIgnoreCase)) error = "Not available here: " + method + " " + path;
             else if (path == "me") return Person(LocalPlayerId, LocalPlayerName);
+            else if (path == "me/apprequests") return new Dictionary<string, object> { { "data", new List<object>() } };
             else if (path == "me/friends")
             {
                 var friends = new List<object>();

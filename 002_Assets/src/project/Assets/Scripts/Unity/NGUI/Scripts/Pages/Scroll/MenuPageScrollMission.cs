@@ -1,7 +1,8 @@
 using UnityEngine;
 
 // The mission results page ("Mission", shown by GameStatus after the player dies): the current mission's tasks, the ones
-// completed in the run animate to complete, a task may be skipped for the mission's TaskSkipCost in gems; Next leads on to "GameOver".
+// completed in the run animate to complete, a task may be skipped for the mission's TaskSkipCost in gems; Next leads on to the friends'
+// leaderboard ("GameOverLeaderboard"), whose Next goes to "GameOver".
 // (No page of the repo served this; written from GameStatus, MissionManager and MissionTaskDisplay.)
 public class MenuPageScrollMission : MenuPageScroll
 {
@@ -65,6 +66,6 @@ public class MenuPageScrollMission : MenuPageScroll
 
 	private void ButtonNext_Click()
 	{
-		MenuPageManager.ShowMenu("GameOver");
+		MenuPageManager.ShowMenu("GameOverLeaderboard");
 	}
 }
