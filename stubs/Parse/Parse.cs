@@ -1,7 +1,7 @@
 // Stand-in for the Parse SDK and the game's Parse server (not rebuilt): the four cloud functions the game calls (SignUpWithFacebook,
 // SaveHighScore, LoadHighScoresForUser, LoadHighScoresForLeaderboard) answer from a small store of the stand-in's own
 // (ParseServer.json under persistentDataPath), computed from what the game sent; any other call ends in a ParseException.
-// The current user is remembered with the data (ParseCurrentUser under persistentDataPath), as the SDK keeps it on a device.
+// The current user is remembered with the data (ParseCurrentUser.json under persistentDataPath), as the SDK keeps it on a device.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -36,11 +36,11 @@ namespace Parse
         static ParseUser s_current;
         static string s_currentPath;
 
-        static string CurrentPath { get { return Path.Combine(Application.persistentDataPath, "ParseCurrentUser"); } }
-
         readonly Dictionary<string, object> _data = new Dictionary<string, object>();
 
-        // Read from the data folder the first time it is asked for, as the SDK restores its saved current user.
+        static string CurrentPath { get { return Path.Combine(Application.persistentDataPath, "ParseCurrentUser.json"); } }
+
+        // Read from the data folder the first time it is asked for, as the SDK restores the current user it saved on the device.
         public static ParseUser CurrentUser
         {
             get
@@ -48,19 +48,19 @@ namespace Parse
                 if (s_currentPath != CurrentPath)
                 {
                     s_currentPath = CurrentPath;
-                    s_current = File.Exists(s_currentPath) ? FromServer(ParseServer.UserOfSession(File.ReadAllText(s_currentPath))) : null;
+                    s_current = File.Exists(s_currentPath) ? FromUser(JsonConvert.DeserializeObject<ParseServer.User>(File.ReadAllText(s_currentPath))) : null;
                 }
                 return s_current;
             }
         }
         public string Username { get; private set; }
+        internal string SessionToken { get; private set; }
 
         public T Get<T>(string key) { return (T)_data[key]; }
 
-        static ParseUser FromServer(ParseServer.User user)
+        static ParseUser FromUser(ParseServer.User user)
         {
-            if (user == null) return null;
-            var parseUser = new ParseUser { Username = user.Username };
+            var parseUser = new ParseUser { Username = user.Username, SessionToken = user.sessionToken };
             parseUser._data["name"] = user.name;
             return parseUser;
         }
@@ -75,12 +75,13 @@ namespace Parse
         // Returns a plain Task so ScoreHandlerParse's `t.IsSuccessful() ? BecomeAsync(...) : t` compiles.
         public static Task BecomeAsync(string sessionToken)
         {
-            ParseUser user = FromServer(ParseServer.UserOfSession(sessionToken));
+            ParseServer.User user = ParseServer.UserOfSession(sessionToken);
             if (user == null) return ParseException.Faulted<ParseUser>("invalid session token");
+            var saved = new ParseServer.User { Username = user.Username, name = user.name, sessionToken = sessionToken };
             s_currentPath = CurrentPath;
-            s_current = user;
-            File.WriteAllText(s_currentPath, sessionToken);
-            return Task.FromResult(user);
+            s_current = FromUser(saved);
+            File.WriteAllText(s_currentPath, JsonConvert.SerializeObject(saved));
+            return Task.FromResult(s_current);
         }
     }
 
@@ -90,7 +91,8 @@ namespace Parse
         {
             try
             {
-                object result = ParseServer.Call(name, parameters, ParseUser.CurrentUser);
+                ParseUser caller = ParseUser.CurrentUser;
+                object result = ParseServer.Call(name, parameters, caller == null ? null : caller.SessionToken);
                 if (result == null) return ParseException.Faulted<T>("Parse server not available (CallFunctionAsync " + name + ")");
                 return Task.FromResult((T)result);
             }
@@ -127,14 +129,14 @@ namespace Parse
         }
 
         // The answer of a cloud function, or null for a function the server does not have.
-        internal static object Call(string name, IDictionary<string, object> parameters, ParseUser caller)
+        internal static object Call(string name, IDictionary<string, object> parameters, string sessionToken)
         {
             lock (s_lock)
             {
                 List<User> users = Load();
                 if (name == "SignUpWithFacebook") return SignUp(users, (string)parameters["facebookToken"]);
                 if (name != "SaveHighScore" && name != "LoadHighScoresForUser" && name != "LoadHighScoresForLeaderboard") return null;
-                User me = caller == null ? null : users.FirstOrDefault(u => u.Username == caller.Username);
+                User me = sessionToken == null ? null : users.FirstOrDefault(u => u.sessionToken == sessionToken);
                 if (me == null) throw new ParseException("invalid session token");
                 List<string> friends = Strings(parameters["FacebookFriendIds"]);
                 if (name == "LoadHighScoresForLeaderboard")
@@ -171,7 +173,8 @@ namespace Parse
             string[] player = Prime31.FacebookCombo.PlayerOfToken(facebookToken);
             if (player == null) throw new ParseException("invalid Facebook token");
             User user = users.FirstOrDefault(u => u.Username == player[0]);
-            if (user == null) users.Add(user = new User { Username = player[0], sessionToken = "r:" + Guid.NewGuid().ToString("N") });
+            if (user == null) users.Add(user = new User { Username = player[0] });
+            if (user.sessionToken == null) user.sessionToken = "r:" + Guid.NewGuid().ToString("N");
             user.name = player[1];
             File.WriteAllText(StorePath, JsonConvert.SerializeObject(users, Formatting.Indented));
             return new Dictionary<string, object> { { "sessionToken", user.sessionToken } };

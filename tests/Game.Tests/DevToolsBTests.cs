@@ -6,6 +6,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using UnityEngine;
@@ -191,11 +192,21 @@ public class DevToolsBTests : GameTest, IDisposable
     {
         Check(() =>
         {
-            Assert.Contains("Value=1234", Run("add ScoreManagerTest _score=1234", "set ScoreManagerTest._saveHighScore true", "frames 2",
-                "set ScoreManagerTest._loadHighScore true", "frames 2"));
-            Run("set ScoreManagerTest._loginToPrimaryHandler true", "frames 2");
+            // the player's account on the server (Parse, the primary handler) holds an earlier best of 500
+            File.WriteAllText(Path.Combine(Application.persistentDataPath, "ParseServer.json"),
+                "[{\"Username\":\"" + Prime31.FacebookCombo.LocalPlayerId + "\",\"name\":\"Me\",\"Scores\":{\"Points\":500}}]");
+            Run("add ScoreManagerTest _score=900", "set ScoreManagerTest._loginToPrimaryHandler true");
+            RunUntil(() => ScoreManager.instance.GetScore(ScoreType.Points).HighScore == 500);
             Assert.True(ScoreManager.instance.IsPlayerAuthenticated);
+
+            Run("set ScoreManagerTest._saveHighScore true", "frames 2");
+            System.Threading.Tasks.Task<System.Collections.Generic.List<Score>> board = ScoreManager.instance.LoadLeaderboardScoresAsync(ScoreType.Points, ScoreRankType.Global, ScoreTimeScope.AllTime);
+            RunUntil(() => board.IsCompleted);
+            Assert.Equal(900, board.Result.Single(s => s.PlayerId == Prime31.FacebookCombo.LocalPlayerId).Value);
+            Assert.Contains("Value=900", Run("set ScoreManagerTest._loadHighScore true", "frames 2"));
+
             Assert.Contains("FacebookSylatroManager: Logout()", Run("set ScoreManagerTest._logoutFromPrimaryHandler true", "frames 2"));
+            Assert.False(ScoreManager.instance.IsPlayerAuthenticated);
         });
     }
 

@@ -161,7 +161,9 @@ public class MenuTests : GameTest
             Engine.RunSeconds(3);
             Assert.Equal("Mission", MenuPageManager.CurrentMenuName);
 
-            Click("UI/Camera/Mission/ButtonNext", 15f);
+            Click("UI/Camera/Mission/ButtonNext", 3f);
+            Assert.Equal("GameOverLeaderboard", MenuPageManager.CurrentMenuName);
+            Click("UI/Camera/GameOverLeaderboard/ButtonNext", 15f);
             Assert.Equal("GameOver", MenuPageManager.CurrentMenuName);
             Assert.Equal(coins + runCoins * 2 + kills * 2, PurchaseManager.instance.GetCurrencyBalance(CurrencyType.Coins));
             Assert.Equal(gems + runGems, PurchaseManager.instance.GetCurrencyBalance(CurrencyType.Gems));

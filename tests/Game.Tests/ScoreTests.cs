@@ -1,4 +1,5 @@
-// Issue 10: scores, high scores, leaderboards, achievements, Google Play Game Services and Parse: one test a job, then the slips mended.
+// Issues 10 and 18: scores, high scores, leaderboards, achievements, Google Play Game Services and Parse with Facebook (the primary
+// handler): one test a job, then the slips mended.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -133,28 +134,42 @@ public class ScoreTests : GameTest
         });
     }
 
+    static string[] Rows(string page)
+    {
+        return Ui(page).GetComponentsInChildren<LeaderboardItemDisplay>().Select(r => r._labelRank.text + " " + r._labelName.text + " " + r._labelScore.text).ToArray();
+    }
+
     [Fact]
-    public void SignInFromTheLeaderboardButton_SignsInWithGooglePlaySyncsTheScoresAndOpensTheLeaderboard()
+    public void SignInFromTheLeaderboardButton_SignsInWithFacebookAndParseSavesTheBestShowsRankedRowsAndIsRemembered()
     {
         OnMain(() =>
         {
+            // the server holds a friend's best
+            File.WriteAllText(Path.Combine(Application.persistentDataPath, "ParseServer.json"),
+                "[{\"Username\":\"" + Prime31.FacebookCombo.LocalFriends[0][0] + "\",\"name\":\"Ann\",\"Scores\":{\"Points\":5000}}]");
             StartUntilSplashHides();
             Scores.IncrementScoreValue(ScoreType.Points, 420);
             Scores.Reset();
-            bool authenticated = false;
-            ScoreManager.OnPlayerAuthenticated += () => authenticated = true;
 
             UICamera.SimulateClick(Ui("Camera/Main/ButtonLeaderboard"));
-            Engine.RunSeconds(3);
+            RunUntil(() => Rows("Camera/Leaderboard").Length == 2);
 
-            Assert.True(authenticated);
-            Assert.Equal(PlayGameServices.LocalPlayerId, Scores.PlayerId);
-            Assert.Equal(420, PlayGameServices.SubmittedScores["leaderboard_points"]);
+            Assert.Equal(Prime31.FacebookCombo.LocalPlayerId, Parse.ParseUser.CurrentUser.Username);
             Assert.Equal("Leaderboard", MenuPageManager.CurrentMenuName);
-            // Google Play shows its own leaderboards only: the page's load ends in the error message box, which goes back.
-            Assert.Equal("The leaderboard could not be loaded. Please try again later.", MessageBoxText());
-            AnswerMessageBox();
-            Assert.Equal("Main", MenuPageManager.CurrentMenuName);
+            Assert.Equal(new[] { "1 Ann 5,000", "2 Local Player 420" }, Rows("Camera/Leaderboard"));
+            NoExceptions();
+        });
+        OnMain(() =>
+        {
+            Engine.Quit();
+            NewProcess();
+            StartUntilSplashHides();
+            Assert.True(Scores.IsPlayerAuthenticated);
+            RunUntil(() => Scores.GetScore(ScoreType.Points).HighScore == 420);
+            Assert.Equal(420, Scores.GetScore(ScoreType.Points).HighScore);
+            UICamera.SimulateClick(Ui("Camera/Main/ButtonLeaderboard"));
+            RunUntil(() => Rows("Camera/Leaderboard").Length == 2);
+            Assert.Equal("2 Local Player 420", Rows("Camera/Leaderboard")[1]);
             NoExceptions();
         });
     }
@@ -183,7 +198,7 @@ public class ScoreTests : GameTest
     }
 
     [Fact]
-    public void GameOverFriendsLeaderboardAndNextFriendIndicator_ComeFromTheFriendsCache()
+    public void NextFriendIndicator_ComesFromTheFriendsCache()
     {
         OnMain(() =>
         {
@@ -192,11 +207,6 @@ public class ScoreTests : GameTest
             ZombitsuScoreManager.instance.Reset(true);
             Engine.RunFrames(2);
             Assert.Equal(3, ZombitsuScoreManager.instance.FriendsLeaderboardCache.GetLeaderboard().Count);
-
-            MenuPageManager.ShowMenu("GameOverLeaderboard");
-            Engine.RunSeconds(3);
-            LeaderboardItemDisplay[] rows = Ui("Camera/GameOverLeaderboard").GetComponentsInChildren<LeaderboardItemDisplay>();
-            Assert.Equal(new[] { "1 Bob", "2 Ann", "3 Me" }, rows.Select(r => r._labelRank.text + " " + r._labelName.text).ToArray());
 
             MenuPageManager.ShowMenu("HUD");
             Engine.RunSeconds(1);
@@ -211,32 +221,59 @@ public class ScoreTests : GameTest
     }
 
     [Fact]
-    public void AvatarDownload_FillsTheLeaderboardRowAndFailsWithoutNetwork()
+    public void AvatarDownload_WithoutNetworkReportsTheAvatarNotLoaded()
     {
+        OnMain(() =>
+        {
+            StartUntilSplashHides();
+            List<string> notLoaded = new List<string>();
+            ScoreManager.OnAvatarNotLoaded += id => notLoaded.Add(id);
+            Application.internetReachability = NetworkReachability.NotReachable;
+            Scores.LoadAvatar("fb:f2", new Vector2(64, 64));
+            Assert.Equal(new[] { "fb:f2" }, notLoaded);
+            NoExceptions();
+        });
+    }
+
+    // After a death: Mission -> GameOverLeaderboard, whose Connect button signs in with Facebook and shows the player among the
+    // friends with their avatars (the picture host mapped to the stand-in server); the invite button then invites them.
+    [Fact]
+    public void GameOverLeaderboard_AfterADeathConnectsShowsThePlayerAmongTheFriendsWithAvatarsAndInvitesThem()
+    {
+        string friend = Prime31.FacebookCombo.LocalFriends[0][0];
         string folder = Path.Combine(Path.GetTempPath(), "score-avatars-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(Path.Combine(folder, "f1"));
+        Directory.CreateDirectory(Path.Combine(folder, friend));
         int port = new Server.StandInServer().Start(folder);
         Environment.SetEnvironmentVariable("GAME_HOSTS", "graph.facebook.com=127.0.0.1:" + port);
         try
         {
             OnMain(() =>
             {
-                File.WriteAllBytes(Path.Combine(folder, "f1", "picture"), new Texture2D(64, 64).EncodeToPNG());
+                File.WriteAllBytes(Path.Combine(folder, friend, "picture"), new Texture2D(64, 64).EncodeToPNG());
+                File.WriteAllText(Path.Combine(Application.persistentDataPath, "ParseServer.json"),
+                    "[{\"Username\":\"" + friend + "\",\"name\":\"Ann\",\"Scores\":{\"Points\":5000}}]");
                 StartUntilSplashHides();
-                Score friend = new Score(ScoreType.Points, 100, "fb:f1", "Ann");
-                UseLeaderboardHandler(friend);
-                MenuPageManager.ShowMenu("Leaderboard", true, ScoreType.Points);
+                TutorialController.instance.IsEnabled = false;
+                UICamera.SimulateClick(Ui("Camera/Main/ButtonBackground"));
+                for (int i = 0; i < 120 && MenuPageManager.CurrentMenuName != "Mission"; i++) Engine.RunSeconds(1);
                 Engine.RunSeconds(3);
-                LeaderboardItemDisplay row = Ui("Camera/Leaderboard").GetComponentsInChildren<LeaderboardItemDisplay>().First(r => r.Score.PlayerId == "fb:f1");
-                row.LoadAvatar(true);
-                RunUntil(() => row._textureAvatar.mainTexture != null);
-                Assert.Equal(64, row._textureAvatar.mainTexture.width);
+                UICamera.SimulateClick(Ui("Camera/Mission/ButtonNext"));
+                Engine.RunSeconds(3);
+                Assert.Equal("GameOverLeaderboard", MenuPageManager.CurrentMenuName);
 
-                List<string> notLoaded = new List<string>();
-                ScoreManager.OnAvatarNotLoaded += id => notLoaded.Add(id);
-                Application.internetReachability = NetworkReachability.NotReachable;
-                Scores.LoadAvatar("fb:f2", new Vector2(64, 64));
-                Assert.Equal(new[] { "fb:f2" }, notLoaded);
+                UICamera.SimulateClick(Ui("Camera/GameOverLeaderboard/ButtonConnectFacebook"));
+                RunUntil(() => Rows("Camera/GameOverLeaderboard").Length == 2);
+                Assert.Equal(new[] { "1 Ann 5,000", "2 Local Player " + Scores.GetScore(ScoreType.Points).HighScore.ToString("N0") }, Rows("Camera/GameOverLeaderboard"));
+                LeaderboardItemDisplay ann = Ui("Camera/GameOverLeaderboard").GetComponentsInChildren<LeaderboardItemDisplay>()[0];
+                RunUntil(() => ann._textureAvatar.mainTexture != null);
+                Assert.Equal(64, ann._textureAvatar.mainTexture.width);
+
+                UICamera.SimulateClick(Ui("Camera/GameOverLeaderboard/buttonInviteFriends"));
+                Engine.RunFrames(3);
+                Assert.Contains(FlurryAndroid.LoggedEvents, e => e.StartsWith("InviteFacebookFriends") && e.Contains("RecipientCount: 2"));
+                UICamera.SimulateClick(Ui("Camera/GameOverLeaderboard/ButtonNext"));
+                Engine.RunSeconds(3);
+                Assert.Equal("GameOver", MenuPageManager.CurrentMenuName);
                 NoExceptions();
             });
         }
@@ -252,10 +289,11 @@ public class ScoreTests : GameTest
         OnMain(() =>
         {
             StartUntilSplashHides();
-            Assert.False(Scores.IsPlayerAuthenticated);
-            Scores.AuthenticatePlayer();
+            Assert.False(GooglePlayGameServicesAuthenticationWrapper.IsUserAuthenticated);
+            Scores.ShowLeaderboard(ScoreType.Points);
             Engine.RunFrames(3);
-            Assert.True(Scores.IsPlayerAuthenticated);
+            Assert.True(GooglePlayGameServicesAuthenticationWrapper.IsUserAuthenticated);
+            Assert.Equal("leaderboard leaderboard_points", PlayGameServices.LastShownView);
 
             Scores.IncrementScoreValue(ScoreType.ZombieKills, 7);
             Scores.Reset();
@@ -264,14 +302,11 @@ public class ScoreTests : GameTest
             Engine.RunFrames(3);
             Assert.Equal(9, PlayGameServices.SubmittedScores["leaderboard_zombie_kills"]);
 
-            Scores.ShowLeaderboard(ScoreType.Points);
-            Assert.Equal("leaderboard leaderboard_points", PlayGameServices.LastShownView);
             AchievementManager.instance.ShowAchievementsList();
             Assert.Equal("achievements", PlayGameServices.LastShownView);
 
             GooglePlayGameServicesAuthenticationWrapper.SignOut();
-            Assert.False(Scores.IsPlayerAuthenticated);
-            Assert.Equal("", Scores.PlayerId);
+            Assert.False(GooglePlayGameServicesAuthenticationWrapper.IsUserAuthenticated);
             NoExceptions();
         });
     }
@@ -282,7 +317,7 @@ public class ScoreTests : GameTest
         OnMain(() =>
         {
             StartUntilSplashHides();
-            Scores.AuthenticatePlayer();
+            AchievementManager.instance.ShowAchievementsList();
             Engine.RunFrames(3);
             int coins = PurchaseManager.instance.GetCurrencyBalance(CurrencyType.Coins);
             List<AchievementType> unlocked = new List<AchievementType>();
@@ -303,23 +338,32 @@ public class ScoreTests : GameTest
     }
 
     [Fact]
-    public void ParseHighScores_WithoutAParseServerEndInTheErrorCallbacksAndTheLocalScoresHold()
+    public void ParseHighScores_ASessionTheServerRefusesEndsInTheErrorPathsAndTheLocalBestHolds()
     {
         OnMain(() =>
         {
             StartUntilSplashHides();
+            UICamera.SimulateClick(Ui("Camera/Main/ButtonLeaderboard"));
+            RunUntil(() => MenuPageManager.CurrentMenuName == "Leaderboard");
+            Assert.True(Scores.IsPlayerAuthenticated);
+        });
+        OnMain(() =>
+        {
+            Engine.Quit();
+            NewProcess();
+            File.Delete(Path.Combine(Application.persistentDataPath, "ParseServer.json")); // the server has lost the account
+            StartUntilSplashHides();
             Scores.IncrementScoreValue(ScoreType.Points, 250);
             Scores.Reset();
-            ScoreHandlerParse parse = new ScoreHandlerParse();
-            List<string> results = new List<string>();
+            Scores.IncrementScoreValue(ScoreType.Points, 300);
+            Assert.True(Scores.TrySaveHighScore(ScoreType.Points));
 
-            parse.SaveHighScore(new Score(ScoreType.Points, 250), () => results.Add("saved"), error => results.Add("save: " + error));
-            parse.LoadHighScores(new[] { ScoreType.Points }, (scores, errors) => results.Add("loaded " + (scores == null)));
-            parse.AuthenticatePlayer(false, () => results.Add("signed in"), error => results.Add("sign-in failed"));
-            RunUntil(() => results.Count == 3);
-
-            Assert.Equal(new[] { "save: Player is not authenticated with parse and facebook", "loaded True", "sign-in failed" }, results);
-            Assert.Equal(250, Scores.GetScore(ScoreType.Points).HighScore);
+            UICamera.SimulateClick(Ui("Camera/Main/ButtonLeaderboard"));
+            RunUntil(() => MessageBoxText() != null);
+            Assert.Equal("The leaderboard could not be loaded. Please try again later.", MessageBoxText());
+            AnswerMessageBox();
+            Assert.Equal("Main", MenuPageManager.CurrentMenuName);
+            Assert.Equal(300, Scores.GetScore(ScoreType.Points).HighScore);
             NoExceptions();
         });
     }
