@@ -28,6 +28,9 @@ public static partial class Scenes
         characterController.center = new Vector3(0f, 1f, 0f);
         player.AddComponent<PlayerController>()._shoulders = Node(player, "Shoulders", new Vector3(0f, 1.6f, 0f)).transform;
         player.AddComponent<PlayerTriggerExit>();
+        player.AddComponent<RunnerLog>();
+        Range(player, "ColliderAudibleRange", 30f);
+        Range(player, "ColliderVisibleRange", 20f);
 
         GameObject model = Node(player, "Model", Vector3.zero);
         TiltInput tilt = model.AddComponent<TiltInput>();
@@ -97,7 +100,9 @@ public static partial class Scenes
             Follow("Jumping", ObjectTag.None, new Vector3(20f, 0f, 0f), new Vector3(0f, 2.5f, 6f)),
             Follow("PlayerDie", ObjectTag.None, new Vector3(40f, 0f, 0f), new Vector3(0f, 4f, 6f)),
         };
-        Node(camera, "Camera", Vector3.zero).AddComponent<Camera>();
+        GameObject lens = Node(camera, "Camera", Vector3.zero);
+        lens.tag = "MainCamera";
+        lens.AddComponent<Camera>();
 
         BuildParticleEffects();
     }
@@ -143,7 +148,7 @@ public static partial class Scenes
     {
         GameObject prefab = Prefab.Create(name);
         prefab.AddComponent<ParticleSystem>();
-        prefab.AddComponent<MeshRenderer>();
+        prefab.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Particles/Additive"));
         return new ParticleEffectManager.ParticleEffectConfig { _name = name, _soundName = sound, _prefab = prefab.AddComponent<T>() };
     }
 
@@ -155,6 +160,17 @@ public static partial class Scenes
         return child;
     }
 
+    // A trigger about the runner by which the enemies hear or see it; on Ignore Raycast, so that no ray stops at it.
+    static void Range(GameObject player, string tag, float radius)
+    {
+        GameObject range = Node(player, tag, new Vector3(0f, 1f, 0f));
+        range.tag = tag;
+        range.layer = LayerMask.NameToLayer("Ignore Raycast");
+        SphereCollider sphere = range.AddComponent<SphereCollider>();
+        sphere.isTrigger = true;
+        sphere.radius = radius;
+    }
+
     static AttackTypeConfig Attack(AttackType attackType, float hitPoints, float duration, float range, StrikeSector sector)
     {
         return new AttackTypeConfig { _attackType = attackType, _hitPoints = hitPoints, _duration = duration, _range = range, _strikeSector = sector };
@@ -163,5 +179,36 @@ public static partial class Scenes
     static CameraFollow.FollowConfig Follow(string name, ObjectTag trigger, Vector3 angle, Vector3 offset)
     {
         return new CameraFollow.FollowConfig { _name = name, _triggerType = trigger, _viewingAngle = angle, _viewingOffset = offset };
+    }
+}
+
+// The start's log of the runner's moves (the game's own PlayerController logs are switched off by LoggableClassTypes): a line for each
+// door the runner smashes, rope walked and mega jump, with the runner's position, and for each landing from higher than a jump.
+public class RunnerLog : MonoBehaviour
+{
+    static readonly StatisticType[] Shown = { StatisticType.DoorSmashedByPlayer, StatisticType.TightRopeWalkComplete, StatisticType.PlayerMegaJumped };
+
+    void OnEnable()
+    {
+        StatisticsManager.OnStatisticsUpdated += Updated;
+        PlayerController.OnGrounded += Grounded;
+    }
+
+    void OnDisable()
+    {
+        StatisticsManager.OnStatisticsUpdated -= Updated;
+        PlayerController.OnGrounded -= Grounded;
+    }
+
+    void Updated(StatisticType[] types)
+    {
+        foreach (StatisticType type in types)
+            if (Array.IndexOf(Shown, type) >= 0)
+                Debug.Log("Runner: " + type + " (" + StatisticsManager.instance.GetStatistic(type, StatisticStoreType.Current) + " this run) at " + transform.position);
+    }
+
+    void Grounded(float fallDistance)
+    {
+        if (fallDistance > PlayerController.instance._jumpHeight + 1f) Debug.Log("Runner: landed from " + fallDistance.ToString("0.0") + " m up at " + transform.position);
     }
 }

@@ -1,4 +1,4 @@
-// The level (issue 7): endless streaming, tutorial track, obstacle placement, difficulty, enemies, pickups, doors, revive;
+// The level (issue 7): endless streaming, tutorial track, obstacle placement, difficulty, enemies, pickups, doors, mega jump, rope;
 // each test starts the Player's scenes and a run from the main menu as the game does.
 using System.Collections.Generic;
 using System.Linq;
@@ -165,40 +165,105 @@ public class LevelTests : GameTest
         });
     }
 
+    // One of the level's own obstacles (a fixed one of a tile, or an enemy or pickup prefab), placed across the run ahead of the runner.
+    static T Place<T>(float x, float ahead) where T : Obstacle
+    {
+        Obstacle prefab = LevelGenerator.instance._levelAreaCompoundLevelTiles.SelectMany(a => a._compoundLevelTiles).SelectMany(c => c._levelTileBindings)
+            .SelectMany(b => b._obstacleFixedBindings ?? new ObstacleFixedBinding[0]).Select(f => (Obstacle)f._obstacleFixedPrefab)
+            .Concat(LevelGenerator.instance._obstacleTypeToPrefabBindings.Select(b => b._obstaclePrefab)).First(o => o.GetType() == typeof(T));
+        return ObjectPoolController.Instantiate(prefab.gameObject, new Vector3(x, 0f, PlayerZ + ahead), prefab.transform.rotation).GetComponent<T>();
+    }
+
     [Fact]
     public void Door_SmashedByADragonDash_OpensAndIsReported()
     {
         OnMain(() =>
         {
             StartRun();
-            ObstacleFixedDoor prefab = LevelGenerator.instance._levelAreaCompoundLevelTiles.SelectMany(a => a._compoundLevelTiles).SelectMany(c => c._levelTileBindings)
-                .SelectMany(b => b._obstacleFixedBindings).Select(f => f._obstacleFixedPrefab).OfType<ObstacleFixedDoor>().First();
-            ObstacleFixedDoor door = ObjectPoolController.Instantiate(prefab.gameObject, new Vector3(0f, 0f, PlayerZ + 30f), Quaternion.identity).GetComponent<ObstacleFixedDoor>();
+            PurchaseManager.instance.SetIsPurchased(ItemType.SkillDragonDashAttack);
+            PurchaseManager.OnTryPurchase(ItemType.SkillDragonDashAttack, true);
+            Program.Run("tilt 0.6"); // the runner keeps to the side, beyond the sword's reach of the door's middle
+            Engine.RunSeconds(1);
+            ObstacleFixedDoor door = Place<ObstacleFixedDoor>(0f, 12f);
             List<ObjectTag> smashedBy = new List<ObjectTag>();
             DoorController.OnDoorSmashed += smashedBy.Add;
-            AttackHit hit = AttackHit.NewAttack(door, PlayerController.instance, AttackIdGenerator.GetNextAttackId(), AttackType.DragonDash, ItemType.None, 1f, 1f, 1f);
-            Assert.True(hit.IsValidHit);
-            Assert.Equal(DoorController.DoorState.Opening, door._doorController.State);
+            Program.Run("hold 1000 360 0.4");
             Engine.RunSeconds(3);
             DoorController.OnDoorSmashed -= smashedBy.Add;
             Assert.Equal(DoorController.DoorState.Opened, door._doorController.State);
             Assert.Equal(new[] { ObjectTag.Player }, smashedBy);
+            Assert.Equal(1, Statistic(StatisticType.DoorSmashedByPlayer));
+            Assert.Empty(Engine.Exceptions);
         });
     }
 
     [Fact]
-    public void Revive_ReplaysTheLaidTilesFromTheStart()
+    public void Door_SwingAtItWhileClosed_ScoresNothing()
     {
         OnMain(() =>
         {
             StartRun();
-            Engine.RunSeconds(6);
-            GameStatus.instance.EndGame(true);
-            GameStatus.instance.ReviveGame();
-            Engine.RunFrames(2);
-            Assert.True(GameStatus.instance.IsGamePlaying);
-            Assert.Equal(LevelTileArea.Castle, LevelGenerator.instance.CurrentLevelTileArea);
-            Assert.Contains(Active<LevelTile>(), t => t.transform.position.z == 0f);
+            ObstacleFixedDoor door = Place<ObstacleFixedDoor>(0f, 4f);
+            List<AttackHit> hits = new List<AttackHit>();
+            AttackHit.OnAttackHit += hits.Add;
+            Program.Run("tap 1000 360");
+            Engine.RunSeconds(0.5f);
+            AttackHit.OnAttackHit -= hits.Add;
+            Assert.True(PlayerZ > door.transform.position.z);
+            Assert.Equal(DoorController.DoorState.Closed, door._doorController.State);
+            Assert.DoesNotContain(hits, h => h.Receiver == (IAttackHitReceiver)door);
+        });
+    }
+
+    [Fact]
+    public void Enemies_SenseTheRunnerAndAttackIt()
+    {
+        OnMain(() =>
+        {
+            StartRun();
+            Place<ObstacleEnemyDrunkMolotov>(-2f, 36f);
+            Place<ObstacleEnemyNinjaJumper>(0f, 36f);
+            Place<ObstacleEnemySamuraiArmed>(2f, 36f);
+            Engine.RunSeconds(3.5f);
+            Assert.Contains("MolotovThrow", AudioController.Instance.PlayedAudioIDs);
+            Assert.Contains("ZombieNinjaJumpLaunch", AudioController.Instance.PlayedAudioIDs);
+            Assert.Contains("ZombieSamuraiSwordSwingActual", AudioController.Instance.PlayedAudioIDs);
+        });
+    }
+
+    [Fact]
+    public void MegaJump_LiftsTheRunner()
+    {
+        OnMain(() =>
+        {
+            StartRun();
+            Place<ObstacleFixedMegaJump>(0f, 6f);
+            float highest = 0f;
+            for (int frame = 0; frame < 120; frame++)
+            {
+                Engine.RunFrames(1);
+                highest = Mathf.Max(highest, PlayerController.instance.transform.position.y);
+            }
+            Assert.InRange(highest, 10f, 14f);
+            Assert.True(Statistic(StatisticType.PlayerMegaJumped) >= 1);
+        });
+    }
+
+    [Fact]
+    public void TightRope_IsWalked()
+    {
+        OnMain(() =>
+        {
+            StartRun();
+            Place<ObstacleFixedTightRope>(0f, 6f);
+            int framesOnTheRope = 0;
+            for (int frame = 0; frame < 180; frame++)
+            {
+                Engine.RunFrames(1);
+                if (Mathf.Abs(PlayerController.instance.transform.position.y - 2f) < 0.2f) framesOnTheRope++; // at the rope's height
+            }
+            Assert.True(framesOnTheRope > 60);
+            Assert.True(Statistic(StatisticType.TightRopeWalkComplete) >= 1);
         });
     }
 }

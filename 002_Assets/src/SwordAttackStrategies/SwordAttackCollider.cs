@@ -73,6 +73,7 @@ public class SwordAttackCollider : MonoBehaviour
         {
             var target = other.GetComponentInParent<IAttackHitReceiver>();
             if (target == null || target is PlayerController || (object)target == (object)player || targets.Contains(target) || _destroyedTargets.Contains(target) || target.IsDead) { continue; }
+            if (target is ObstacleFixedDoor && CurrentAttackType != AttackType.DragonDash) { continue; } // only a dash smashes a door
             targets.Add(target);
         }
         return targets;

@@ -64,6 +64,7 @@ public class PlayerController : SingletonMonoBehaviour<PlayerController>, IAttac
     private float _highestAirY;
     private bool _isRunning;
     private float _dragonDashUntil;
+    private ObstacleFixedTightRope _tightRope;
     private float _lastHammerChopTime = -100f;
     private ItemType[] _powerupSlotsNextGame;
 
@@ -200,6 +201,15 @@ public class PlayerController : SingletonMonoBehaviour<PlayerController>, IAttac
         if (!_isRunning || IsDead) { return; }
         float deltaTime = Time.deltaTime;
         var position = transform.position;
+        if (_tightRope != null && _tightRope.IsWalking)
+        {
+            CharacterController.Move(_tightRope.GetMoveDelta(position, _speedRunning));
+            _velocityY = 0f;
+            UpdateGrounded(true);
+            _odometer.Update(transform.position);
+            UpdatePowerup(deltaTime);
+            return;
+        }
         float speedX = _tiltInput != null ? _tiltInput.CalculatePositionChange(position.x) : 0f;
         float speedZ = _speedRunning * (Time.time < _dragonDashUntil ? _dragonDashSpeedMultiplier : 1f);
         if (IsAttackingDragonDash && Time.time >= _dragonDashUntil) { _swordAttackCollider.StopAttack(); }
@@ -320,6 +330,7 @@ public class PlayerController : SingletonMonoBehaviour<PlayerController>, IAttac
 
     private void Jump(bool isDoubleJump, float height)
     {
+        if (_tightRope != null) { _tightRope.StopWalk(); _tightRope = null; }
         _velocityY = Mathf.Sqrt(2f * _gravity * height);
         _highestAirY = transform.position.y;
         IsGrounded = false;
@@ -539,6 +550,13 @@ public class PlayerController : SingletonMonoBehaviour<PlayerController>, IAttac
                 break;
             case ObjectTag.TriggerWarpZoneLightsOut:
                 OnWarpZoneLightsOutEnter.TryCall();
+                break;
+            case ObjectTag.TriggerDoorSmash:
+                if (IsAttackingDragonDash) { other.GetComponent<DoorController>().OpenDoors(this, true); }
+                break;
+            case ObjectTag.ObstacleTightRope:
+                var rope = other.GetComponentInCurrentOrParent<ObstacleFixedTightRope>();
+                if (rope != null && !IsDead && rope.TryStartWalk(transform.position)) { _tightRope = rope; }
                 break;
             case ObjectTag.ObstacleMegaJump:
                 Jump(false, _megaJumpHeight);
