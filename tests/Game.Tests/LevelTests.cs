@@ -183,8 +183,7 @@ public class LevelTests : GameTest
             PurchaseManager.instance.SetIsPurchased(ItemType.SkillDragonDashAttack);
             PurchaseManager.OnTryPurchase(ItemType.SkillDragonDashAttack, true);
             Program.Run("tilt 0.6"); // the runner keeps to the side, beyond the sword's reach of the door's middle
-            Engine.RunSeconds(1);
-            ObstacleFixedDoor door = Place<ObstacleFixedDoor>(0f, 12f);
+            ObstacleFixedDoor door = Place<ObstacleFixedDoor>(0f, 9f);
             List<ObjectTag> smashedBy = new List<ObjectTag>();
             DoorController.OnDoorSmashed += smashedBy.Add;
             Program.Run("hold 1000 360 0.4");
