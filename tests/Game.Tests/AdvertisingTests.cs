@@ -205,7 +205,7 @@ public class AdvertisingTests : GameTest
     }
 
     [Fact]
-    public void MixPanel_CachesEventsSendsThemKeepsFailedSendsForARetryAndLooksUpTheCountryOnce()
+    public void MixPanel_CachesEventsSendsThemDropsAFailedSendAndLooksUpTheCountryOnce()
     {
         string site = Path.Combine(Environment.GetEnvironmentVariable("GAME_DATA_PATH"), "site");
         Directory.CreateDirectory(Path.Combine(site, "json"));
@@ -230,13 +230,12 @@ public class AdvertisingTests : GameTest
                 server.Stop();
                 MixPanelManager.Instance.Flush(false);
                 Assert.False(File.Exists(events));
-                Assert.True(File.Exists(failed));
+                Assert.False(File.Exists(failed)); // a failed send is not recached
 
                 server.Start(site, port);
+                MixPanelManager.Instance.LogEvent("y");
                 MixPanelManager.Instance.Flush(true);
                 Until(() => log.ToString().Contains("GET /track/?data="));
-                Engine.RunFrames(2);
-                Assert.False(File.Exists(failed));
 
                 MixPanelManager.DestroyInstance();
                 MixPanelManager.CreateInstance("token", true, true, false);

@@ -336,7 +336,6 @@ public class MixPanelManager : MonoBehaviour
                         if (www.error != null)
                         {
                             LogWarning("Error sending MixPanel event: {0}", www.error);
-                            AddFailedSendEventToCache(cachedEvent);
                         }
                         else if (www.text.Trim() == "0")
                         {
@@ -366,7 +365,6 @@ public class MixPanelManager : MonoBehaviour
         if (www.error != null)
         {
             LogWarning("Error sending MixPanel event: {0}", www.error);
-            AddFailedSendEventToCache(url);
         }
         else if (www.text.Trim() == "0")
         {

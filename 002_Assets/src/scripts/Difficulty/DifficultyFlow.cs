@@ -43,7 +43,7 @@ public class DifficultyFlowLinearPerlin : DifficultyFlow  {
 	}
 	
 	public override void LateUpdate() {
-		_difficultyInternal += (_perlin.Noise(Time.time)*_perlinNoiseFactor + _difficultyPerSecond) * Time.deltaTime;
+		_difficultyInternal += _perlin.Noise(Time.time)*_perlinNoiseFactor + _difficultyPerSecond * Time.deltaTime;
         if (_minDifficulty > 0)
         {
             _difficultyExternal = _minDifficulty + ((1 - _minDifficulty) * Mathf.Clamp01(Mathf.Abs(_difficultyInternal) / 100));
