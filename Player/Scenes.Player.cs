@@ -89,6 +89,7 @@ public static partial class Scenes
 
         GameObject camera = new GameObject("CameraFollow");
         CameraFollow follow = camera.AddComponent<CameraFollow>();
+        follow._obstacleCleaner = GameObject.Find("ObstacleCleaner").transform;
         follow._followConfigs = new[]
         {
             Follow("Default", ObjectTag.None, new Vector3(23f, 0f, 0f), new Vector3(0f, 2.1f, 5f)),
