@@ -1,4 +1,5 @@
-// The level (issue 7): endless streaming, tutorial track, obstacle placement, difficulty, enemies, pickups, doors, revive;
+// The level (issues 7, 19): endless streaming, tutorial track, obstacle placement, difficulty, enemies, pickups, doors, revive,
+// the level's triggers (instant death, tunnels, the secret warp zone);
 // each test starts the Player's scenes and a run from the main menu as the game does.
 using System.Collections.Generic;
 using System.Linq;
@@ -199,6 +200,61 @@ public class LevelTests : GameTest
             Assert.True(GameStatus.instance.IsGamePlaying);
             Assert.Equal(LevelTileArea.Castle, LevelGenerator.instance.CurrentLevelTileArea);
             Assert.Contains(Active<LevelTile>(), t => t.transform.position.z == 0f);
+        });
+    }
+    [Fact]
+    public void InstantDeath_AFallIntoTheWaterPitEndsTheRun()
+    {
+        OnMain(() =>
+        {
+            StartUntilSplashHides();
+            TutorialController.instance.IsEnabled = false;
+            Program.Run("set PlayerController._vitality._hitPointsMax 30"); // a tester's hit points, so that enemies do not end the run first
+            GameStatus.instance.StartGame();
+            List<StatisticType> deaths = new List<StatisticType>();
+            PlayerController.OnDied += deaths.Add;
+            for (int i = 0; i < 300 && deaths.Count == 0; i++) Engine.RunSeconds(1);
+            PlayerController.OnDied -= deaths.Add;
+            Assert.Equal(new[] { StatisticType.PlayerDeathByInstantKillTriggerWater }, deaths);
+            Assert.Equal("castle-pit", PlayerController.instance.PlayerDeathAnalyticsData["DeathTileId"]);
+            Engine.RunSeconds(2);
+            Assert.False(GameStatus.instance.IsGamePlaying);
+        });
+    }
+
+    [Fact]
+    public void Tunnel_TheCameraFramesTheTunnelAndTheDefaultViewAfterIt()
+    {
+        OnMain(() =>
+        {
+            Vector3 tunnel = new Vector3(0f, 0.5f, 4f);
+            StartRun();
+            Assert.True(Vector3.Distance(tunnel, CameraFollow.instance.ViewingOffset) < 0.01f); // the landing tunnel
+            Engine.RunSeconds(1f);
+            Assert.True(Vector3.Distance(new Vector3(0f, 2.1f, 5f), CameraFollow.instance.ViewingOffset) < 0.01f); // the default view
+            BoxCollider trigger = null;
+            for (int i = 0; i < 1200 && trigger == null; i++, Engine.Step())
+                trigger = Active<BoxCollider>().FirstOrDefault(b => b.name == "Tunnel" && b.bounds.Contains(PlayerController.instance.transform.position));
+            Assert.NotNull(trigger);
+            Engine.RunSeconds(0.5f);
+            Assert.True(Vector3.Distance(tunnel, CameraFollow.instance.ViewingOffset) < 0.01f);
+            while (trigger.bounds.max.z > PlayerZ - 1f) Engine.Step();
+            Engine.RunSeconds(0.5f);
+            Assert.True(Vector3.Distance(tunnel, CameraFollow.instance.ViewingOffset) > 1f); // the view after the tunnel
+        });
+    }
+
+    [Fact]
+    public void SecretWarpZone_TheAlcoveAtTheEdgeTakesTheRunnerToTheSecretArea()
+    {
+        OnMain(() =>
+        {
+            StartRun();
+            Input.SetAcceleration(new Vector3(0.6f, 0f, 0f));
+            for (int i = 0; i < 600 && LevelGenerator.instance.CurrentLevelTileArea != LevelTileArea.Secret; i++) Engine.RunSeconds(0.1f);
+            Input.SetAcceleration(Vector3.zero);
+            Assert.Equal(LevelTileArea.Secret, LevelGenerator.instance.CurrentLevelTileArea);
+            Assert.True(PlayerZ < 12f); // the runner starts the secret area from its landing
         });
     }
 }
