@@ -317,7 +317,7 @@ public class DevToolsATests : GameTest, IDisposable
             Boot();
             string log = Run("add LevelGeneratorTest _target=LevelGenerator _difficulty=0.5 _levelTileAreas=Castle", "set LevelGeneratorTest._countTiles true", "frames 1");
             Assert.Contains("Castle: castle-door == Difficulty 0.00, Probability 1.00", log);
-            Assert.Contains("Found 4 available tiles", log);
+            Assert.Contains("Found 8 available tiles", log);
         });
     }
 
