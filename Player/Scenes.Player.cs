@@ -59,6 +59,15 @@ public static partial class Scenes
             _swordPositionUnsheethed = new SwordController.SwordPosition(),
         });
         typeof(WeaponManager).GetField("_swordController", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(weapons, swords);
+        // The model's Animation holds the event clips; each sword's trail emits while an attack clip plays.
+        foreach (CharacterEventAnimator.CharacterEventBinding b in animator._characterEventBindings) animator._target.AddClip(b._animationClip, b._animationClip.name);
+        foreach (SwordController.SwordConfiguration c in swords._swordConfigurations)
+        {
+            MeleeWeaponTrailActivator trail = c._meleeWeaponTrail.gameObject.AddComponent<MeleeWeaponTrailActivator>();
+            trail._target = c._meleeWeaponTrail;
+            trail._source = animator._target;
+            trail._trailAnimations = Array.ConvertAll(Array.FindAll(animator._characterEventBindings, b => b._characterEvent.ToString().StartsWith("Attack")), b => new MeleeWeaponTrailActivator.TrailAnimation { _animationClip = b._animationClip });
+        }
 
         SwordAttackCollider swordAttack = player.AddComponent<SwordAttackCollider>();
         swordAttack._attackTypeConfigs = new[]
@@ -133,11 +142,15 @@ public static partial class Scenes
             Effect<ParticleEffectShuriken>("ZombieSwordHitComboKillLarge", "ZombieSwordHitKill"),
             Effect<ParticleEffectShuriken>("ZombieUppercutHit", "ZombieSwordHit"),
             Effect<ParticleEffectShuriken>("ZombieGibbedSmall", "ZombieGibbed"),
-            Effect<ParticleEffectShuriken>("RaftSplashWater", "WaterSplash"),
-            Effect<ParticleEffectShuriken>("RaftSplashLava", "LavaSplash"),
-            Effect<ParticleEffectShuriken>("DoorSmash", "DoorSmash"),
+            Effect<ParticleEffectLegacy>("RaftSplashWater", "WaterSplash"),
+            Effect<ParticleEffectLegacy>("RaftSplashLava", "LavaSplash"),
+            Effect<ParticleEffectLog>("DoorSmash", "DoorSmash"),
             Effect<ParticleEffectShuriken>("DoorOpen", "DoorOpen"),
         };
+        // A smashed door's log falls after a moment (a splash if it falls into water or lava) and stays until the run ends.
+        GameObject log = Array.Find(manager._particleEffectConfigs, c => c._name == "DoorSmash")._prefab.gameObject;
+        log.AddComponent<Rigidbody>();
+        log.AddComponent<BoxCollider>().size = new Vector3(2f, 0.3f, 0.3f);
     }
 
     static ParticleEffectManager.ParticleEffectConfig Effect<T>(string name, string sound) where T : ParticleEffect
