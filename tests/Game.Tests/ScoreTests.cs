@@ -381,11 +381,11 @@ public class ScoreTests : GameTest
             Engine.RunFrames(3);
             Assert.True(GooglePlayGameServicesAuthenticationWrapper.IsUserAuthenticated);
             Scores.AuthenticatePlayer();
-            Engine.RunFrames(3);
+            RunUntil(() => Scores.IsPlayerAuthenticated);
             Assert.True(Scores.IsPlayerAuthenticated);
             System.Threading.Tasks.Task<bool> signIn = Scores.AuthenticatePlayerAsync();
-            Engine.RunFrames(2);
-            Assert.True(signIn.IsCompleted && signIn.Result);
+            RunUntil(() => signIn.IsCompleted);
+            Assert.True(signIn.Result);
             Assert.DoesNotContain("achievement_zombie_hunter", PlayGameServices.UnlockedAchievements);
             Engine.Quit();
         });
