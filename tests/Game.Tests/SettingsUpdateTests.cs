@@ -239,10 +239,7 @@ public class SettingsUpdateTests : GameTest
                 Assert.Single(AndroidDevice.PushRegistrations);
                 Assert.Equal(true, AndroidDevice.PushRegistrations[0][3]);
                 Assert.Equal("http://news.example/dojo", Application.lastOpenedURL);
-                int coins = PurchaseManager.instance.GetCurrencyBalance(CurrencyType.Coins);
-                new GameObject("RewardManager").AddComponent<RewardManager>();
-                Engine.RunFrames(2);
-                Assert.Equal(coins + 500, PurchaseManager.instance.GetCurrencyBalance(CurrencyType.Coins)); // the first day's reward
+                Assert.Equal(200 + 500, PurchaseManager.instance.GetCurrencyBalance(CurrencyType.Coins)); // the new install's coins and the first day's reward
                 Assert.DoesNotContain("Unknown local notification reward data", log.ToString());
 
                 Application.lastOpenedURL = null;
