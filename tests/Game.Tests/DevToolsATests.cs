@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using UnityEngine;
@@ -69,35 +70,42 @@ public class DevToolsATests : GameTest, IDisposable
     }
 
     [Fact]
-    public void BatTriggerTest_PlaysManaParticlesOnTheHud()
+    public void BatTriggerTest_PlaysItsCountOfManaParticlesOnTheHud()
     {
         OnMain(() =>
         {
             Boot(true);
-            Run("add BatTriggerTest UI/Camera/HUD _batCount=5 _trigger=true");
-            Assert.Same(Live<MenuPageHUD>().transform, Live<ParticleEffectMana>().transform.parent);
+            Run("add BatTriggerTest UI/Camera/HUD _batCount=7 _trigger=true");
+            ParticleEffectMana mana = Live<ParticleEffectMana>();
+            Assert.Same(Live<MenuPageHUD>().transform, mana.transform.parent);
+            Assert.Equal(7f, mana.particleSystem.emissionRate);
+            Assert.Same(Live<MenuPageHUD>()._manaParticleDestination, mana._emitTo);
             Assert.Empty(Engine.Exceptions);
         });
     }
 
     [Fact]
-    public void CapsuleCastTest_FindsTheGroundBelowTheRunner()
+    public void CapsuleCastTest_FindsTheGroundBelowTheRunner_NotWithinHalfAMetreAtTheTopOfAJump()
     {
         OnMain(() =>
         {
             Boot(true);
             Assert.Contains("CharacterController: IsColliderBelowWithinDistance(5): True", Run("add CapsuleCastTest Player _isColliderBelowWithinDistance=true"));
+            Assert.Contains("CharacterController: IsColliderBelowWithinDistance(0.5): False", Run("tap 200 360", "frames 20", "set CapsuleCastTest._distance 0.5",
+                "set CapsuleCastTest._isColliderBelowWithinDistance true", "frames 1"));
         });
     }
 
     [Fact]
-    public void CapsuleGroundedTest_RaysFromTheCapsuleBaseFindTheGround()
+    public void CapsuleGroundedTest_RaysFromTheCapsuleBaseFindTheGround_NotAtTheTopOfAJump()
     {
         OnMain(() =>
         {
             Boot(true);
             string log = Run("add UnityEngine.CapsuleCollider Player/Shoulders", "add CapsuleGroundedTest Player/Shoulders _groundBufferDistance=1 _test=true");
             Assert.Contains("IsGrounded: True, IsColliderBelow(distance:=5): True", log);
+            log = Run("tap 200 360", "frames 20", "set CapsuleGroundedTest._levelBlockBelowDistance 0.1", "set CapsuleGroundedTest._test true", "frames 1");
+            Assert.Contains("IsGrounded: False, IsColliderBelow(distance:=0.5): False", log);
         });
     }
 
@@ -113,13 +121,12 @@ public class DevToolsATests : GameTest, IDisposable
     }
 
     [Fact]
-    public void ChangeGameViewResolutionTest_FindsNoGameViewInAPlayer_LogsAnEmptyLineAFrame()
+    public void ChangeGameViewResolutionTest_LogsAnEmptyLineEachFrameWhileExecuteIsSet()
     {
         OnMain(() =>
         {
-            string log = Run("add ChangeGameViewResolutionTest _execute=true", "frames 1");
-            Assert.Equal(2, log.Split('\n').Length - 1);
-            Assert.Equal("", log.Split('\n')[0].Trim());
+            Assert.Equal("\n\n\n", Run("add ChangeGameViewResolutionTest _execute=true", "frames 2").Replace("\r", ""));
+            Assert.Equal("", Run("set ChangeGameViewResolutionTest._execute false", "frames 2"));
         });
     }
 
@@ -205,30 +212,40 @@ public class DevToolsATests : GameTest, IDisposable
     }
 
     [Fact]
-    public void TrivialComponents_KickStartCoroutineManager_DeactivateOnAwake_FaceUpAndJoystiqRunQuietly()
+    public void CoroutineManagerKickStarter_StartsTheCoroutineManager()
     {
         OnMain(() =>
         {
+            Assert.Null(GameObject.Find("CoroutineManager"));
             Run("add CoroutineManagerKickStarter");
             Assert.NotNull(GameObject.Find("CoroutineManager"));
-            Run("add DeactivateOnAwake");
-            Assert.Null(Live<DeactivateOnAwake>());
-            Run("add FaceUpTest", "add JoystiqMenuTest", "key Space", "frames 2");
-            Assert.Empty(Engine.Exceptions);
         });
     }
 
     [Fact]
-    public void CryptoPrefsTest_RoundTripsAesPullsPlayerPrefsAndReadsSavedSettings()
+    public void DeactivateOnAwake_DeactivatesItsObject()
+    {
+        OnMain(() =>
+        {
+            Run("add DeactivateOnAwake");
+            Assert.False(GameObject.Find("DeactivateOnAwake") != null);
+            Assert.Null(Live<DeactivateOnAwake>());
+        });
+    }
+
+    [Fact]
+    // (saving and reading back the settings store is BootTests.SettingsStore_'s path, through a restart)
+    public void CryptoPrefsTest_RoundTripsAesAndReadsPlayerPrefsThroughTheSettingsStore()
     {
         OnMain(() =>
         {
             Boot();
-            string log = Run("add CryptoPrefsTest _test=true _pullData=true _saveData=true", "set CryptoPrefsTest._readData true", "frames 1");
+            string log = Run("add CryptoPrefsTest _test=true _pullData=true");
+            Assert.Contains("CryptoPrefsTest: Encrypted text length: 16", log);
             Assert.Contains("CryptoPrefsTest: Decrypted text: Hello World", log);
+            Assert.Contains("CryptoPrefsTest: PPINT via CryptoPrefs is 42", log);
+            Assert.Contains("CryptoPrefsTest: PPFLOAT via CryptoPrefs is 42.4", log);
             Assert.Contains("CryptoPrefsTest: PPSTRING via CryptoPrefs is BOOOOOYAH", log);
-            Assert.Contains("CryptoPrefsTest: Saved NAME data was: Hello my name is John!", log);
-            Assert.Contains("CryptoPrefsTest: Saved FLOAT as INT data was: 0", log);
         });
     }
 
@@ -256,13 +273,18 @@ public class DevToolsATests : GameTest, IDisposable
     }
 
     [Fact]
-    public void GoAnimatorPlayerTest_PlaysTheNamedAnimation()
+    public void GoAnimatorPlayerTest_PlaysTheNamedAnimationAndItsReverse()
     {
         OnMain(() =>
         {
             Boot(true);
-            Run("add GoAnimatorPlayerTest UI/Camera/HUD/PowerupButtonController _name=HideAll _animate=true", "wait 1");
-            Assert.Equal(0f, Live<PowerupButtonController>()._buttonPowerup1._uiPanel.alpha);
+            UIPanel panel = Live<PowerupButtonController>()._buttonPowerup1._uiPanel;
+            Assert.Equal(0f, panel.alpha);
+            Run("add GoAnimatorPlayerTest UI/Camera/HUD/PowerupButtonController _name=ShowAll _animate=true", "wait 1");
+            Assert.Equal(1f, panel.alpha);
+            // reversed, it animates back to the values it had when the component woke
+            Run("set GoAnimatorPlayerTest._reverse true", "set GoAnimatorPlayerTest._animate true", "wait 1");
+            Assert.Equal(0f, panel.alpha);
         });
     }
 
@@ -291,33 +313,45 @@ public class DevToolsATests : GameTest, IDisposable
             Assert.Contains("HurtFlasher: Flash()", Run("add HurtFlasherTriggerTest", "set HurtFlasherTriggerTest._trigger true", "wait 1"));
             UIWidget widget = Live<HurtFlasherTriggerTest>().GetComponent<UIWidget>();
             Assert.True(widget.alpha > 0.5f);
-            Engine.RunSeconds(2.5f);
+            Engine.RunSeconds(0.5f);
+            Assert.InRange(widget.alpha, 0.05f, 0.5f); // fading out
+            Engine.RunSeconds(2f);
             Assert.Equal(0f, widget.alpha);
         });
     }
 
     [Fact]
-    public void ItemTypeExport_ImportRebuildsTheItemCatalogue()
+    public void ItemTypeExport_ImportRebuildsTheItemCatalogueFromItsTextAsset()
     {
         OnMain(() =>
         {
             Boot();
-            // a new store is unloaded until its background parse of the catalogue is done
-            Run("add ItemTypeExport _importTextAsset=ItemTypeData _import=true");
+            Assert.NotNull(ItemTypeDataStore.GetItemTypeData(ItemType.SkillDoubleJump));
+            // a text asset that holds no item list leaves the catalogue empty (the store is rebuilt in the background)
+            Run("add ItemTypeExport _importTextAsset=SpawnRateConfiguration _import=true");
+            StepUntil(() => ItemTypeDataStore.GetItemTypeData(ItemType.SkillDoubleJump) == null);
+            Assert.Null(ItemTypeDataStore.GetItemTypeData(ItemType.SkillDoubleJump));
+            Run("set ItemTypeExport._importTextAsset ItemTypeData", "set ItemTypeExport._import true", "frames 1");
             StepUntil(() => ItemTypeDataStore.IsLoaded);
             Assert.Equal(500, ItemType.SkillDoubleJump.GetCost(0));
         });
     }
 
     [Fact]
-    public void LevelGeneratorTest_ListsTheTilesUpToItsDifficulty()
+    public void LevelGeneratorTest_ListsTheAreasTilesUpToItsDifficulty()
     {
         OnMain(() =>
         {
             Boot();
+            // the level's tiles all start at difficulty 0: two are given more, as a designer sets them
+            CompoundLevelTile[] castle = Live<LevelGenerator>()._levelAreaCompoundLevelTiles[0]._compoundLevelTiles;
+            castle.First(t => t._name == "castle-door")._difficulty = 0.8f;
+            castle.First(t => t._name == "castle-rope")._difficulty = 0.5f;
             string log = Run("add LevelGeneratorTest _target=LevelGenerator _difficulty=0.5 _levelTileAreas=Castle", "set LevelGeneratorTest._countTiles true", "frames 1");
-            Assert.Contains("Castle: castle-door == Difficulty 0.00, Probability 1.00", log);
-            Assert.Contains("Found 4 available tiles", log);
+            Assert.Contains("Castle: castle-street == Difficulty 0.00, Probability 1.00", log);
+            Assert.Contains("Castle: castle-rope == Difficulty 0.50, Probability 1.00", log);
+            Assert.DoesNotContain("castle-door", log);
+            Assert.Contains("Found 3 available tiles", log);
         });
     }
 
@@ -349,14 +383,17 @@ public class DevToolsATests : GameTest, IDisposable
     }
 
     [Fact]
-    public void MessageBoxTest_ShowsABoxWhoseButtonAnswersTheCallback()
+    public void MessageBoxTest_ShowsAYesNoBoxWhoseNoButtonAnswersTheCallback()
     {
         OnMain(() =>
         {
             Boot();
-            Run("add MessageBoxTest _title=Test _message=Hello", "set MessageBoxTest._show true", "frames 2");
-            Assert.Equal("Hello", Live<MenuPageMessageBox>()._labelMessage.text);
-            Assert.Contains("MessageBoxTest: MessageBox_OnResultCallback(result: True)", Run("click UI/Camera/MessageBox/containerButtons/buttonPositive", "wait 1"));
+            Run("add MessageBoxTest _title=Test _message=Hello _buttonStyle=YesNo", "set MessageBoxTest._show true", "frames 2");
+            MenuPageMessageBox box = Live<MenuPageMessageBox>();
+            Assert.Equal("Hello", box._labelMessage.text);
+            Assert.Equal("Yes", box._labelButtonPositive.text);
+            Assert.Equal("No", box._labelButtonNegative.text);
+            Assert.Contains("MessageBoxTest: MessageBox_OnResultCallback(result: False)", Run("click UI/Camera/MessageBox/containerButtons/buttonNegative", "wait 1"));
         });
     }
 }

@@ -126,21 +126,34 @@ public class DevToolsBTests : GameTest, IDisposable
     }
 
     [Fact]
-    public void ParseTest_LogsItsTimings()
+    public void ParseTest_LogsTheRealTimeEachOfItsFourLoopsTook()
     {
-        Check(() => Assert.Contains("Invariant culture info conversion took: ", Run("add ParseTest", "set ParseTest._execute true", "frames 2")));
+        Check(() =>
+        {
+            string log = Run("add ParseTest", "set ParseTest._execute true", "frames 2");
+            foreach (string loop in new[] { "No culture info parse", "Invariant culture info parse", "No culture info conversion", "Invariant culture info conversion" })
+                Assert.InRange(Seconds(log, loop + " took: "), 1e-7, 5.0);
+        });
+    }
+
+    // The time a timing line reports after the given text.
+    static double Seconds(string log, string before)
+    {
+        System.Text.RegularExpressions.Match m = System.Text.RegularExpressions.Regex.Match(log, System.Text.RegularExpressions.Regex.Escape(before) + @"([-\d.E]+)");
+        Assert.True(m.Success, "no line: " + before);
+        return double.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture);
     }
 
     [Fact]
-    public void PhysicsCastTest_TimesBothRaycastsToTheTarget()
+    public void PhysicsCastTest_LogsTheRealTimeBothRaycastsToTheTargetTook()
     {
         Check(() =>
         {
             Coin();
             string log = Run("add PhysicsCastTest _target=ObstaclePickupCoin _distance=10 _layerMask=-1", "set PhysicsCastTest._origin PhysicsCastTest",
                 "set PhysicsCastTest._raycastRecursive true", "set PhysicsCastTest._raycastAll true", "frames 2");
-            Assert.Contains("500 iterations of recursive raycasting took", log);
-            Assert.Contains("500 iterations of RaycastAll took", log);
+            Assert.InRange(Seconds(log, "500 iterations of recursive raycasting took "), 1e-7, 5.0);
+            Assert.InRange(Seconds(log, "500 iterations of RaycastAll took "), 1e-7, 5.0);
         });
     }
 

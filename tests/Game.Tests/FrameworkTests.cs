@@ -1,4 +1,5 @@
-// Issue 2: the framework the rest of the game leans on: delayed and threaded calls, logging, the settings store's crypto and zlib.
+// Issue 2: the framework the rest of the game leans on: delayed and threaded calls, logging (the settings store's crypto and zlib
+// are BootTests.SettingsStore_'s, through the game's own save and a restart).
 using System;
 using System.IO;
 using System.Runtime.CompilerServices;
@@ -81,17 +82,6 @@ public class FrameworkTests : GameTest
         Assert.Contains("W/Unity: Caller: plain warning", output);
         Assert.Contains("E/Unity: TapInput: listed error", output);
         Assert.DoesNotContain("listed warning", output);
-    }
-
-    [Fact]
-    public void SettingsStoreFormat_AesAndZlibRoundTrip()
-    {
-        string json = "{\"COIN_BALANCE\":200,\"name\":\"Ninja \u00e9\"}";
-        byte[] packed = SecurityUtils.AES_Encrypt(CompressionUtils.ZlibCompress(json));
-
-        Assert.NotEqual(Encoding.UTF8.GetBytes(json), packed);
-        Assert.Equal(json, CompressionUtils.ZlibDecompressToString(SecurityUtils.AES_Decrypt(packed)));
-        Assert.ThrowsAny<Exception>(() => CompressionUtils.ZlibDecompressToString(Encoding.UTF8.GetBytes("not zlib")));
     }
 
     class Caller { }

@@ -192,22 +192,21 @@ public class MenuTests : GameTest
     }
 
     [Fact]
-    public void MessageBoxes_AreAnsweredByTheirButtonsOneAfterAnother_ToastsHideThemselves()
+    public void MessageBoxes_ASecondBoxWaitsForTheFirstsAnswer_ToastsHideThemselves()
     {
         OnMain(() =>
         {
             StartToMain();
             bool? first = null, second = null;
-            MessageBox.Show("FIRST", "TITLE", MessageBoxButtonStyle.YesNo, r => first = r);
+            MessageBox.Show("FIRST", "TITLE", MessageBoxButtonStyle.Ok, r => first = r);
             MessageBox.Show("SECOND", "TITLE", MessageBoxButtonStyle.Ok, r => second = r);
             Engine.RunSeconds(1);
             MenuPageMessageBox box = (MenuPageMessageBox)MenuPageModalDialog.CurrentModalMenu;
             Assert.Equal("FIRST", box._labelMessage.text);
-            Assert.Equal(LocalizationManager.instance.Get("BUTTON_YES"), box._labelButtonPositive.text);
             Click("UI/Camera/MessageBox/containerButtons/buttonPositive", 1f);
             Assert.True(first);
+            Assert.Null(second);
             Assert.Equal("SECOND", box._labelMessage.text);
-            Assert.False(Active("UI/Camera/MessageBox/containerButtons/buttonNegative"));
             Click("UI/Camera/MessageBox/containerButtons/buttonPositive", 1f);
             Assert.True(second);
             Assert.False(Active("UI/Camera/MessageBox"));

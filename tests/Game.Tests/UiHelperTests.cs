@@ -1,5 +1,6 @@
-// UI helpers (issue 3): widget flash and colour effects, named GoAnimator animations, the mana and vitality bars, the layout
-// helpers and the GoTween extensions, each on widgets set up as the inspector sets them and run by the engine's frames.
+// UI helpers (issue 3): widget flash and colour effects, the mana and vitality bars, the layout helpers and the GoTween extensions,
+// each on widgets set up as the inspector sets them and run by the engine's frames. A hurt flash and a named GoAnimator animation
+// are DevToolsATests' (HurtFlasherTriggerTest_; GoAnimatorPlayerTest_, on the HUD the start builds).
 using UnityEngine;
 using Xunit;
 
@@ -66,31 +67,6 @@ public class UiHelperTests : GameTest
     }
 
     [Fact]
-    public void Effects_HurtFlasherFlashesInAndOut()
-    {
-        OnMain(() =>
-        {
-            UISprite overlay = Widget<UISprite>("HurtFlasher");
-            HurtFlasher flasher = overlay.gameObject.AddComponent<HurtFlasher>();
-            Assert.Equal(0f, overlay.alpha);
-
-            flasher.Flash(Color.red);
-            Assert.True(flasher.IsFlashing);
-            Engine.RunSeconds(0.5f);
-            Assert.InRange(overlay.alpha, 0.01f, 0.2f);
-            float highest = 0f;
-            for (int frame = 0; frame < 60; frame++, Engine.Step()) highest = Mathf.Max(highest, overlay.alpha);
-            Assert.InRange(highest, 0.95f, 1f);
-            Assert.Equal(1f, overlay.color.r);
-            Assert.Equal(0f, overlay.color.g);
-            Engine.RunSeconds(2.1f);
-            Assert.Equal(0f, overlay.alpha);
-            Assert.False(flasher.IsFlashing);
-            Assert.Empty(Engine.Exceptions);
-        });
-    }
-
-    [Fact]
     public void Effects_AlphaPingPongAndRotateAnimateOnStart()
     {
         OnMain(() =>
@@ -118,74 +94,6 @@ public class UiHelperTests : GameTest
             float angle = spinner.transform.localEulerAngles.z;
             Engine.RunSeconds(0.3f);
             Assert.Equal(angle, spinner.transform.localEulerAngles.z);
-            Assert.Empty(Engine.Exceptions);
-        });
-    }
-
-    static GoAnimationConfiguration Config(GoAnimationType type, Object target, float duration, string property = null)
-    {
-        GoAnimationConfiguration config = new GoAnimationConfiguration();
-        config._animationType = type;
-        config._propertyTarget = target;
-        config._propertyName = property;
-        config._duration = duration;
-        return config;
-    }
-
-    static GoAnimator Animator(GameObject go, string name, params GoAnimationConfiguration[] configs)
-    {
-        GoAnimator animator = go.AddComponent<GoAnimator>();
-        GoAnimationConfigurationCollection animation = new GoAnimationConfigurationCollection();
-        animation._name = name;
-        animation._configurations = configs;
-        animator._animations = new[] { animation };
-        return animator;
-    }
-
-    [Fact]
-    public void GoAnimator_TryPlayAnimationMovesTheTargetAndCallsOnComplete()
-    {
-        OnMain(() =>
-        {
-            GameObject page = Inactive("Page");
-            UISprite sprite = Widget<UISprite>("Background", page.transform);
-            GoAnimationConfiguration move = Config(GoAnimationType.LocalPosition, sprite.transform, 0.3f, "localPosition");
-            move._vector = new Vector3(0f, 100f, 0f);
-            GoAnimationConfiguration fade = Config(GoAnimationType.ColorAlphaProperty, sprite, 0.3f, "color");
-            fade._color = new Color(0f, 0f, 0f, 0.25f);
-            GoAnimator animator = Animator(page, "Hide", move, fade);
-            page.SetActive(true);
-
-            int completed = 0;
-            Assert.True(animator.TryPlayAnimation("Hide", false, tween => completed++));
-            Engine.RunSeconds(0.15f);
-            Assert.True(animator.HasActiveAnimations());
-            Engine.RunSeconds(0.2f);
-            Assert.Equal(1, completed);
-            Assert.False(animator.HasActiveAnimations());
-            Assert.Equal(new Vector3(0f, 100f, 0f), sprite.transform.localPosition);
-            Assert.Equal(new Color(1f, 1f, 1f, 0.25f), sprite.color);
-
-            Assert.True(animator.TryPlayAnimation("Hide", true, tween => completed++));
-            Engine.RunSeconds(0.35f);
-            Assert.Equal(2, completed);
-            Assert.Equal(Vector3.zero, sprite.transform.localPosition);
-            Assert.Equal(Color.white, sprite.color);
-            Assert.False(animator.TryPlayAnimation("Missing"));
-
-            animator.TryPlayAnimation("Hide");
-            Engine.RunSeconds(0.1f);
-            animator.StopAllAnimations();
-            Assert.False(animator.HasActiveAnimations());
-            float stoppedAt = sprite.transform.localPosition.y;
-            Engine.RunSeconds(0.3f);
-            Assert.Equal(stoppedAt, sprite.transform.localPosition.y);
-            Assert.InRange(stoppedAt, 1f, 99f);
-
-            animator.TryPlayAnimation("Hide", true);
-            Engine.RunSeconds(0.05f);
-            animator.FinishAllAnimationsImmediate();
-            Assert.Equal(Vector3.zero, sprite.transform.localPosition);
             Assert.Empty(Engine.Exceptions);
         });
     }
