@@ -1,4 +1,5 @@
 // Player (issue 6): taps, combos, tilt, combat, weapons, powerups, camera and particle effects during a game started from the Player.
+using System;
 using System.Collections.Generic;
 using System.Threading;
 using UnityEngine;
@@ -216,36 +217,50 @@ public class PlayerTests : GameTest
     }
 
     [Fact]
-    public void Powerups_PickupFillsASlotActivationSpendsTheManaAndTheEffectRunsForItsDuration()
+    public void Powerups_APickedUpPowerupIsActivatedFromItsHudButtonOnceKillsFillTheMana_AndSpendsTheManaOverItsDuration()
     {
         OnMain(() =>
         {
-            PlayerController player = StartGame();
+            StartUntilSplashHides();
+            TutorialController.instance.IsEnabled = false;
             var events = new List<string>();
-            var percents = new List<float>();
             PlayerController.OnPowerupPickedUp += p => events.Add("picked " + p);
             PlayerController.OnPowerupActivated += p => events.Add("activated " + p);
             PlayerController.OnManaFull += () => events.Add("mana full");
             PlayerController.OnManaExpended += () => events.Add("mana expended");
-            PlayerController.OnPowerupPercentChanged += p => percents.Add(p);
+            Program.Run("click UI/Camera/Main/ButtonBackground");
+            PlayerController player = PlayerController.instance;
+            // a run as the player plays it: attacks as the enemies come, until the kills fill the mana and a pickup fills the first slot
+            Func<bool> until = () => player.ManaPercent >= 1f && player.PowerupSlots[0] != ItemType.None;
+            for (int i = 0; i < 400 && !until() && GameStatus.instance.IsGamePlaying; i++) Attack();
+            ItemType powerup = player.PowerupSlots[0];
+            Assert.True(until(), string.Join(", ", events));
+            Assert.Contains("picked " + powerup, events);
+            Assert.Contains("mana full", events);
 
-            Assert.True(player.TryPickupPowerup(ItemType.PowerupInvincibilityShield));
-            Assert.Equal(ItemType.PowerupInvincibilityShield, player.PowerupSlots[0]);
-            Assert.False(player.TryActivatePowerupSlotInSlot(0));
-            player.GiveMana(player.ManaPointsMax);
-            Assert.True(player.TryActivatePowerupSlotInSlot(0));
+            Program.Run("wait 1");
+            Program.Run("tap 490 80");
+            Assert.Equal(powerup, PlayerController.PowerupManager.CurrentPowerup);
             Assert.Equal(ItemType.None, player.PowerupSlots[0]);
-            Assert.True(PlayerController.PowerupManager._invincibilityShieldCollider.gameObject.activeSelf);
-            Assert.False(player.IsAttackable);
-
-            Engine.RunSeconds(10f);
-            Assert.InRange(percents[percents.Count - 1], 0.1f, 0.9f);
-            Engine.RunSeconds(40f);
-            Assert.Equal(ItemType.None, PlayerController.PowerupManager.CurrentPowerup);
+            Assert.Equal("activated " + powerup, events[events.Count - 1]);
+            float duration = PowerupManager.CreatePowerup(powerup).Duration;
+            Attack();
+            Attack();
+            // the powerup's share of its duration left is the mana left (unless a hit has already ended it, which empties the mana too)
+            if (PlayerController.PowerupManager.CurrentPowerup == powerup)
+                Assert.Equal(PlayerController.PowerupManager.GetPowerupDurationRemaining() / duration, player.ManaPercent, 3);
+            Assert.True(player.ManaPercent < 1f);
+            for (int i = 0; i < 200 && !events.Contains("mana expended"); i++) Attack();
+            Assert.Equal("mana expended", events[events.Count - 1]);
             Assert.Equal(0f, player.ManaPercent);
-            Assert.Equal(new[] { "picked PowerupInvincibilityShield", "mana full", "activated PowerupInvincibilityShield", "mana expended" }, events);
             Assert.Empty(Engine.Exceptions);
         });
+    }
+
+    static void Attack()
+    {
+        Program.Run("tap 1000 360");
+        Program.Run("wait 0.35");
     }
 
     [Fact]
