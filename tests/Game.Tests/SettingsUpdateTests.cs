@@ -1,4 +1,5 @@
-// Settings (issue 12): remote settings updates from the stand-in server, news, push and local notifications, version info, feedback.
+// Settings (issue 12): remote settings updates from the stand-in server, news, push and local notifications (version info and feedback
+// have no caller in this version: see README).
 using System;
 using System.Collections;
 using System.Diagnostics;
@@ -286,37 +287,5 @@ public class SettingsUpdateTests : GameTest
         {
             Environment.SetEnvironmentVariable("GAME_NOTIFICATION_PAYLOAD", null);
         }
-    }
-
-    [Fact]
-    public void VersionInfo_SaysWhetherAnUpdateIsAvailableOrRequiredAgainstTheAppVersion()
-    {
-        UpdateVersionData optional = new UpdateVersionData("{\"RequiredVersion\":\"1.2.0\",\"CurrentVersion\":\"1.4.0\",\"ExtraData\":{\"url\":\"market\"}}");
-        Assert.True(optional.IsAvailable);
-        Assert.False(optional.IsRequired);
-        Assert.Equal("market", optional.ExtraData["url"]);
-
-        UpdateVersionData required = new UpdateVersionData("{\"RequiredVersion\":\"1.3.1\",\"CurrentVersion\":\"1.3.1\"}");
-        Assert.True(required.IsAvailable && required.IsRequired);
-
-        UpdateVersionData current = new UpdateVersionData("{\"RequiredVersion\":\"1.0\",\"CurrentVersion\":\"1.3.0\"}");
-        Assert.False(current.IsAvailable || current.IsRequired);
-    }
-
-    [Fact]
-    public void Feedback_OpensTheEmailComposerWithTheDeviceDetails()
-    {
-        OnMain(() =>
-        {
-            Program.Start();
-            Engine.RunFrames(1);
-            FeedbackForm.Show();
-            EtceteraDialog mail = EtceteraAndroid.OpenDialog;
-            Assert.Equal(EtceteraDialogKind.EmailComposer, mail.kind);
-            Assert.Equal("Zombitsu Feedback", mail.title);
-            Assert.Contains("Device: Stand-in Android Device", mail.message);
-            Assert.Contains("Game Version: v1.3.0", mail.message);
-            Assert.Equal("feedback@studio.example", mail.text);
-        });
     }
 }
