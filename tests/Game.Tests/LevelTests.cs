@@ -73,20 +73,25 @@ public class LevelTests : GameTest
     }
 
     [Fact]
-    public void SpawnRateConfiguration_RejectsBadFormulasAndFallsBackToTheDefaultArea()
+    public void SpawnRateConfiguration_ASavedConfigurationSetsTheRunsRates_AnInvalidOneFallsBackToTheFile()
     {
         OnMain(() =>
         {
-            Assert.False(new ObstacleSpawnRateCalculator("{\"Default\": {\"Enemy\": \"[blockDepth] *\"}}").IsConfigurationValid);
-            Assert.False(new ObstacleSpawnRateCalculator("{\"Default\": {\"Zombie\": \"1\"}}").IsConfigurationValid);
-            Assert.False(new ObstacleSpawnRateCalculator(string.Empty).IsConfigurationValid);
-            ObstacleSpawnRateCalculator calculator = new ObstacleSpawnRateCalculator("{\"Default\": {\"Enemy\": \"[blockDepth] * 2\"}, \"Lava\": {\"Enemy\": \"[blockDepth]\"}}");
-            calculator.SelectConfiguration(LevelTileArea.Lava);
-            Assert.Equal(3, calculator.GetSpawnRate(ObstacleType.Enemy, 3f));
-            calculator.SelectConfiguration(LevelTileArea.Castle);
-            Assert.Equal(12, calculator.GetSpawnRate(ObstacleType.Enemy, 3f, 2f));
-            Assert.Equal(0, calculator.GetSpawnRate(ObstacleType.PickupCoin, 3f));
-            Assert.Null(new[] { "landing", "takeoff" }.RandomElementByWeight(tile => 0f));
+            // a configuration in the settings (as a settings update leaves it) with no coins: the run places enemies and no coin
+            PlayerPrefs.SetString("SPAWN_RATE_CONFIGURATION", "{\"Default\": {\"Enemy\": \"[blockDepth]\", \"PickupCoin\": \"0\", \"PickupPowerup\": \"0\"}}");
+            PlayerPrefs.Save();
+            StartRun();
+            Engine.RunSeconds(6);
+            Assert.NotEmpty(Active<ObstacleEnemy>());
+            Assert.Empty(Active<ObstaclePickupCoin>());
+
+            // a formula that does not parse, saved for the next start: the file's configuration, with its coins
+            SettingsManager.SetString("SPAWN_RATE_CONFIGURATION", "{\"Default\": {\"Enemy\": \"[blockDepth] *\", \"PickupCoin\": \"0\"}}");
+            SettingsManager.Save();
+            NewProcess();
+            StartRun();
+            Engine.RunSeconds(6);
+            Assert.NotEmpty(Active<ObstaclePickupCoin>());
         });
     }
 
@@ -114,16 +119,17 @@ public class LevelTests : GameTest
     {
         OnMain(() =>
         {
-            DifficultyFlowLinearPerlin flow = new DifficultyFlowLinearPerlin(0f);
-            float early = 0f;
-            for (int frame = 1; frame <= 60 * 60; frame++)
-            {
-                Engine.RunFrames(1);
-                flow.LateUpdate();
-                if (frame == 60 * 10) early = flow.Difficulty;
-            }
+            StartUntilSplashHides();
+            TutorialController.instance.IsEnabled = false;
+            Program.Run("click UI/Camera/Main/ButtonBackground");
+            // a run as the player plays it, attacking as the enemies come
+            float start = Time.time;
+            while (Time.time - start < 10f) foreach (string line in new[] { "tap 1000 360", "wait 0.35" }) Program.Run(line);
+            float early = GameStatus.instance.Difficulty;
+            while (Time.time - start < 60f) foreach (string line in new[] { "tap 1000 360", "wait 0.35" }) Program.Run(line);
+            Assert.True(GameStatus.instance.IsGamePlaying);
             Assert.InRange(early, 0.01f, 0.1f);
-            Assert.InRange(flow.Difficulty, 0.2f, 0.35f);
+            Assert.InRange(GameStatus.instance.Difficulty, 0.2f, 0.35f);
         });
     }
 

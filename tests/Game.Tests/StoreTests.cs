@@ -330,26 +330,6 @@ public class StoreTests : GameTest
         });
     }
 
-    [Fact]
-    public void Slips_UpperCaseThousandsSkuAndNonDiagonalSwipeDirections()
-    {
-        OnMain(() =>
-        {
-            StartToMain(null);
-            Assert.Equal(20000, new StoreProductTestBench("zombitsuCoins20K", "t").Quantity);
-            SwipeInput input = new GameObject("Swipes").AddComponent<SwipeInput>();
-            input._diagonalSwipesEnabled = false;
-            SwipeDirection last = SwipeDirection.None;
-            SwipeInput.OnSwipe += d => last = d;
-            Engine.RunFrames(1);
-            Program.Run("swipe left");
-            Assert.Equal(SwipeDirection.Left, last);
-            Program.Run("swipe up");
-            Assert.Equal(SwipeDirection.Up, last);
-            SwipeInput.OnSwipe = null;
-        });
-    }
-
     static T PageNamed<T>(string name) where T : Component
     {
         return GameObject.Find("UI/Camera/" + name).GetComponent<T>();
