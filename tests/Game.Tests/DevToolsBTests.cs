@@ -2,7 +2,7 @@
 // each dropped in at the main menu, given its inspector values and triggered with the Player's own lines, in a development build.
 // No test of their own: NotificationTest (ScoreTests.Achievements_... shows a notification with an icon through the same call),
 // SettingsUpdateManagerTest (SettingsUpdateTests.News_... calls CheckForUpdates(true)), SpawnRateConfigurationTest (it selects each area
-// of a calculator and shows nothing; a run's rates from the file and the settings are LevelTests' ObstaclePlacement_ and SpawnRateConfiguration_), PoissonTest (empty).
+// of a calculator and shows nothing; a run's rates are LevelTests' ObstaclePlacement_ and SpawnRateConfiguration_), PoissonTest (empty).
 using System;
 using System.Globalization;
 using System.IO;
