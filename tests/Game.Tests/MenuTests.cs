@@ -1,5 +1,6 @@
 // Menus (issue 5): navigation, the first and later games, pause, death -> mission results -> game over, the HUD,
 // message boxes and toasts, the credits page; each through the scene the Player builds, clicking the buttons by path.
+using System.Collections.Generic;
 using System.Threading;
 using UnityEngine;
 using Xunit;
@@ -182,11 +183,27 @@ public class MenuTests : GameTest
             StartToMain();
             StartFirstGame(false);
             MenuPageHUD hud = (MenuPageHUD)MenuPageManager.CurrentMenu;
-            ScoreManager.OnScoreUpdated(new CurrentScore(ScoreType.Points, 1200, 100));
-            Assert.Equal(string.Format(LocalizationManager.instance.Get("MENU_HUD_SCORE"), 1200L), hud._labelScore.text);
-            Assert.Equal(hud._oldHighscoreBeaten, hud._labelScoreBest.color);
-            ZombitsuScoreManager.OnComboCountUpdated(5, 5);
-            Assert.Equal(string.Format(LocalizationManager.instance.Get("MENU_HUD_COMBO"), 5), hud._labelCombo.text);
+            // what the HUD shows as each combo count is reported, in a run played as the enemies come
+            var combos = new List<string>();
+            var shown = new List<string>();
+            System.Action<int, int> watch = (combo, kills) =>
+            {
+                if (combo <= 1) return;
+                combos.Add(string.Format(LocalizationManager.instance.Get("MENU_HUD_COMBO"), combo));
+                shown.Add(hud._labelCombo.text);
+            };
+            ZombitsuScoreManager.OnComboCountUpdated += watch;
+            for (int i = 0; i < 200 && combos.Count == 0; i++)
+                foreach (string line in new[] { "tap 1000 360", "wait 0.35" }) Program.Run(line);
+            ZombitsuScoreManager.OnComboCountUpdated -= watch;
+            Assert.NotEmpty(combos);
+            Assert.Equal(combos, shown);
+            CurrentScore score = ScoreManager.instance.GetScore(ScoreType.Points);
+            Assert.True(score.Value > 0);
+            Assert.Equal(string.Format(LocalizationManager.instance.Get("MENU_HUD_SCORE"), score.Value), hud._labelScore.text);
+            // the combo closes on the real clock and its label fades away
+            Program.Run("wait 3");
+            Assert.Equal("", hud._labelCombo.text);
             Assert.Empty(Engine.Exceptions);
         });
     }

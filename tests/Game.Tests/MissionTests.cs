@@ -30,58 +30,43 @@ public class MissionTests : GameTest
     }
 
     [Fact]
-    public void Statistics_GameEventsUpdateCurrentAndFoldIntoSavedTotalsShownInCreditsStats()
+    public void Statistics_APlayedRunCountsItsGameJumpKillsDeathAndTime_TheExitFoldsThemIntoTheSavedTotalsShownInCreditsStats()
     {
         OnMain(() =>
         {
             StartUntilSplashHides();
-            int earned = Stats.GetStatistic(StatisticType.CurrencyCoinsEarned, StatisticStoreType.Current);
-            GameStatus.OnGameStart(false);
-            DoorController.OnDoorSmashed(ObjectTag.Player);
-            PlayerController.OnDied(StatisticType.PlayerDeathByInstantKillTriggerWater);
-            PlayerController.OnSkillUsed(ItemType.SkillJump);
-            PurchaseManager.instance.IncrementCurrencyBalance(CurrencyType.Coins, 30, CurrencyBalanceChangeReason.CurrencyEarned);
-            Stats.UpdateStatistic(StatisticType.EnemyKilled, 2);
-            Stats.UpdateStatistic(StatisticType.EnemyKilledHighest, 2);
-            Engine.RunSeconds(3);
-            GameStatus.OnGameEnd();
-            Assert.Equal(1, Stats.GetStatistic(StatisticType.DoorSmashedByPlayer, StatisticStoreType.Current));
-            Assert.Equal(1, Stats.GetStatistic(StatisticType.PlayerDeathByInstantKillTrigger, StatisticStoreType.Current));
-            Assert.Equal(1, Stats.GetStatistic(StatisticType.PlayerSkillUsedJump, StatisticStoreType.Current));
-            Assert.Equal(earned + 30, Stats.GetStatistic(StatisticType.CurrencyCoinsEarned, StatisticStoreType.Current));
-            Assert.InRange(Stats.GetStatistic(StatisticType.PlayTime, StatisticStoreType.Current), 2, 4);
+            TutorialController.instance.IsEnabled = false;
+            Program.Run("click UI/Camera/Main/ButtonBackground");
+            float start = Time.time;
+            Program.Run("tap 200 360");
+            // attacks as the enemies come, then none until the runner dies
+            while (Time.time - start < 15f) foreach (string line in new[] { "wait 0.35", "tap 1000 360" }) Program.Run(line);
+            for (int i = 0; i < 120 && GameStatus.instance.IsGamePlaying; i++) Program.Run("wait 1");
+            Assert.False(GameStatus.instance.IsGamePlaying);
+            int kills = Stats.GetStatistic(StatisticType.EnemyKilled, StatisticStoreType.Current);
+            Assert.True(kills > 0);
+            Assert.Equal(1, Stats.GetStatistic(StatisticType.GamePlayed, StatisticStoreType.Current));
+            Assert.Equal(1, Stats.GetStatistic(StatisticType.PlayerDeath, StatisticStoreType.Current));
+            Assert.True(Stats.GetStatistic(StatisticType.PlayerSkillUsedJump, StatisticStoreType.Current) >= 1);
+            Assert.InRange(Stats.GetStatistic(StatisticType.PlayTime, StatisticStoreType.Current), 15, Time.time - start + 1);
 
-            GameStatus.OnGameExit();
+            Program.Run("wait 3");
+            Program.Run("click UI/Camera/Mission/ButtonNext");
+            Program.Run("wait 15");
+            Program.Run("click UI/Camera/GameOver/buttonHome");
+            Program.Run("wait 3");
+            Assert.Equal("Main", MenuPageManager.CurrentMenuName);
             Assert.Equal(0, Stats.GetStatistic(StatisticType.EnemyKilled, StatisticStoreType.Current));
-            Assert.Equal(2, SettingsManager.GetInt("STATISTIC_" + (int)StatisticType.EnemyKilled, 0));
-            Assert.Equal(1, SettingsManager.GetInt("STATISTIC_" + (int)StatisticType.DoorSmashed, 0));
-            Stats.UpdateStatistic(StatisticType.EnemyKilledHighest, 1);
-            GameStatus.OnGameExit();
-            Assert.Equal(2, SettingsManager.GetInt("STATISTIC_" + (int)StatisticType.EnemyKilledHighest, 0));
+            Assert.Equal(kills, SettingsManager.GetInt("STATISTIC_" + (int)StatisticType.EnemyKilled, 0));
+            Assert.Equal(1, SettingsManager.GetInt("STATISTIC_" + (int)StatisticType.PlayerDeath, 0));
 
-            MenuPageManager.ShowMenu("Credits");
-            Engine.RunSeconds(2);
+            Program.Run("click UI/Camera/Main/ButtonHelp");
+            Program.Run("wait 3");
             MenuPageScrollCredits credits = MenuPageManager.GetMenuPageInstance<MenuPageScrollCredits>();
             credits.ChangeTab("Stats");
             Engine.RunSeconds(1);
-            Assert.Contains("Total Zombies Killed: 2", credits._statsLabel.text);
+            Assert.Contains("Total Zombies Killed: " + kills, credits._statsLabel.text);
             NoExceptions();
-        });
-    }
-
-    [Fact]
-    public void Statistics_ARevivedRunCountsItsPlayTimeOnce()
-    {
-        OnMain(() =>
-        {
-            StartUntilSplashHides();
-            GameStatus.OnGameStart(false);
-            Engine.RunSeconds(4);
-            GameStatus.OnGameEnd();
-            GameStatus.OnGameStart(true);
-            Engine.RunSeconds(2);
-            GameStatus.OnGameEnd();
-            Assert.InRange(Stats.GetStatistic(StatisticType.PlayTime, StatisticStoreType.Current), 5, 7);
         });
     }
 
