@@ -126,10 +126,11 @@ public class LevelTests : GameTest
             float start = Time.time;
             while (Time.time - start < 10f) foreach (string line in new[] { "tap 1000 360", "wait 0.35" }) Program.Run(line);
             float early = GameStatus.instance.Difficulty;
-            while (Time.time - start < 60f) foreach (string line in new[] { "tap 1000 360", "wait 0.35" }) Program.Run(line);
+            while (Time.time - start < 30f) foreach (string line in new[] { "tap 1000 360", "wait 0.35" }) Program.Run(line);
             Assert.True(GameStatus.instance.IsGamePlaying);
-            Assert.InRange(early, 0.01f, 0.1f);
-            Assert.InRange(GameStatus.instance.Difficulty, 0.2f, 0.35f);
+            // about 0.0045 a second, with Perlin noise on top
+            Assert.InRange(early, 0.03f, 0.07f);
+            Assert.InRange(GameStatus.instance.Difficulty, 0.11f, 0.17f);
         });
     }
 

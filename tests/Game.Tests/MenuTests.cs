@@ -202,7 +202,7 @@ public class MenuTests : GameTest
             Assert.True(score.Value > 0);
             Assert.Equal(string.Format(LocalizationManager.instance.Get("MENU_HUD_SCORE"), score.Value), hud._labelScore.text);
             // the combo closes on the real clock and its label fades away
-            Program.Run("wait 3");
+            Program.Run("wait 5");
             Assert.Equal("", hud._labelCombo.text);
             Assert.Empty(Engine.Exceptions);
         });

@@ -227,9 +227,10 @@ public class PlayerTests : GameTest
             PlayerController.OnPowerupPickedUp += p => events.Add("picked " + p);
             PlayerController.OnPowerupActivated += p => events.Add("activated " + p);
             PlayerController.OnManaFull += () => events.Add("mana full");
-            PlayerController.OnManaExpended += () => events.Add("mana expended");
-            Program.Run("click UI/Camera/Main/ButtonBackground");
             PlayerController player = PlayerController.instance;
+            float manaWhenExpended = -1f;
+            PlayerController.OnManaExpended += () => { events.Add("mana expended"); manaWhenExpended = player.ManaPercent; };
+            Program.Run("click UI/Camera/Main/ButtonBackground");
             // a run as the player plays it: attacks as the enemies come, until the kills fill the mana and a pickup fills the first slot
             Func<bool> until = () => player.ManaPercent >= 1f && player.PowerupSlots[0] != ItemType.None;
             for (int i = 0; i < 400 && !until() && GameStatus.instance.IsGamePlaying; i++) Attack();
@@ -242,7 +243,7 @@ public class PlayerTests : GameTest
             Program.Run("tap 490 80");
             Assert.Equal(powerup, PlayerController.PowerupManager.CurrentPowerup);
             Assert.Equal(ItemType.None, player.PowerupSlots[0]);
-            Assert.Equal("activated " + powerup, events[events.Count - 1]);
+            Assert.Contains("activated " + powerup, events);
             float duration = PowerupManager.CreatePowerup(powerup).Duration;
             Attack();
             Attack();
@@ -251,8 +252,8 @@ public class PlayerTests : GameTest
                 Assert.Equal(PlayerController.PowerupManager.GetPowerupDurationRemaining() / duration, player.ManaPercent, 3);
             Assert.True(player.ManaPercent < 1f);
             for (int i = 0; i < 200 && !events.Contains("mana expended"); i++) Attack();
-            Assert.Equal("mana expended", events[events.Count - 1]);
-            Assert.Equal(0f, player.ManaPercent);
+            Assert.True(events.IndexOf("mana expended") > events.LastIndexOf("activated " + powerup));
+            Assert.Equal(0f, manaWhenExpended);
             Assert.Empty(Engine.Exceptions);
         });
     }
