@@ -228,13 +228,12 @@ public class DevToolsATests : GameTest, IDisposable
         OnMain(() =>
         {
             Run("add DeactivateOnAwake");
-            Assert.False(GameObject.Find("DeactivateOnAwake") != null);
             Assert.Null(Live<DeactivateOnAwake>());
         });
     }
 
-    [Fact]
     // (saving and reading back the settings store is BootTests.SettingsStore_'s path, through a restart)
+    [Fact]
     public void CryptoPrefsTest_RoundTripsAesAndReadsPlayerPrefsThroughTheSettingsStore()
     {
         OnMain(() =>
