@@ -1,8 +1,8 @@
 // Developer components B (issue 13): the test components of Unit_Test.cs, AngleCheck, MissionUITest, MenuPageMainTester and FPS,
 // each dropped in at the main menu, given its inspector values and triggered with the Player's own lines, in a development build.
 // No test of their own: NotificationTest (ScoreTests.Achievements_... shows a notification with an icon through the same call),
-// SettingsUpdateManagerTest (SettingsUpdateTests.News_... calls CheckForUpdates(true)), SpawnRateConfigurationTest (LevelTests'
-// SpawnRateConfiguration_... and ObstaclePlacement_... select areas of the calculator on the real file), PoissonTest (empty).
+// SettingsUpdateManagerTest (SettingsUpdateTests.News_... calls CheckForUpdates(true)), SpawnRateConfigurationTest (it selects each area
+// of a calculator and shows nothing; a run's rates are LevelTests' ObstaclePlacement_ and SpawnRateConfiguration_), PoissonTest (empty).
 using System;
 using System.Globalization;
 using System.IO;
@@ -127,21 +127,34 @@ public class DevToolsBTests : GameTest, IDisposable
     }
 
     [Fact]
-    public void ParseTest_LogsItsTimings()
+    public void ParseTest_LogsTheRealTimeEachOfItsFourLoopsTook()
     {
-        Check(() => Assert.Contains("Invariant culture info conversion took: ", Run("add ParseTest", "set ParseTest._execute true", "frames 2")));
+        Check(() =>
+        {
+            string log = Run("add ParseTest", "set ParseTest._execute true", "frames 2");
+            foreach (string loop in new[] { "No culture info parse", "Invariant culture info parse", "No culture info conversion", "Invariant culture info conversion" })
+                Assert.InRange(Seconds(log, loop + " took: "), 1e-7, 5.0);
+        });
+    }
+
+    // The time a timing line reports after the given text.
+    static double Seconds(string log, string before)
+    {
+        System.Text.RegularExpressions.Match m = System.Text.RegularExpressions.Regex.Match(log, System.Text.RegularExpressions.Regex.Escape(before) + @"([-\d.E]+)");
+        Assert.True(m.Success, "no line: " + before);
+        return double.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture);
     }
 
     [Fact]
-    public void PhysicsCastTest_TimesBothRaycastsToTheTarget()
+    public void PhysicsCastTest_LogsTheRealTimeBothRaycastsToTheTargetTook()
     {
         Check(() =>
         {
             Coin();
             string log = Run("add PhysicsCastTest _target=ObstaclePickupCoin _distance=10 _layerMask=-1", "set PhysicsCastTest._origin PhysicsCastTest",
                 "set PhysicsCastTest._raycastRecursive true", "set PhysicsCastTest._raycastAll true", "frames 2");
-            Assert.Contains("500 iterations of recursive raycasting took", log);
-            Assert.Contains("500 iterations of RaycastAll took", log);
+            Assert.InRange(Seconds(log, "500 iterations of recursive raycasting took "), 1e-7, 5.0);
+            Assert.InRange(Seconds(log, "500 iterations of RaycastAll took "), 1e-7, 5.0);
         });
     }
 
