@@ -1,6 +1,6 @@
-// The start's inspector for developer components: `add TYPE [PATH] [FIELD=VALUE ...]` drops a component on a new object with its
-// serialized values set before Awake (null strings/arrays/lists empty, as Unity serializes them), or on the live object at PATH with
-// them set right after its Awake, then runs a frame; `set TYPE.MEMBER[.MEMBER...] VALUE` sets a field or property reached from the first live TYPE; `get TYPE.MEMBER[.MEMBER...]` prints
+// The start's inspector for developer components: `add TYPE [PATH] [FIELD=VALUE ...]` drops a component on a new object or on the
+// live object at PATH with its serialized values set before Awake (null strings/arrays/lists empty, as Unity serializes them; Engine.Build),
+// then runs a frame; `set TYPE.MEMBER[.MEMBER...] VALUE` sets a field or property reached from the first live TYPE; `get TYPE.MEMBER[.MEMBER...]` prints
 // one. Values: plain, enum, "x,y[,z]", ';'-separated arrays, a scene path, a type name or TYPE.MEMBER[.MEMBER...] (as `get` takes) for
 // objects, a Resources path for a TextAsset.
 using System;
@@ -18,18 +18,16 @@ public static class DevTools
         switch (w[0])
         {
             case "add":
+                Type type = Program.FindType(w[1]);
                 bool onPath = w.Length > 2 && w[2].IndexOf('=') < 0;
-                GameObject go = onPath ? Find(w[2]) : new GameObject(w[1]);
-                if (go == null) { Console.WriteLine("add: nothing at " + w[2]); break; }
-                if (!onPath) go.SetActive(false);
-                Component c = go.AddComponent(Program.FindType(w[1]));
-                foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-                    if ((f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && f.GetValue(c) == null)
-                        f.SetValue(c, f.FieldType == typeof(string) ? "" : f.FieldType.IsArray ? Array.CreateInstance(f.FieldType.GetElementType(), 0)
-                            : f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(System.Collections.Generic.List<>) ? Activator.CreateInstance(f.FieldType) : null);
-                foreach (string kv in w.Skip(onPath ? 3 : 2))
-                    Assign(c, kv.Substring(0, kv.IndexOf('=')), kv.Substring(kv.IndexOf('=') + 1));
-                if (!onPath) go.SetActive(true);
+                GameObject go = onPath ? Find(w[2]) : null;
+                if (onPath && go == null) { Console.WriteLine("add: nothing at " + w[2]); break; }
+                Engine.Build(() =>
+                {
+                    Component c = (go ?? new GameObject(w[1])).AddComponent(type);
+                    foreach (string kv in w.Skip(onPath ? 3 : 2))
+                        Assign(c, kv.Substring(0, kv.IndexOf('=')), kv.Substring(kv.IndexOf('=') + 1));
+                });
                 Engine.RunFrames(1);
                 break;
             case "get":

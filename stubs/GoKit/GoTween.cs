@@ -99,7 +99,7 @@ public abstract class AbstractGoTween
     internal void setFromParent(float time)
     {
         if (state == GoTweenState.Destroyed) return;
-        float position = time - delay;
+        float position = time >= span ? totalDuration : time - delay; // at the item's end exactly, whatever float rounding
         if (position < 0f)
         {
             if (!_started) return;
@@ -261,7 +261,7 @@ public abstract class AbstractGoTweenCollection : AbstractGoTween
             if (tween.state == GoTweenState.Destroyed) continue;
             if (tween.hasDeadTarget()) { tween.destroy(); continue; }
             if (!tween.hasStarted && localTime < item.start) continue;
-            float time = Math.Min(Math.Max(localTime - item.start, 0f), tween.span);
+            float time = localTime >= item.start + tween.span ? tween.span : Math.Max(localTime - item.start, 0f); // 1.5 - 1.2 < 0.3
             if (time == item.last) continue;
             item.last = time;
             tween.setFromParent(time);

@@ -71,10 +71,12 @@ public class UICamera : MonoBehaviour
     }
 
     // A tap on the target, as a UI camera delivers it: OnPress(true), OnPress(false), OnClick.
-    // Returns false (and sends nothing) if the target is missing or inactive.
+    // Returns false (and sends nothing) if the target is missing or inactive, or its collider is disabled (no ray hits it).
     public static bool SimulateClick(GameObject target)
     {
         if (target == null || !target.activeInHierarchy) return false;
+        Collider collider = target.GetComponent<Collider>();
+        if (collider != null && !collider.enabled) return false;
         MouseOrTouch touch = new MouseOrTouch();
         Camera cam = mainCamera;
         if (cam != null) touch.pos = cam.WorldToScreenPoint(target.transform.position);

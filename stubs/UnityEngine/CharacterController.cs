@@ -1,4 +1,5 @@
 // Stand-in for UnityEngine.CharacterController: Move shifts the transform and lands on non-trigger colliders below; nothing else blocks it.
+// The hit's normal is the surface's: a box's upper face (tilted with the box), the top of any other collider's bounds.
 namespace UnityEngine
 {
     public class CharacterController : Collider
@@ -64,12 +65,25 @@ namespace UnityEngine
                 hit._controller = this;
                 hit._collider = ground;
                 hit._point = new Vector3(wc.x, groundTop, wc.z);
-                hit._normal = Vector3.up;
+                hit._normal = ground is BoxCollider ? UpperFace(ground.transform) : Vector3.up;
                 hit._moveDirection = motion.normalized;
                 hit._moveLength = motion.magnitude;
                 gameObject.SendMessage("OnControllerColliderHit", hit, SendMessageOptions.DontRequireReceiver);
             }
             return _flags;
+        }
+
+        // The normal of a box's face that looks most upward.
+        static Vector3 UpperFace(Transform box)
+        {
+            Vector3 best = Vector3.up;
+            float bestY = -1f;
+            foreach (Vector3 axis in new[] { box.right, box.up, box.forward })
+            {
+                Vector3 face = axis.y < 0f ? -axis : axis;
+                if (face.y > bestY) { best = face; bestY = face.y; }
+            }
+            return best;
         }
 
         public bool SimpleMove(Vector3 speed)

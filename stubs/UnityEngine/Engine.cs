@@ -48,7 +48,7 @@ namespace UnityEngine
             s_inFrame = s_quitRequested = s_hasQuit = false;
             s_fixedAccumulator = 0f;
             Time.Reset(); Input.Reset(); Screen.Reset(); Application.ResetState(); PlayerPrefs.Reload(); Resources.ResetCache();
-            AndroidDevice.Reset(); Physics.Reset();
+            AndroidDevice.Reset(); Physics.Reset(); GUI.Reset();
         }
 
         public static void RegisterScene(int index, string name, Action build)
@@ -87,6 +87,7 @@ namespace UnityEngine
                 RunStarts();
                 CallAll("LateUpdate");
                 ProcessDestroys();
+                GUI.BeginPass();
                 CallAll("OnGUI");
                 ResumeRoutines(2, ++s_tick);
                 ProcessDestroys();
@@ -184,11 +185,20 @@ namespace UnityEngine
             Time.s_levelLoadTime = Time.s_time;
             if (scene.build != null)
             {
-                s_deferDepth++;
-                try { scene.build(); }
+                try { Build(scene.build); }
                 catch (Exception e) { Report(e); }
-                finally { s_deferDepth--; }
-                if (s_deferDepth == 0)
+            }
+            Broadcast("OnLevelWasLoaded", index, true);
+        }
+
+        // Runs build with Awake and OnEnable held back until it returns, as a loaded scene's objects wake with their serialized values in place.
+        public static void Build(Action build)
+        {
+            s_deferDepth++;
+            try { build(); }
+            finally
+            {
+                if (--s_deferDepth == 0)
                 {
                     MonoBehaviour[] woken = s_deferredWake.ToArray();
                     s_deferredWake.Clear();
@@ -197,7 +207,6 @@ namespace UnityEngine
                         if (!mb._destroyed && mb.gameObject._inScene && mb.gameObject.activeInHierarchy) Wake(mb);
                 }
             }
-            Broadcast("OnLevelWasLoaded", index, true);
         }
 
         // ---- object model hooks ----

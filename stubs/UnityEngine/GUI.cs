@@ -1,4 +1,8 @@
-// Stand-in for Unity's immediate-mode GUI (GUI, GUILayout, GUIStyle, GUIUtility): colours and matrix as state; nothing is drawn and buttons are never pressed.
+// Stand-in for Unity's immediate-mode GUI (GUI, GUILayout, GUIStyle, GUIUtility): colours and matrix as state; nothing is drawn, but the
+// labels and buttons of the last OnGUI pass are kept (Drawn), and a button the start presses by its text (SimulatePress) returns true
+// when a pass draws it, as a click on it does on a device.
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
     public class GUI
@@ -10,16 +14,35 @@ namespace UnityEngine
         public static bool enabled = true;
         public static Matrix4x4 matrix = Matrix4x4.identity;
 
-        public static void Label(Rect position, string text) { }
-        public static void Label(Rect position, string text, GUIStyle style) { }
+        static readonly List<string> s_drawn = new List<string>();
+        static string s_press;
+
+        public static void Label(Rect position, string text) { Draw("label", text); }
+        public static void Label(Rect position, string text, GUIStyle style) { Draw("label", text); }
         public static void DrawTexture(Rect position, Texture image) { }
         public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode) { }
         public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend) { }
+
+        // The last pass's labels and buttons ("button \"TEXT\""); a press held until a pass draws a button with that text (trimmed).
+        public static IList<string> Drawn { get { return s_drawn.AsReadOnly(); } }
+        public static void SimulatePress(string text) { s_press = text; }
+        public static bool PressPending { get { return s_press != null; } }
+        internal static void BeginPass() { s_drawn.Clear(); }
+        internal static void Reset() { s_drawn.Clear(); s_press = null; }
+
+        internal static bool Draw(string kind, string text)
+        {
+            text = (text ?? "").Trim();
+            s_drawn.Add(kind + " \"" + text + "\"");
+            if (kind != "button" || text != s_press) return false;
+            s_press = null;
+            return true;
+        }
     }
 
     public class GUILayout
     {
-        public static bool Button(string text, params GUILayoutOption[] options) { return false; }
+        public static bool Button(string text, params GUILayoutOption[] options) { return GUI.Draw("button", text); }
     }
 
     public sealed class GUILayoutOption { }
