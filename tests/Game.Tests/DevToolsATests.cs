@@ -159,12 +159,35 @@ public class DevToolsATests : GameTest, IDisposable
     }
 
     [Fact]
+    public void CharacterAnimationTestRig_OnTheRunnersModel_TakesItsTimeScaleBeforeAwake_ItsOnGuiButtonsStopAndPlay()
+    {
+        OnMain(() =>
+        {
+            Boot(true);
+            // the model's Animation gets the run clip as its default clip, played again after a jump
+            Run("set CharacterEventAnimator._target.clip CharacterEventAnimator._loopingAnimationClip", "tap 200 360", "wait 1.5", "add CharacterAnimationTestRig Player/Model _timeScale=0.5");
+            Assert.Equal(0.5f, Time.timeScale);
+            Animation animation = Live<CharacterAnimationTestRig>().animation;
+            Assert.Contains("OnGUI: button \"Play: HiroRun\"", Run("screen"));
+            Run("gui Stop ALL");
+            Assert.False(animation.isPlaying);
+            Run("gui Play: HiroRun");
+            Assert.True(animation.IsPlaying("HiroRun"));
+        });
+    }
+
+    [Fact]
     public void CharacterControllerSlideTest_FallsWithGravity_LoggingEachFrame()
     {
         OnMain(() =>
         {
-            Assert.Contains("CharacterControllerSlideTest: Not Slide Frame", Run("add CharacterControllerSlideTest", "frames 2"));
-            Assert.True(Live<CharacterControllerSlideTest>().transform.position.y < 0f);
+            // a slide: a box tagged ObstacleSlide, tilted 20 degrees so that its upper face looks toward -x
+            string log = Run("add UnityEngine.BoxCollider size=6,1,6", "add ObstacleFixed UnityEngine.BoxCollider", "set ObstacleFixed.gameObject.tag ObstacleSlide",
+                "set ObstacleFixed.transform.eulerAngles 0,0,20", "set ObstacleFixed.transform.position 0,-3,0", "add CharacterControllerSlideTest", "frames 30");
+            Assert.Contains("CharacterControllerSlideTest: Not Slide Frame", log);
+            Assert.Contains("CharacterControllerSlideTest: Slide Frame", log);
+            Vector3 position = Live<CharacterControllerSlideTest>().transform.position;
+            Assert.True(position.y < 0f && position.x < -0.5f, position.ToString()); // fell onto the slide and slid down its tilt
         });
     }
 
@@ -340,8 +363,10 @@ public class DevToolsATests : GameTest, IDisposable
         OnMain(() =>
         {
             Boot();
-            Run("add MenuPageTest _target=UI/Camera/PanelGameMode _showDelay=0 _show=true");
+            Run("add MenuPageTest _target=UI/Camera/PanelGameMode _showDelay=2 _show=true", "wait 1");
             GameObject page = Live<MenuPageTest>()._target.gameObject;
+            Assert.False(page.activeSelf);
+            Run("wait 1.5");
             Assert.True(page.activeSelf);
             Run("set MenuPageTest._hide true", "wait 1");
             Assert.False(page.activeSelf);

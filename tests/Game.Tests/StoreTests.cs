@@ -71,9 +71,9 @@ public class StoreTests : GameTest
             Assert.Equal(0, purchases.GetCurrencyBalance(CurrencyType.Coins));
             Assert.Equal(2, purchases.GetPurchasedUpgradeLevel(ItemType.SkillDoubleJump));
             Click(ItemRow(ItemType.Revive)._buttonUnlock.gameObject);
-            Click(ItemRow(ItemType.Revive)._buttonUnlock.gameObject);
-            Assert.Equal(0, purchases.GetCurrencyBalance(CurrencyType.Gems));
-            Assert.Equal(2, purchases.GetInventoryQuantity(ItemType.Revive));
+            Click(ItemRow(ItemType.Revive)._buttonUnlock.gameObject); // a revive held shows the row Owned: its button takes no press
+            Assert.Equal(5, purchases.GetCurrencyBalance(CurrencyType.Gems));
+            Assert.Equal(1, purchases.GetInventoryQuantity(ItemType.Revive));
 
             Click(ItemRow(ItemType.WeaponAxe)._buttonUnlock.gameObject);
             Assert.Equal("Not enough coins!", Text("UI/Camera/MessageBox/labelTitle"));
