@@ -35,6 +35,7 @@ public static partial class Scenes
         Component currencyBalance = AddPage("CurrencyBalance", "MenuPageCurrencyBalance");
         MenuPageToolbar[] toolbars = currencyBalance != null ? new[] { (MenuPageToolbar)currencyBalance } : new MenuPageToolbar[0];
         if (currencyBalance != null) inactiveSingletons.Add((MonoBehaviour)currencyBalance);
+        if (currencyBalance != null) ((MenuPageCurrencyBalance)currencyBalance)._textSizeSD = Vector2.one; // its Awake scales the balance labels to it (zero hid them)
 
         MenuPageMain main = Page<MenuPageMain>("Main");
         main._musicToggleButton._audioToggleType = MenuPageButtonSoundMusicToggle.AudioToggleType.Music;
