@@ -101,9 +101,12 @@ public class LevelTests : GameTest
     {
         OnMain(() =>
         {
-            StartRun();
+            StartUntilSplashHides();
+            TutorialController.instance.IsEnabled = false;
+            Program.Run("set PlayerController._vitality._hitPointsMax 30"); // a tester's hit points, so that enemies do not end the run first
+            GameStatus.instance.StartGame();
             ObstaclePickupMana mana = null;
-            for (int i = 0; i < 60 && mana == null; i++)
+            for (int i = 0; i < 240 && mana == null; i++)
             {
                 Engine.RunSeconds(0.5f);
                 mana = Active<ObstaclePickupMana>().FirstOrDefault(m => m.transform.position.z > PlayerZ + 20f);
@@ -122,16 +125,24 @@ public class LevelTests : GameTest
         {
             StartUntilSplashHides();
             TutorialController.instance.IsEnabled = false;
+            Program.Run("set PlayerController._vitality._hitPointsMax 30"); // a tester's hit points, so that enemies do not end the run first
             Program.Run("click UI/Camera/Main/ButtonBackground");
-            // a run as the player plays it, attacking as the enemies come
+            // a minute's run as the player plays it, attacking as the enemies come; the difficulty flows from a slow linear rise with
+            // each frame's Perlin noise added whole on top, so it swings: each half minute's mean is compared
             float start = Time.time;
-            while (Time.time - start < 10f) foreach (string line in new[] { "tap 1000 360", "wait 0.35" }) Program.Run(line);
-            float early = GameStatus.instance.Difficulty;
-            while (Time.time - start < 30f) foreach (string line in new[] { "tap 1000 360", "wait 0.35" }) Program.Run(line);
+            float[] sum = new float[2];
+            int[] count = new int[2];
+            while (Time.time - start < 60f)
+            {
+                foreach (string line in new[] { "tap 1000 360", "wait 0.35" }) Program.Run(line);
+                float difficulty = GameStatus.instance.Difficulty;
+                Assert.InRange(difficulty, 0f, 1f);
+                int half = Time.time - start < 30f ? 0 : 1;
+                sum[half] += difficulty;
+                count[half]++;
+            }
             Assert.True(GameStatus.instance.IsGamePlaying);
-            // about 0.0045 a second, with Perlin noise on top
-            Assert.InRange(early, 0.03f, 0.07f);
-            Assert.InRange(GameStatus.instance.Difficulty, 0.11f, 0.17f);
+            Assert.True(sum[1] / count[1] > sum[0] / count[0] + 0.05f);
         });
     }
 

@@ -191,6 +191,7 @@ public class MenuTests : GameTest
         OnMain(() =>
         {
             StartToMain();
+            Program.Run("set PlayerController._vitality._hitPointsMax 30"); // a tester's hit points, so that enemies do not end the run first
             StartFirstGame(false);
             MenuPageHUD hud = (MenuPageHUD)MenuPageManager.CurrentMenu;
             // what the HUD shows as each combo count is reported, in a run played as the enemies come

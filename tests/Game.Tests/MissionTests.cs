@@ -52,6 +52,8 @@ public class MissionTests : GameTest
 
             Program.Run("wait 3");
             Program.Run("click UI/Camera/Mission/ButtonNext");
+            Program.Run("wait 3");
+            Program.Run("click UI/Camera/GameOverLeaderboard/ButtonNext");
             Program.Run("wait 15");
             Program.Run("click UI/Camera/GameOver/buttonHome");
             Program.Run("wait 3");
