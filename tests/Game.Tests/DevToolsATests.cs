@@ -360,6 +360,21 @@ public class DevToolsATests : GameTest, IDisposable
     }
 
     [Fact]
+    public void JoystiqMenuTest_DrawsAButtonForEachInputWithItsState()
+    {
+        OnMain(() =>
+        {
+            Boot();
+            Run("add JoystiqMenuTest");
+            Input.SimulateButton("Fire1", true);
+            string screen = Run("frames 1", "screen");
+            Input.SimulateButton("Fire1", false);
+            Assert.Contains("OnGUI: button \"Fire1: True\"", screen);
+            Assert.Contains("OnGUI: button \"Jump: False\"", screen);
+        });
+    }
+
+    [Fact]
     public void LevelGeneratorTest_ListsTheAreasTilesUpToItsDifficulty()
     {
         OnMain(() =>

@@ -233,13 +233,15 @@ public class MissionTests : GameTest
     }
 
     // Mission003's first task (buy the Hammer Chop) is a visit-store task: after a death in it the game-over page points at its
-    // Store button. The install has reached Mission003 (its index in the prefs, as from an older install).
+    // Store button and, the item being affordable, Home does nothing. The install has reached Mission003 (its index in the prefs,
+    // as from an older install).
     [Fact]
-    public void VisitStoreTask_TheGameOverPagePointsAtTheStoreWhileMission003WantsTheHammerChop()
+    public void VisitStoreTask_TheGameOverPagePointsAtTheStoreAndDisablesHomeWhileMission003WantsTheHammerChop()
     {
         OnMain(() =>
         {
             PlayerPrefs.SetInt("MISSION_CURRENT_INDEX", 2);
+            PlayerPrefs.SetInt("COIN_BALANCE", 100); // with the new install's and the first day's coins, enough for the Hammer Chop (750)
             PlayerPrefs.Save();
             StartUntilSplashHides();
             Assert.Equal("M003", Current.Id);
@@ -256,6 +258,9 @@ public class MissionTests : GameTest
             Assert.Equal("GameOver", MenuPageManager.CurrentMenuName);
             Assert.NotNull(GameObject.Find("UI/Camera/GameOver/hintArrowPrefab(Clone)"));
             Engine.RunSeconds(10f); // the count-up of the run's results
+            Program.Run("click UI/Camera/GameOver/buttonHome"); // the hint at an affordable item disables the other ways on
+            Engine.RunSeconds(3f);
+            Assert.Equal("GameOver", MenuPageManager.CurrentMenuName);
             Program.Run("click UI/Camera/GameOver/buttonStore");
             Engine.RunSeconds(3f);
             Assert.Equal("Store", MenuPageManager.CurrentMenuName);

@@ -230,6 +230,7 @@ public class PlayerTests : GameTest
             PlayerController player = PlayerController.instance;
             float manaWhenExpended = -1f;
             PlayerController.OnManaExpended += () => { events.Add("mana expended"); manaWhenExpended = player.ManaPercent; };
+            Program.Run("set PlayerController._vitality._hitPointsMax 30"); // a tester's hit points, so that enemies do not end the run first
             Program.Run("click UI/Camera/Main/ButtonBackground");
             // a run as the player plays it: attacks as the enemies come, until the kills fill the mana and a pickup fills the first slot
             Func<bool> until = () => player.ManaPercent >= 1f && player.PowerupSlots[0] != ItemType.None;
