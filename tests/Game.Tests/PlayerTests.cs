@@ -234,7 +234,11 @@ public class PlayerTests : GameTest
             Program.Run("click UI/Camera/Main/ButtonBackground");
             // a run as the player plays it: attacks as the enemies come, until the kills fill the mana and a pickup fills the first slot
             Func<bool> until = () => player.ManaPercent >= 1f && player.PowerupSlots[0] != ItemType.None;
-            for (int i = 0; i < 400 && !until() && GameStatus.instance.IsGamePlaying; i++) Attack();
+            for (int i = 0; i < 800 && !until(); i++)
+            {
+                if (!GameStatus.instance.IsGamePlaying) PlayAgain();
+                Attack();
+            }
             ItemType powerup = player.PowerupSlots[0];
             Assert.True(until(), string.Join(", ", events));
             Assert.Contains("picked " + powerup, events);
@@ -263,6 +267,15 @@ public class PlayerTests : GameTest
     {
         Program.Run("tap 1000 360");
         Program.Run("wait 0.35");
+    }
+
+    // A fall into the water pit ends a run whatever the hit points: the player plays again through the pages after it.
+    static void PlayAgain()
+    {
+        foreach (string line in new[] { "wait 3", "click UI/Camera/Mission/ButtonNext", "wait 3", "click UI/Camera/GameOverLeaderboard/ButtonNext", "wait 15",
+            "click UI/Camera/GameOver/buttonHome", "wait 3", "click UI/Camera/Main/ButtonBackground", "wait 1", "click UI/Camera/MatchSetupDialog/ButtonPlay", "wait 1" })
+            Program.Run(line);
+        Assert.True(GameStatus.instance.IsGamePlaying);
     }
 
     [Fact]
