@@ -232,33 +232,40 @@ public class PlayerTests : GameTest
             PlayerController.OnManaExpended += () => { events.Add("mana expended"); manaWhenExpended = player.ManaPercent; };
             Program.Run("set PlayerController._vitality._hitPointsMax 30"); // a tester's hit points, so that enemies do not end the run first
             Program.Run("click UI/Camera/Main/ButtonBackground");
-            // a run as the player plays it: attacks as the enemies come, until the kills fill the mana and a pickup fills the first slot
-            Func<bool> until = () => player.ManaPercent >= 1f && player.PowerupSlots[0] != ItemType.None;
-            for (int i = 0; i < 800 && !until(); i++)
+            // a run as the player plays it: attacks as the enemies come, until the kills fill the mana and a pickup fills the first
+            // slot; then its HUD button activates it and the mana is spent over its duration. A fall into the water pit ends a run
+            // whatever the hit points: the player then plays again and the whole of it is played anew.
+            for (int attempt = 0; ; attempt++)
             {
+                Assert.True(attempt < 4, string.Join(", ", events));
                 if (!GameStatus.instance.IsGamePlaying) PlayAgain();
-                Attack();
-            }
-            ItemType powerup = player.PowerupSlots[0];
-            Assert.True(until(), string.Join(", ", events));
-            Assert.Contains("picked " + powerup, events);
-            Assert.Contains("mana full", events);
+                Func<bool> until = () => player.ManaPercent >= 1f && player.PowerupSlots[0] != ItemType.None;
+                for (int i = 0; i < 400 && !until() && GameStatus.instance.IsGamePlaying; i++) Attack();
+                if (!GameStatus.instance.IsGamePlaying) continue;
+                ItemType powerup = player.PowerupSlots[0];
+                Assert.True(until(), string.Join(", ", events));
+                Assert.Contains("picked " + powerup, events);
+                Assert.Contains("mana full", events);
 
-            Program.Run("wait 1");
-            Program.Run("tap 490 80");
-            Assert.Equal(powerup, PlayerController.PowerupManager.CurrentPowerup);
-            Assert.Equal(ItemType.None, player.PowerupSlots[0]);
-            Assert.Contains("activated " + powerup, events);
-            float duration = PowerupManager.CreatePowerup(powerup).Duration;
-            Attack();
-            Attack();
-            // the powerup's share of its duration left is the mana left (unless a hit has already ended it, which empties the mana too)
-            if (PlayerController.PowerupManager.CurrentPowerup == powerup)
-                Assert.Equal(PlayerController.PowerupManager.GetPowerupDurationRemaining() / duration, player.ManaPercent, 3);
-            Assert.True(player.ManaPercent < 1f);
-            for (int i = 0; i < 200 && !events.Contains("mana expended"); i++) Attack();
-            Assert.True(events.IndexOf("mana expended") > events.LastIndexOf("activated " + powerup));
-            Assert.Equal(0f, manaWhenExpended);
+                Program.Run("wait 1");
+                Program.Run("tap 490 80");
+                Assert.Equal(powerup, PlayerController.PowerupManager.CurrentPowerup);
+                Assert.Equal(ItemType.None, player.PowerupSlots[0]);
+                Assert.Contains("activated " + powerup, events);
+                float duration = PowerupManager.CreatePowerup(powerup).Duration;
+                Attack();
+                Attack();
+                // the powerup's share of its duration left is the mana left (unless a hit has already ended it, which empties the mana too)
+                if (PlayerController.PowerupManager.CurrentPowerup == powerup)
+                    Assert.Equal(PlayerController.PowerupManager.GetPowerupDurationRemaining() / duration, player.ManaPercent, 3);
+                Assert.True(player.ManaPercent < 1f);
+                events.Remove("mana expended");
+                for (int i = 0; i < 200 && !events.Contains("mana expended") && GameStatus.instance.IsGamePlaying; i++) Attack();
+                if (!events.Contains("mana expended") && !GameStatus.instance.IsGamePlaying) continue;
+                Assert.True(events.IndexOf("mana expended") > events.LastIndexOf("activated " + powerup));
+                Assert.Equal(0f, manaWhenExpended);
+                break;
+            }
             Assert.Empty(Engine.Exceptions);
         });
     }
