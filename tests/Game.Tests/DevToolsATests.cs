@@ -32,17 +32,6 @@ public class DevToolsATests : GameTest, IDisposable
         if (game) Run("click UI/Camera/Main/ButtonBackground", "wait 3");
     }
 
-    // Runs Player lines; returns what they logged.
-    static string Run(params string[] lines)
-    {
-        TextWriter original = Console.Out;
-        StringWriter log = new StringWriter();
-        Console.SetOut(log);
-        try { foreach (string line in lines) Program.Run(line); }
-        finally { Console.SetOut(original); }
-        return log.ToString();
-    }
-
     static T Live<T>() where T : Object { return (T)Object.FindObjectOfType(typeof(T)); }
 
     // Steps frames in real time until the condition holds (work on other threads: HTTP, background parsing).

@@ -32,17 +32,6 @@ public class DevToolsBTests : GameTest, IDisposable
         OnMain(() => Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture);
     }
 
-    // Runs Player lines on the main menu; returns what they logged.
-    static string Run(params string[] lines)
-    {
-        TextWriter console = Console.Out;
-        StringWriter log = new StringWriter();
-        Console.SetOut(log);
-        try { foreach (string line in lines) Program.Run(line); }
-        finally { Console.SetOut(console); }
-        return log.ToString();
-    }
-
     static T Live<T>() where T : Object { return (T)Object.FindObjectOfType(typeof(T)); }
 
     static void Check(Action test)

@@ -9,17 +9,6 @@ using Object = UnityEngine.Object;
 
 public class DeviceBehaviourTests : GameTest
 {
-    // Runs Player lines; returns what they printed.
-    static string Run(params string[] lines)
-    {
-        TextWriter original = Console.Out;
-        StringWriter log = new StringWriter();
-        Console.SetOut(log);
-        try { foreach (string line in lines) Program.Run(line); }
-        finally { Console.SetOut(original); }
-        return log.ToString();
-    }
-
     // A game that scores the points and ends in a death, on to the game-over page (Next on each results page), its tweens played out.
     static string GameOver(int points)
     {

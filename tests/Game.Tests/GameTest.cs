@@ -116,6 +116,17 @@ public abstract class GameTest
         }
     }
 
+    // Runs the start's command lines, as a script does; returns what they printed.
+    protected static string Run(params string[] lines)
+    {
+        TextWriter original = Console.Out;
+        StringWriter log = new StringWriter();
+        Console.SetOut(log);
+        try { foreach (string line in lines) Program.Run(line); }
+        finally { Console.SetOut(original); }
+        return log.ToString();
+    }
+
     // Frames until the condition holds, for answers that come on the real clock (WWW, background threads): at most 10 s.
     protected static void RunUntil(Func<bool> condition)
     {
