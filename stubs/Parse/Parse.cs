@@ -76,7 +76,7 @@ namespace Parse
         public static Task BecomeAsync(string sessionToken)
         {
             ParseServer.User user = ParseServer.UserOfSession(sessionToken);
-            if (user == null) return ParseException.Faulted<ParseUser>("invalid session token");
+            if (user == null) return ParseException.Faulted<ParseUser>("java.io.FileNotFoundException: invalid session token");
             var saved = new ParseServer.User { Username = user.Username, name = user.name, sessionToken = sessionToken };
             s_currentPath = CurrentPath;
             s_current = FromUser(saved);
@@ -137,7 +137,7 @@ namespace Parse
                 if (name == "SignUpWithFacebook") return SignUp(users, (string)parameters["facebookToken"]);
                 if (name != "SaveHighScore" && name != "LoadHighScoresForUser" && name != "LoadHighScoresForLeaderboard") return null;
                 User me = sessionToken == null ? null : users.FirstOrDefault(u => u.sessionToken == sessionToken);
-                if (me == null) throw new ParseException("invalid session token");
+                if (me == null) throw new ParseException("java.io.FileNotFoundException: invalid session token");
                 List<string> friends = Strings(parameters["FacebookFriendIds"]);
                 if (name == "LoadHighScoresForLeaderboard")
                 {

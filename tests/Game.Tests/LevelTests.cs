@@ -119,30 +119,23 @@ public class LevelTests : GameTest
     }
 
     [Fact]
-    public void Difficulty_RisesOverARun()
+    public void Difficulty_RisesLinearlyWithTime_FromTheStartDifficulty()
     {
         OnMain(() =>
         {
-            StartUntilSplashHides();
-            TutorialController.instance.IsEnabled = false;
-            Program.Run("set PlayerController._vitality._hitPointsMax 30"); // a tester's hit points, so that enemies do not end the run first
-            Program.Run("click UI/Camera/Main/ButtonBackground");
-            // a minute's run as the player plays it, attacking as the enemies come; the difficulty flows from a slow linear rise with
-            // each frame's Perlin noise added whole on top, so it swings: each half minute's mean is compared
-            float start = Time.time;
-            float[] sum = new float[2];
-            int[] count = new int[2];
-            while (Time.time - start < 60f)
+            // the run's flow with its Perlin noise turned off (no run can tell the slow rise from the noise's walk): 0.45 a second
+            // of 100, from zero or from the mission's start difficulty up to 1
+            Program.Start();
+            DifficultyFlow fromZero = new DifficultyFlowLinearPerlin(0f, .45f, 0f);
+            DifficultyFlow fromHalf = new DifficultyFlowLinearPerlin(.5f, .45f, 0f);
+            for (int frame = 0; frame < 600; frame++)
             {
-                foreach (string line in new[] { "tap 1000 360", "wait 0.35" }) Program.Run(line);
-                float difficulty = GameStatus.instance.Difficulty;
-                Assert.InRange(difficulty, 0f, 1f);
-                int half = Time.time - start < 30f ? 0 : 1;
-                sum[half] += difficulty;
-                count[half]++;
+                Engine.RunFrames(1);
+                fromZero.LateUpdate();
+                fromHalf.LateUpdate();
             }
-            Assert.True(GameStatus.instance.IsGamePlaying);
-            Assert.True(sum[1] / count[1] > sum[0] / count[0] + 0.05f);
+            Assert.Equal(.045f, fromZero.Difficulty, 3);
+            Assert.Equal(.5f + .5f * .045f, fromHalf.Difficulty, 3);
         });
     }
 

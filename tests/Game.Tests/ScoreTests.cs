@@ -90,11 +90,13 @@ public class ScoreTests : GameTest
 
             AttackHit hit = Kill();
             Assert.True(hit.IsKillHit);
-            long points = (long)(AttackType.SwordSwing.GetScorePoints() + 0f);
+            ObstacleEnemy enemy = (ObstacleEnemy)hit.Receiver;
+            Assert.True(enemy.LastAttackHitCausedGibs); // a blow this strong gibs, which trebles the swing's points
+            long points = (long)((AttackType.SwordSwing.GetScorePoints() * 3 + enemy._killScorePoints) * ZombitsuScoreManager.instance.ScoreMultiplier);
             Assert.Equal(1, ZombitsuScoreManager.instance.KillCount);
             Assert.Equal(1, Scores.GetScore(ScoreType.ZombieKills).Value);
             long afterHit = Scores.GetScore(ScoreType.Points).Value;
-            Assert.True(afterHit > 0);
+            Assert.Equal(points, afterHit);
 
             RunUntil(() => events.Contains("combo 1/1"));
             Assert.Equal(afterHit + 1, Scores.GetScore(ScoreType.Points).Value);
@@ -338,7 +340,7 @@ public class ScoreTests : GameTest
     }
 
     [Fact]
-    public void ParseHighScores_ASessionTheServerRefusesEndsInTheErrorPathsAndTheLocalBestHolds()
+    public void ParseHighScores_ASessionTheServerRefusesLogsOut_TheLeaderboardSignsInAnewAndTheLocalBestHolds()
     {
         OnMain(() =>
         {
@@ -352,17 +354,22 @@ public class ScoreTests : GameTest
             Engine.Quit();
             NewProcess();
             File.Delete(Path.Combine(Application.persistentDataPath, "ParseServer.json")); // the server has lost the account
-            StartUntilSplashHides();
+            TextWriter original = Console.Out;
+            StringWriter log = new StringWriter();
+            Console.SetOut(log);
+            try { StartUntilSplashHides(); }
+            finally { Console.SetOut(original); }
+            Assert.Contains("Player is not authenticated with Parse, logging out of parse and facebook", log.ToString());
+            Assert.False(Scores.IsPlayerAuthenticated);
             Scores.IncrementScoreValue(ScoreType.Points, 250);
             Scores.Reset();
             Scores.IncrementScoreValue(ScoreType.Points, 300);
             Assert.True(Scores.TrySaveHighScore(ScoreType.Points));
 
             UICamera.SimulateClick(Ui("Camera/Main/ButtonLeaderboard"));
-            RunUntil(() => MessageBoxText() != null);
-            Assert.Equal("The leaderboard could not be loaded. Please try again later.", MessageBoxText());
-            AnswerMessageBox();
-            Assert.Equal("Main", MenuPageManager.CurrentMenuName);
+            RunUntil(() => Rows("Camera/Leaderboard").Length == 1);
+            Assert.True(Scores.IsPlayerAuthenticated);
+            Assert.Equal(new[] { "1 Local Player 300" }, Rows("Camera/Leaderboard"));
             Assert.Equal(300, Scores.GetScore(ScoreType.Points).HighScore);
             NoExceptions();
         });
