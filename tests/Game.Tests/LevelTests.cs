@@ -79,12 +79,13 @@ public class LevelTests : GameTest
         OnMain(() =>
         {
             // a configuration in the settings (as a settings update leaves it) with no coins: the run places enemies and no coin
+            // (counted as placed: the runner may have passed or killed them by now)
             PlayerPrefs.SetString("SPAWN_RATE_CONFIGURATION", "{\"Default\": {\"Enemy\": \"[blockDepth]\", \"PickupCoin\": \"0\", \"PickupPowerup\": \"0\"}}");
             PlayerPrefs.Save();
             StartRun();
             Engine.RunSeconds(6);
-            Assert.NotEmpty(Active<ObstacleEnemy>());
-            Assert.Empty(Active<ObstaclePickupCoin>());
+            Assert.True(ObstaclePlacementManager.EnemiesSpawnedThisSequence > 0);
+            Assert.Equal(0, ObstaclePlacementManager.CoinsSpawnedThisSequence);
 
             // a formula that does not parse, saved for the next start: the file's configuration, with its coins
             SettingsManager.SetString("SPAWN_RATE_CONFIGURATION", "{\"Default\": {\"Enemy\": \"[blockDepth] *\", \"PickupCoin\": \"0\"}}");
@@ -92,7 +93,7 @@ public class LevelTests : GameTest
             NewProcess();
             StartRun();
             Engine.RunSeconds(6);
-            Assert.NotEmpty(Active<ObstaclePickupCoin>());
+            Assert.True(ObstaclePlacementManager.CoinsSpawnedThisSequence > 0);
         });
     }
 
