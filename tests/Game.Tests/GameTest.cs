@@ -127,6 +127,14 @@ public abstract class GameTest
         return log.ToString();
     }
 
+    // A fall into the water pit ends a run whatever the hit points: the player plays again through the pages after it.
+    protected static void PlayAgain()
+    {
+        Run("wait 3", "click UI/Camera/Mission/ButtonNext", "wait 3", "click UI/Camera/GameOverLeaderboard/ButtonNext", "wait 15",
+            "click UI/Camera/GameOver/buttonHome", "wait 3", "click UI/Camera/Main/ButtonBackground", "wait 1", "click UI/Camera/MatchSetupDialog/ButtonPlay", "wait 1");
+        Assert.True(GameStatus.instance.IsGamePlaying);
+    }
+
     // Frames until the condition holds, for answers that come on the real clock (WWW, background threads): at most 10 s.
     protected static void RunUntil(Func<bool> condition)
     {

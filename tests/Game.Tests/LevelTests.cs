@@ -200,7 +200,8 @@ public class LevelTests : GameTest
             List<ObjectTag> smashedBy = new List<ObjectTag>();
             DoorController.OnDoorSmashed += smashedBy.Add;
             Program.Run("hold 1000 360 0.4");
-            Engine.RunSeconds(3);
+            // until the door stands open (once passed, the level may take it from the pool again, closed, further on)
+            for (int i = 0; i < 180 && door._doorController.State != DoorController.DoorState.Opened; i++) Engine.Step();
             DoorController.OnDoorSmashed -= smashedBy.Add;
             Assert.Equal(DoorController.DoorState.Opened, door._doorController.State);
             Assert.Equal(new[] { ObjectTag.Player }, smashedBy);
@@ -233,13 +234,16 @@ public class LevelTests : GameTest
         OnMain(() =>
         {
             StartRun();
-            Place<ObstacleEnemyDrunkMolotov>(-2f, 36f);
-            Place<ObstacleEnemyNinjaJumper>(0f, 36f);
-            Place<ObstacleEnemySamuraiArmed>(2f, 36f);
-            Engine.RunSeconds(3.5f);
-            Assert.Contains("MolotovThrow", AudioController.Instance.PlayedAudioIDs);
-            Assert.Contains("ZombieNinjaJumpLaunch", AudioController.Instance.PlayedAudioIDs);
-            Assert.Contains("ZombieSamuraiSwordSwingActual", AudioController.Instance.PlayedAudioIDs);
+            // a level enemy's hit leaves the runner unattackable for a moment: the three are placed again further on if one missed it
+            string[] attacks = { "MolotovThrow", "ZombieNinjaJumpLaunch", "ZombieSamuraiSwordSwingActual" };
+            for (int attempt = 0; attempt < 3 && !attacks.All(AudioController.Instance.PlayedAudioIDs.Contains); attempt++)
+            {
+                Place<ObstacleEnemyDrunkMolotov>(-2f, 36f);
+                Place<ObstacleEnemyNinjaJumper>(0f, 36f);
+                Place<ObstacleEnemySamuraiArmed>(2f, 36f);
+                Engine.RunSeconds(3.5f);
+            }
+            Assert.All(attacks, attack => Assert.Contains(attack, AudioController.Instance.PlayedAudioIDs));
         });
     }
 
@@ -305,13 +309,21 @@ public class LevelTests : GameTest
         OnMain(() =>
         {
             Vector3 tunnel = new Vector3(0f, 0.5f, 4f);
-            StartRun();
+            StartUntilSplashHides();
+            TutorialController.instance.IsEnabled = false;
+            Program.Run("set PlayerController._vitality._hitPointsMax 30"); // a tester's hit points, so that enemies do not end the run first
+            GameStatus.instance.StartGame();
+            Engine.RunFrames(2);
             Assert.True(Vector3.Distance(tunnel, CameraFollow.instance.ViewingOffset) < 0.01f); // the landing tunnel
             Engine.RunSeconds(1f);
             Assert.True(Vector3.Distance(new Vector3(0f, 2.1f, 5f), CameraFollow.instance.ViewingOffset) < 0.01f); // the default view
+            // a mid-run tunnel comes when the random level lays one; a fall into the water pit ends the run first at times: another
             BoxCollider trigger = null;
-            for (int i = 0; i < 1200 && trigger == null; i++, Engine.Step())
+            for (int i = 0; i < 3600 && trigger == null; i++, Engine.Step())
+            {
+                if (!GameStatus.instance.IsGamePlaying) PlayAgain();
                 trigger = Active<BoxCollider>().FirstOrDefault(b => b.name == "Tunnel" && b.bounds.Contains(PlayerController.instance.transform.position));
+            }
             Assert.NotNull(trigger);
             Engine.RunSeconds(0.5f);
             Assert.True(Vector3.Distance(tunnel, CameraFollow.instance.ViewingOffset) < 0.01f);

@@ -194,7 +194,8 @@ public class MenuTests : GameTest
             Program.Run("set PlayerController._vitality._hitPointsMax 30"); // a tester's hit points, so that enemies do not end the run first
             StartFirstGame(false);
             MenuPageHUD hud = (MenuPageHUD)MenuPageManager.CurrentMenu;
-            // what the HUD shows as each combo count is reported, in a run played as the enemies come
+            // what the HUD shows as each combo count is reported, in a run played as the enemies come, the attack pressed quickly: a
+            // combo joins hits within 0.3 s of real time. A fall into the water pit ends a run whatever the hit points: then another.
             var combos = new List<string>();
             var shown = new List<string>();
             System.Action<int, int> watch = (combo, kills) =>
@@ -204,8 +205,11 @@ public class MenuTests : GameTest
                 shown.Add(hud._labelCombo.text);
             };
             ZombitsuScoreManager.OnComboCountUpdated += watch;
-            for (int i = 0; i < 200 && combos.Count == 0; i++)
-                foreach (string line in new[] { "tap 1000 360", "wait 0.35" }) Program.Run(line);
+            for (int i = 0; i < 600 && combos.Count == 0; i++)
+            {
+                if (!GameStatus.instance.IsGamePlaying) PlayAgain();
+                Run("tap 1000 360", "wait 0.15");
+            }
             ZombitsuScoreManager.OnComboCountUpdated -= watch;
             Assert.NotEmpty(combos);
             Assert.Equal(combos, shown);

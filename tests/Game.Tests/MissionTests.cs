@@ -220,6 +220,11 @@ public class MissionTests : GameTest
             int coins = PurchaseManager.instance.GetCurrencyBalance(CurrencyType.Coins);
             for (int i = 0; i < 300 && !Current.Tasks[2].IsComplete; i++)
             {
+                if (!GameStatus.instance.IsGamePlaying) // a fall into the water pit ends the run whatever the hit points
+                {
+                    PlayAgain();
+                    coins = PurchaseManager.instance.GetCurrencyBalance(CurrencyType.Coins);
+                }
                 Program.Run("tap 1000 360");
                 Program.Run("wait 0.35");
             }

@@ -1,6 +1,7 @@
 // Player (issue 6): taps, combos, tilt, combat, weapons, powerups, camera and particle effects during a game started from the Player.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using UnityEngine;
 using Xunit;
@@ -230,14 +231,16 @@ public class PlayerTests : GameTest
             PlayerController player = PlayerController.instance;
             float manaWhenExpended = -1f;
             PlayerController.OnManaExpended += () => { events.Add("mana expended"); manaWhenExpended = player.ManaPercent; };
+            PlayerController.OnHurt += () => events.Add("hurt");
             Program.Run("set PlayerController._vitality._hitPointsMax 30"); // a tester's hit points, so that enemies do not end the run first
             Program.Run("click UI/Camera/Main/ButtonBackground");
             // a run as the player plays it: attacks as the enemies come, until the kills fill the mana and a pickup fills the first
             // slot; then its HUD button activates it and the mana is spent over its duration. A fall into the water pit ends a run
-            // whatever the hit points: the player then plays again and the whole of it is played anew.
+            // whatever the hit points: the player then plays again and the whole of it is played anew. A hit as the button is pressed
+            // puts the hurt invincibility in the powerup's place, and a pickup then may refill the slot: the next full mana is tried.
             for (int attempt = 0; ; attempt++)
             {
-                Assert.True(attempt < 4, string.Join(", ", events));
+                Assert.True(attempt < 6, string.Join(", ", events));
                 if (!GameStatus.instance.IsGamePlaying) PlayAgain();
                 Func<bool> until = () => player.ManaPercent >= 1f && player.PowerupSlots[0] != ItemType.None;
                 for (int i = 0; i < 400 && !until() && GameStatus.instance.IsGamePlaying; i++) Attack();
@@ -248,7 +251,11 @@ public class PlayerTests : GameTest
                 Assert.Contains("mana full", events);
 
                 Program.Run("wait 1");
+                // a hit knocks the runner back, briefly invincible, when the button does nothing: the player presses once it is over
+                for (int i = 0; i < 60 && PlayerController.PowerupManager.CurrentPowerup == ItemType.PowerupKnockbackInvincibility; i++) Program.Run("frames 5");
+                int pressedAt = events.Count;
                 Program.Run("tap 490 80");
+                if (events.Skip(pressedAt).Any(e => e == "hurt" || e.StartsWith("picked"))) continue;
                 Assert.Equal(powerup, PlayerController.PowerupManager.CurrentPowerup);
                 Assert.Equal(ItemType.None, player.PowerupSlots[0]);
                 Assert.Contains("activated " + powerup, events);
@@ -274,15 +281,6 @@ public class PlayerTests : GameTest
     {
         Program.Run("tap 1000 360");
         Program.Run("wait 0.35");
-    }
-
-    // A fall into the water pit ends a run whatever the hit points: the player plays again through the pages after it.
-    static void PlayAgain()
-    {
-        foreach (string line in new[] { "wait 3", "click UI/Camera/Mission/ButtonNext", "wait 3", "click UI/Camera/GameOverLeaderboard/ButtonNext", "wait 15",
-            "click UI/Camera/GameOver/buttonHome", "wait 3", "click UI/Camera/Main/ButtonBackground", "wait 1", "click UI/Camera/MatchSetupDialog/ButtonPlay", "wait 1" })
-            Program.Run(line);
-        Assert.True(GameStatus.instance.IsGamePlaying);
     }
 
     [Fact]
