@@ -113,7 +113,7 @@ public class LevelTests : GameTest
                 mana = Active<ObstaclePickupMana>().FirstOrDefault(m => m.transform.position.z > PlayerZ + 20f);
             }
             Assert.NotNull(mana);
-            PlayerController.OnManaPercentChanged(1f, PlayerController.ManaPercentChangeReason.Pickup);
+            PlayerController.instance.GiveMana(PlayerController.instance.ManaPointsMax); // the runner's mana filled, as pickups and kills fill it
             Engine.RunSeconds(0.5f);
             Assert.False(mana.gameObject.activeInHierarchy);
         });

@@ -237,7 +237,7 @@ public class PlayerTests : GameTest
             // a run as the player plays it: attacks as the enemies come, until the kills fill the mana and a pickup fills the first
             // slot; then its HUD button activates it and the mana is spent over its duration. A fall into the water pit ends a run
             // whatever the hit points: the player then plays again and the whole of it is played anew. A hit as the button is pressed
-            // puts the hurt invincibility in the powerup's place, and a pickup then may refill the slot: the next full mana is tried.
+            // ends the powerup (the hurt invincibility in its place), and a pickup then may refill the slot: the next full mana is tried.
             for (int attempt = 0; ; attempt++)
             {
                 Assert.True(attempt < 6, string.Join(", ", events));
@@ -251,11 +251,9 @@ public class PlayerTests : GameTest
                 Assert.Contains("mana full", events);
 
                 Program.Run("wait 1");
-                // a hit knocks the runner back, briefly invincible, when the button does nothing: the player presses once it is over
-                for (int i = 0; i < 60 && PlayerController.PowerupManager.CurrentPowerup == ItemType.PowerupKnockbackInvincibility; i++) Program.Run("frames 5");
                 int pressedAt = events.Count;
                 Program.Run("tap 490 80");
-                if (events.Skip(pressedAt).Any(e => e == "hurt" || e.StartsWith("picked"))) continue;
+                if (events.Skip(pressedAt).Any(e => e == "hurt" || e == "mana expended" || e.StartsWith("picked"))) continue;
                 Assert.Equal(powerup, PlayerController.PowerupManager.CurrentPowerup);
                 Assert.Equal(ItemType.None, player.PowerupSlots[0]);
                 Assert.Contains("activated " + powerup, events);
@@ -266,10 +264,10 @@ public class PlayerTests : GameTest
                 if (PlayerController.PowerupManager.CurrentPowerup == powerup)
                     Assert.Equal(PlayerController.PowerupManager.GetPowerupDurationRemaining() / duration, player.ManaPercent, 3);
                 Assert.True(player.ManaPercent < 1f);
-                events.Remove("mana expended");
-                for (int i = 0; i < 200 && !events.Contains("mana expended") && GameStatus.instance.IsGamePlaying; i++) Attack();
-                if (!events.Contains("mana expended") && !GameStatus.instance.IsGamePlaying) continue;
-                Assert.True(events.IndexOf("mana expended") > events.LastIndexOf("activated " + powerup));
+                events.RemoveAll(e => e == "mana expended");
+                for (int i = 0; i < 200 && !events.Contains("mana expended") && PlayerController.PowerupManager.CurrentPowerup == powerup; i++) Attack();
+                if (!events.Contains("mana expended")) continue; // the run, or the level's warp to a new start, took the powerup away
+                Assert.True(events.IndexOf("mana expended") > events.LastIndexOf("activated " + powerup), string.Join(", ", events));
                 Assert.Equal(0f, manaWhenExpended);
                 break;
             }
