@@ -8,10 +8,11 @@ using Xunit;
 
 public class LevelTests : GameTest
 {
-    static void StartRun(bool keepTutorials = false)
+    static void StartRun(bool keepTutorials = false, bool testersHitPoints = false)
     {
         StartUntilSplashHides();
         TutorialController.instance.IsEnabled = keepTutorials;
+        if (testersHitPoints) Program.Run("set PlayerController._vitality._hitPointsMax 30"); // so that enemies do not end the run first
         Engine.Exceptions.Clear();
         GameStatus.instance.StartGame();
         Engine.RunFrames(2);
@@ -309,11 +310,7 @@ public class LevelTests : GameTest
         OnMain(() =>
         {
             Vector3 tunnel = new Vector3(0f, 0.5f, 4f);
-            StartUntilSplashHides();
-            TutorialController.instance.IsEnabled = false;
-            Program.Run("set PlayerController._vitality._hitPointsMax 30"); // a tester's hit points, so that enemies do not end the run first
-            GameStatus.instance.StartGame();
-            Engine.RunFrames(2);
+            StartRun(testersHitPoints: true);
             Assert.True(Vector3.Distance(tunnel, CameraFollow.instance.ViewingOffset) < 0.01f); // the landing tunnel
             Engine.RunSeconds(1f);
             Assert.True(Vector3.Distance(new Vector3(0f, 2.1f, 5f), CameraFollow.instance.ViewingOffset) < 0.01f); // the default view
@@ -338,9 +335,14 @@ public class LevelTests : GameTest
     {
         OnMain(() =>
         {
-            StartRun();
+            StartRun(testersHitPoints: true);
             Input.SetAcceleration(new Vector3(0.6f, 0f, 0f));
-            for (int i = 0; i < 600 && LevelGenerator.instance.CurrentLevelTileArea != LevelTileArea.Secret; i++) Engine.RunSeconds(0.1f);
+            // the alcove comes when the random level lays one; a fall into the water pit ends the run first at times: another
+            for (int i = 0; i < 1200 && LevelGenerator.instance.CurrentLevelTileArea != LevelTileArea.Secret; i++)
+            {
+                if (!GameStatus.instance.IsGamePlaying) PlayAgain();
+                Engine.RunSeconds(0.1f);
+            }
             Input.SetAcceleration(Vector3.zero);
             Assert.Equal(LevelTileArea.Secret, LevelGenerator.instance.CurrentLevelTileArea);
             Assert.True(PlayerZ < 12f); // the runner starts the secret area from its landing

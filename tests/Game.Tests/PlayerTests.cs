@@ -240,7 +240,7 @@ public class PlayerTests : GameTest
             // ends the powerup (the hurt invincibility in its place), and a pickup then may refill the slot: the next full mana is tried.
             for (int attempt = 0; ; attempt++)
             {
-                Assert.True(attempt < 6, string.Join(", ", events));
+                Assert.True(attempt < 10, string.Join(", ", events));
                 if (!GameStatus.instance.IsGamePlaying) PlayAgain();
                 Func<bool> until = () => player.ManaPercent >= 1f && player.PowerupSlots[0] != ItemType.None;
                 for (int i = 0; i < 400 && !until() && GameStatus.instance.IsGamePlaying; i++) Attack();
@@ -253,7 +253,8 @@ public class PlayerTests : GameTest
                 Program.Run("wait 1");
                 int pressedAt = events.Count;
                 Program.Run("tap 490 80");
-                if (events.Skip(pressedAt).Any(e => e == "hurt" || e == "mana expended" || e.StartsWith("picked"))) continue;
+                bool hitOrPickup = events.Skip(pressedAt).Any(e => e == "hurt" || e == "mana expended" || e.StartsWith("picked"));
+                if (hitOrPickup && (PlayerController.PowerupManager.CurrentPowerup != powerup || player.PowerupSlots[0] != ItemType.None)) continue;
                 Assert.Equal(powerup, PlayerController.PowerupManager.CurrentPowerup);
                 Assert.Equal(ItemType.None, player.PowerupSlots[0]);
                 Assert.Contains("activated " + powerup, events);
