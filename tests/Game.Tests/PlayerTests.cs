@@ -267,7 +267,7 @@ public class PlayerTests : GameTest
                 Assert.True(player.ManaPercent < 1f);
                 events.RemoveAll(e => e == "mana expended");
                 for (int i = 0; i < 200 && !events.Contains("mana expended") && PlayerController.PowerupManager.CurrentPowerup == powerup; i++) Attack();
-                if (!events.Contains("mana expended")) continue; // the run, or the level's warp to a new start, took the powerup away
+                if (!events.Contains("mana expended")) continue; // the powerup was stopped with its mana unspent: the run ended, or the runner was reset
                 Assert.True(events.IndexOf("mana expended") > events.LastIndexOf("activated " + powerup), string.Join(", ", events));
                 Assert.Equal(0f, manaWhenExpended);
                 break;
