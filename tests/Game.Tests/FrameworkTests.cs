@@ -71,7 +71,7 @@ public class FrameworkTests : GameTest
     [Fact]
     public void Log_PrintsClassNameAndMessage_AndListedClassesKeepOnlyTheirErrors()
     {
-        string output = CaptureConsole(() => OnMain(() =>
+        string output = Logged(() => OnMain(() =>
         {
             object listed = RuntimeHelpers.GetUninitializedObject(typeof(TapInput));
             Log.Warning(new Caller(), "plain warning");
@@ -85,14 +85,4 @@ public class FrameworkTests : GameTest
     }
 
     class Caller { }
-
-    static string CaptureConsole(Action action)
-    {
-        TextWriter original = Console.Out;
-        StringWriter capture = new StringWriter();
-        Console.SetOut(capture);
-        try { action(); }
-        finally { Console.SetOut(original); }
-        return capture.ToString();
-    }
 }

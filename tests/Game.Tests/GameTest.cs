@@ -119,12 +119,17 @@ public abstract class GameTest
     // Runs the start's command lines, as a script does; returns what they printed.
     protected static string Run(params string[] lines)
     {
-        TextWriter original = Console.Out;
-        StringWriter log = new StringWriter();
-        Console.SetOut(log);
-        try { foreach (string line in lines) Program.Run(line); }
-        finally { Console.SetOut(original); }
-        return log.ToString();
+        return Logged(() => { foreach (string line in lines) Program.Run(line); });
+    }
+
+    // What the action printed.
+    protected static string Logged(Action action)
+    {
+        TextWriter output = Console.Out;
+        StringWriter capture = new StringWriter();
+        Console.SetOut(capture);
+        try { action(); } finally { Console.SetOut(output); }
+        return capture.ToString();
     }
 
     // A fall into the water pit ends a run whatever the hit points: the player plays again through the pages after it.

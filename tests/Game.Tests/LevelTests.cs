@@ -103,10 +103,7 @@ public class LevelTests : GameTest
     {
         OnMain(() =>
         {
-            StartUntilSplashHides();
-            TutorialController.instance.IsEnabled = false;
-            Program.Run("set PlayerController._vitality._hitPointsMax 30"); // a tester's hit points, so that enemies do not end the run first
-            GameStatus.instance.StartGame();
+            StartRun(testersHitPoints: true);
             ObstaclePickupMana mana = null;
             for (int i = 0; i < 240 && mana == null; i++)
             {
@@ -289,10 +286,7 @@ public class LevelTests : GameTest
     {
         OnMain(() =>
         {
-            StartUntilSplashHides();
-            TutorialController.instance.IsEnabled = false;
-            Program.Run("set PlayerController._vitality._hitPointsMax 30"); // a tester's hit points, so that enemies do not end the run first
-            GameStatus.instance.StartGame();
+            StartRun(testersHitPoints: true);
             List<StatisticType> deaths = new List<StatisticType>();
             PlayerController.OnDied += deaths.Add;
             for (int i = 0; i < 300 && deaths.Count == 0; i++) Engine.RunSeconds(1);

@@ -20,15 +20,6 @@ public class MissionTests : GameTest
         Assert.True(exceptions.Length == 0, string.Join("\n", exceptions.Select(e => e.ToString())));
     }
 
-    static string Logged(Action action)
-    {
-        TextWriter output = Console.Out;
-        StringWriter capture = new StringWriter();
-        Console.SetOut(capture);
-        try { action(); } finally { Console.SetOut(output); }
-        return capture.ToString();
-    }
-
     [Fact]
     public void Statistics_APlayedRunCountsItsGameJumpKillsDeathAndTime_TheExitFoldsThemIntoTheSavedTotalsShownInCreditsStats()
     {

@@ -33,18 +33,6 @@ public class ScoreTests : GameTest
         return t.gameObject;
     }
 
-    static string MessageBoxText()
-    {
-        MenuPageMessageBox box = Ui("Camera/MessageBox").GetComponent<MenuPageMessageBox>();
-        return box.gameObject.activeSelf ? box._labelMessage.text : null;
-    }
-
-    static void AnswerMessageBox()
-    {
-        UICamera.SimulateClick(Ui("Camera/MessageBox").GetComponent<MenuPageMessageBox>()._buttonPositive.gameObject);
-        Engine.RunSeconds(1);
-    }
-
     // A primary score handler with a signed-in player ("me") whose leaderboards load: stands for a social network's handler.
     sealed class LeaderboardHandler : IScoreHandler
     {
@@ -354,12 +342,7 @@ public class ScoreTests : GameTest
             Engine.Quit();
             NewProcess();
             File.Delete(Path.Combine(Application.persistentDataPath, "ParseServer.json")); // the server has lost the account
-            TextWriter original = Console.Out;
-            StringWriter log = new StringWriter();
-            Console.SetOut(log);
-            try { StartUntilSplashHides(); }
-            finally { Console.SetOut(original); }
-            Assert.Contains("Player is not authenticated with Parse, logging out of parse and facebook", log.ToString());
+            Assert.Contains("Player is not authenticated with Parse, logging out of parse and facebook", Logged(StartUntilSplashHides));
             Assert.False(Scores.IsPlayerAuthenticated);
             Scores.IncrementScoreValue(ScoreType.Points, 250);
             Scores.Reset();
