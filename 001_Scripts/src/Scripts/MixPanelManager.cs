@@ -244,15 +244,15 @@ public class MixPanelManager : MonoBehaviour
                 {
                     float floatValue = (float) item.Value;
                     double doubleValue = floatValue;
-                    mixpanelProperties.Add(item.Key, doubleValue);
+                    mixpanelProperties[item.Key] = doubleValue;
                 }
                 else if (item.Value is DateTime)
                 {
-                    mixpanelProperties.Add(item.Key, GetUTCDateTimeString((DateTime) item.Value));
+                    mixpanelProperties[item.Key] = GetUTCDateTimeString((DateTime) item.Value);
                 }
                 else
                 {
-                    mixpanelProperties.Add(item.Key, item.Value);
+                    mixpanelProperties[item.Key] = item.Value;
                 }
             }
         }
