@@ -34,6 +34,11 @@ public class WeaponManager : MonoBehaviour {
 		Reset();
 	}
 
+	private void OnDestroy() {
+		PlayerController.OnSkillUsed -= PlayerController_OnSkillUsed;
+		AttackHit.OnAttackHit -= AttackHit_OnAttackHit;
+	}
+
 	public void Reset() {
 		// initial setup
 		_defaultWeapon = MatchSetup.MatchWeapon;
