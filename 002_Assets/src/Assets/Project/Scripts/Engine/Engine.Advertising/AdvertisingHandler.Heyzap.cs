@@ -86,6 +86,8 @@ public class AdvertisingHandlerHeyZap : IAdvertisingHandler
 			hasCompleteVideo = true;
 		} else if (state.Equals ("incentivized_result_incomplete")) {
 			hasCompleteVideo = false;
+		} else if (state.Equals ("failed")) {
+			hasCompleteVideo = false;
 		}
 
 		if (hasCompleteVideo.HasValue) {
