@@ -112,6 +112,16 @@ public class PowerupButtonController : MonoBehaviour
 		this.HideHintDisplay(false);
 	}
 
+	private void OnDestroy()
+	{
+		PlayerController.OnDied -= new Action<StatisticType>(this.PlayerController_OnDied);
+		PlayerController.OnManaPercentChanged -= new Action<float, PlayerController.ManaPercentChangeReason>(this.PlayerController_OnManaPercentChanged);
+		PlayerController.OnManaFull -= new Action(this.PlayerController_OnManaFull);
+		PlayerController.OnPowerupActivated -= new Action<ItemType>(this.PlayerController_OnPowerupActivated);
+		PowerupManager.OnPowerupSlotsChanged -= new Action<ItemType[]>(this.PowerupManager_OnPowerupSlotsChanged);
+		TapInput.OnPowerupButton -= new Action<TapInput.PowerupButtonType>(this.TapInput_OnPowerupButton);
+	}
+
 	private void HideImmediate()
 	{
 		this._isVisible = false;
