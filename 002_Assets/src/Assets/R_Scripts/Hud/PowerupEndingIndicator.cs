@@ -42,6 +42,12 @@ public class PowerupEndingIndicator : MonoBehaviour
 		GameStatus.OnGameStart += new Action<bool>(this.GameStatus_OnGameStart);
 	}
 
+	private void OnDestroy()
+	{
+		PlayerController.OnPowerupActivated -= new Action<ItemType>(this.PlayerController_OnPowerupActivated);
+		GameStatus.OnGameStart -= new Action<bool>(this.GameStatus_OnGameStart);
+	}
+
 	private void Update()
 	{
 		if (this._debugStartPulse)
