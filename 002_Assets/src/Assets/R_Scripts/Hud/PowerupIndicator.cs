@@ -37,6 +37,11 @@ public class PowerupIndicator : MonoBehaviour
 		VitalityBar.OnVitalityBarDisplayChange += new Action<float>(this.VitalityBarFill_OnVitalityBarFillDisplayChange);
 	}
 
+	private void OnDestroy()
+	{
+		VitalityBar.OnVitalityBarDisplayChange -= new Action<float>(this.VitalityBarFill_OnVitalityBarFillDisplayChange);
+	}
+
 	private void VitalityBarFill_OnVitalityBarFillDisplayChange(float fillPercent)
 	{
 		if (fillPercent == 1f)
