@@ -28,6 +28,12 @@ public class ProjectileTargetCrosshair : MonoBehaviour
 		base.gameObject.SetActive(false);
 	}
 
+	private void OnDestroy()
+	{
+		PowerupProjectile.OnTargetUpdated -= new Action<IAttackHitReceiver>(this.PowerupProjectile_OnTargetUpdated);
+		PlayerController.OnPowerupActivated -= new Action<ItemType>(this.PlayerController_OnPowerupActivated);
+	}
+
 	private void OnEnable()
 	{
 		this._targetSource.Target = SingletonMonoBehaviour<PlayerController>.instance;
