@@ -9,6 +9,11 @@ public class AttackHitPointsNotifierController : MonoBehaviour
         AttackHit.OnAttackHit += AttackHit_OnAttackHit;
     }
 
+    private void OnDestroy()
+    {
+        AttackHit.OnAttackHit -= AttackHit_OnAttackHit;
+    }
+
     private void AttackHit_OnAttackHit(AttackHit attackHit)
     {
         if (attackHit.Receiver is ObstacleEnemy && ((ObstacleEnemy)attackHit.Receiver).HasBeenAttackedByPlayer == false)
