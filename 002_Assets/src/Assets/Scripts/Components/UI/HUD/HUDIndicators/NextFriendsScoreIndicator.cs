@@ -114,6 +114,7 @@ public class NextFriendsScoreIndicator : MonoBehaviour
 
     private void ShowScoreToBeat(Score score)
     {
+        _scoreToBeat = score;
         SingletonMonoBehaviour<ScoreManager>.instance.LoadAvatarAsync(score.PlayerId, _avatar.transform.localScale.ToVector2(false)).ContinueWithInForeground(delegate(Task<Texture2D> t)
         {
             var avatar = t.IsSuccessful() ? t.Result : _blankAvatar;
@@ -138,7 +139,7 @@ public class NextFriendsScoreIndicator : MonoBehaviour
                 _slash.fillAmount = 0.0f;
                 _slash.enabled = false;
 
-                _hasLoadedAvatar = true;
+                _hasLoadedAvatar = avatar != _blankAvatar;
             });
 
             tweenChain.append(tweenHide);
