@@ -15,6 +15,14 @@ public class ParticleSourceManaPickup : UIAlign
         _cameraFollowCamera = SingletonMonoBehaviour<CameraFollow>.instance.transform.GetComponentInChildren<Camera>();
     }
 
+    private void OnDestroy()
+    {
+        CameraFollow.OnCameraChangedAngle -= OnCameraChangedAngle;
+        if(_parent != null){
+            _parent.RemoveDependant(this);
+        }
+    }
+
     private void OnCameraChangedAngle()
     {
         var position = _cameraFollowCamera.WorldToScreenPoint(SingletonMonoBehaviour<PlayerController>.instance._shoulders.transform.position);
