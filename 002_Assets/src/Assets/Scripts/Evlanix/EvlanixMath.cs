@@ -18,7 +18,7 @@ public class EvlanixMath
     {
         float intendedValue = Random.Range(range.x, range.y);
         minDifference = Mathf.Abs(minDifference);
-        float difference = Mathf.Abs( Mathf.Abs(oldValue) - Mathf.Abs(intendedValue));
+        float difference = Mathf.Abs(oldValue - intendedValue);
         if ( difference >= minDifference
             || Mathf.Abs(range.x - range.y) < minDifference * 2.0f)
         {
@@ -241,7 +241,10 @@ public class EvlanixMath
     public static float GetBellWeightedRandomRange(float from, float to)
     {
         float x = Random.value * 2 - 1;
-        x = Bell(x);
+        while ( Random.value * .75f >= Bell(x) )
+        {
+            x = Random.value * 2 - 1;
+        }
         x = (x + 1) / 2;
         return (to - from) * x + from;
     }
