@@ -70,7 +70,7 @@ public class UILocalizeAndScale : MonoBehaviour {
             sprite.MakePixelPerfect();
         }
 
-        if(lt.scale != null){
+        if(lt.scale != null && label != null){
             UpdateScale(label, (float)lt.scale);
         }
 
