@@ -20,7 +20,8 @@ public abstract class SingletonMonoBehaviour<T> : MonoBehaviour
 
     protected virtual void OnDestroy()
     {
-        _instance = default(T);
+        if( (object)_instance == (object)this )
+            _instance = default(T);
     }
     
     public static T instance
