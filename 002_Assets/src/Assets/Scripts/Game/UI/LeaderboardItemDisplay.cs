@@ -24,7 +24,7 @@ public class LeaderboardItemDisplay : MonoBehaviour, IScrollableMenuElement
 
     public Score Score { get; private set; }
 
-    private static UIPanel _parentPanel;
+    private UIPanel _parentPanel;
 
     private void OnDestroy()
     {
