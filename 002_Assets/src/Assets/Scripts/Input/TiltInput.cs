@@ -88,7 +88,7 @@ public class TiltInput : MonoBehaviour {
 
     /// Simulates setting of accelerometerInput using the the tilt lock values
     public void StartTiltLock(bool lockLeft, float tiltToAngle = 0f) {
-        tiltToAngle = tiltToAngle == 0 ? _tiltMaxPosition : Mathf.Abs(tiltToAngle);
+        tiltToAngle = tiltToAngle == 0 ? _turnMaxPositionAngle : Mathf.Abs(tiltToAngle);
         float tiltLockValue = tiltToAngle / _turnMaxPositionAngle;
         tiltLockValue = lockLeft ? -tiltLockValue : tiltLockValue;
         StopInputOverride();
