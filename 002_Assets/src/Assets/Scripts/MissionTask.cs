@@ -20,6 +20,7 @@ public class MissionTask : IDisposable
 	private int _eventsRemaining = int.MinValue;
 	private int _eventsRequired = int.MinValue;
 	private int _eventsOccured = 0;
+	private bool _isLoading = false;
 	private NCalc.Expression _expression;
 	private Dictionary<StatisticType, int> _baselineStatistics = new Dictionary<StatisticType, int>();
 	private Dictionary<StatisticType, int> _missionTotalStatisticOccurances = new Dictionary<StatisticType, int>();
@@ -115,6 +116,7 @@ public class MissionTask : IDisposable
 
 		try
 		{
+			_isLoading = true;
 			EvaluateExpression(_expression);
 		}
 		catch (Exception exception)
@@ -125,6 +127,7 @@ public class MissionTask : IDisposable
 		}
 		finally
 		{
+			_isLoading = false;
 			_updatedStatistics = null;
 		}
 
@@ -290,7 +293,7 @@ public class MissionTask : IDisposable
 		{
 			if (_eventsRequired > 0)
 			{
-				if ((bool)result)
+				if ((bool)result && !_isLoading)
 				{
 					_eventsOccured++;
 
