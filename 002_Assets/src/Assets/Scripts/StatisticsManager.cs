@@ -469,7 +469,7 @@ public class StatisticsManager : SingletonMonoBehaviour<StatisticsManager>
 
         bool isNewAttack = (_lastAttackId != attackHit.AttackId);
 
-        if (isNewAttack)
+        if (isNewAttack && attackHit.IsKillHit)
         {
             _lastAttackId = attackHit.AttackId;
         }
