@@ -62,6 +62,10 @@ public abstract class TutorialStep : MonoBehaviour {
         if (durationFadeIn > 0.0f) {
             FadeWidgets(true, durationFadeIn, OnShowComplete);
         } else {
+            if (_fadeTween != null) {
+                _fadeTween.destroy();
+                _fadeTween = null;
+            }
             OnShowComplete();
         }
     }
