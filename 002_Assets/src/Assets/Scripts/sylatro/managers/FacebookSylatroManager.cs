@@ -476,6 +476,7 @@ public class FacebookSylatroManager : SingletonMonoBehaviour<FacebookSylatroMana
 			catch(Exception e)
 			{
 				Log.Error(instance, "Failed to parse Facebook user data: {0}", e);
+				error = "Failed to parse Facebook user data: " + e.Message;
 			}
 		}
 		else
