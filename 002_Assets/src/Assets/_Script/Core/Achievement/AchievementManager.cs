@@ -335,6 +335,7 @@ public class AchievementManager : SingletonMonoBehaviour<AchievementManager>, IS
             Log.Debug(this, "Found new remote unlocked achievement {0}, adding to local cache", localAchievementNotYetInRemote);
             _cachedUnlockedAchievements.Add(localAchievementNotYetInRemote);
         }
+        SaveUnlockedAchievementsToLocalCache(KEY_UNLOCKED_ACHIEVEMENTS_CACHE, _cachedUnlockedAchievements);
 
         IEnumerable<AchievementType> localAchievementsNotYetInLocal = _cachedUnlockedAchievements.Except(unlockedRemoteAchievements);
         foreach (AchievementType localAchievementsNotYetInRemoteAchievementType in localAchievementsNotYetInLocal)
