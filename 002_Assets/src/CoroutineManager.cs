@@ -185,10 +185,29 @@ namespace ZensaLor
 
 		private void StopAllCoroutinesForHostId(int hostId)
 		{
+			if (IsInBackgroundThread)
+			{
+				lock (_routinesToStartInForegroundThread)
+				{
+					_routinesToStartInForegroundThread.Add(QueueStopOfCoroutinesForHostId(hostId));
+				}
+				return;
+			}
+
 			MonoBehaviour host = Instance.GetHostForId(hostId);
 			host.StopAllCoroutines();
 
 			Instance.BackgroundRoutineStopListAddThreadsForHost_ThreadSafe(hostId);
+		}
+
+		private IEnumerator QueueStopOfCoroutinesForHostId(int hostId)
+		{
+			StopAllCoroutinesForHostId(hostId);
+			yield return null;
+		}
+
+		private class CoroutineHost : MonoBehaviour
+		{
 		}
 
 		private static IEnumerator QueueStartOfForegroundCoroutine(object key, IEnumerator routine)
@@ -447,7 +466,7 @@ namespace ZensaLor
 				DontDestroyOnLoad(hostObject);
 				hostObject.hideFlags = HideFlags.HideAndDontSave;
 				hostObject.transform.parent = Instance.transform;
-				host = hostObject.AddComponent<MonoBehaviour>();
+				host = hostObject.AddComponent<CoroutineHost>();
 				_hosts.Add(id, host);
 			}
 
