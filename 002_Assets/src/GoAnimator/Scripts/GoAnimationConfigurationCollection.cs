@@ -52,7 +52,7 @@ using UnityEngine;
                     else
                     {
                         config.VectorValue = config._vector;
-                        config.ColorValue = config._defaultColor;
+                        config.ColorValue = config._color;
                     }
             }
             else
@@ -84,7 +84,7 @@ using UnityEngine;
         StopTween(_tweenBackward);
 
         AbstractGoTween tween = null;
-        AbstractGoTween reverseTween = !inverseDelays ? _tweenForward : _tweenBackward;
+        AbstractGoTween reverseTween = !animateToDefaults ? _tweenForward : _tweenBackward;
 
             if (_configurations.Length == 0) return null;
 
