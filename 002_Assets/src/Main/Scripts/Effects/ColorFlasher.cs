@@ -56,7 +56,7 @@ public class ColorFlasher : MonoBehaviour
 	public void StartFlashing()
 	{
 		// If we're already playing, just leave it be.
-		if (enabled && _tween != null)
+		if (enabled && IsFlashing && _tween != null)
 		{
 			return;
 		}
