@@ -21,7 +21,7 @@ public class MeleeWeaponTrailActivator : MonoBehaviour
 
 		public void Initialize(Animation animation)
 		{
-			float spf = (_animationClip.frameRate * _animationClip.length);
+			float spf = _animationClip.frameRate;
 			_startTime = _frameStart / spf;
 			_endTime = _frameEnd / spf;
 
