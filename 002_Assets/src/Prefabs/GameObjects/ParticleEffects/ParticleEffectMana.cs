@@ -93,7 +93,7 @@ public class ParticleEffectMana : ParticleEffectShuriken
 					{
 						// There are more particles than there needs to be, so, don't count this one.
 						Log.Warning(this, "Found an extra particle, total {0} particles found", _particleHashCodes.Count);
-						ArrayHelper.DeleteArrayElement(ref _particles, i);
+						Array.Copy(_particles, i + 1, _particles, i, particleCount - i - 1);
 
 						// Re-cycle the index since we've removed a particle from the array
 						i--;
