@@ -139,6 +139,7 @@ public class AtlasReferenceMap : SingletonMonoBehaviour<AtlasReferenceMap>
 				if (this._textureAtlasReference == null)
 				{
 					this._fontAtlas.ReloadTexture(this.GetFontAtlasName());
+					this._fontAtlasReference.replacement = this._fontAtlas;
 				}
 				else
 				{
