@@ -65,11 +65,11 @@ public static class VectorExtensions
 	
 	public static Vector2 ClampMaxRelative(this Vector2 value, Vector2 max)
 	{
-		Vector2 delta = value - max;
-		if (delta.x > 0.0f && delta.x >= delta.y)
+		Vector2 ratio = value.Divide(max);
+		if (ratio.x > 1.0f && ratio.x >= ratio.y)
 			return value * (max.x / value.x);
 		
-		if (delta.y > 0.0f && delta.y >= delta.x)
+		if (ratio.y > 1.0f && ratio.y >= ratio.x)
 			return value * (max.y / value.y);
 		
 		return value;
