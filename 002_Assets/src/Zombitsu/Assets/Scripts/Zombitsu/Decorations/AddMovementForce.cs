@@ -17,6 +17,7 @@ public class AddMovementForce : MonoBehaviour
 	void Start()
 	{
 		physObjects = gameObject.GetComponentsInChildren<Rigidbody>();
+		lastPos = transform.root.position;
 	}
 
 	void LateUpdate()
