@@ -64,10 +64,12 @@ public class SwordController : MonoBehaviour {
 				swordConfiguration._scabbard.GetComponentsInChildren<MeshRenderer>(true).ForEach(i => i.enabled = true);
 			}
 		}
-		swordConfiguration._meleeWeaponTrail.gameObject.SetActive(active);
-		// reset melee weapon trail
-		swordConfiguration._meleeWeaponTrail.Emit = false;
-		swordConfiguration._meleeWeaponTrail.Colors = new Color[] { };
+		if(swordConfiguration._meleeWeaponTrail != null) {
+			swordConfiguration._meleeWeaponTrail.gameObject.SetActive(active);
+			// reset melee weapon trail
+			swordConfiguration._meleeWeaponTrail.Emit = false;
+			swordConfiguration._meleeWeaponTrail.Colors = new Color[] { };
+		}
 		if(wasActive) {
 			// when swapping between swords should NOT put the sword into sheeth automatically!!!
 			ReparentSword(swordConfiguration._sword, _swordParentUnsheethed, swordConfiguration._swordPositionUnsheethed);
