@@ -15,7 +15,7 @@ public class Odometer {
 		if(currentPosition.z < _positionDelta) {
 			return;
 		}
-		_distanceTravelled = currentPosition.z;
+		_distanceTravelled += currentPosition.z - _positionDelta;
 
 		_positionDelta = currentPosition.z;
 	}
