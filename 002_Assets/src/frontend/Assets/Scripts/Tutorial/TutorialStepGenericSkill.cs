@@ -318,10 +318,13 @@ public class TutorialStepGenericSkill : TutorialStep
             return;
         }
 
-        _lastHighlightedWidgetIndex++;
+        if (_lastHighlightedWidgetIndex + 1 < _comboSequence.Length)
+        {
+            _lastHighlightedWidgetIndex++;
+        }
         var segmentToCheck = _comboSequence.Substring(0, _lastHighlightedWidgetIndex + 1);
 
-        if (_lastHighlightedWidgetIndex + 1 == _comboSequence.Length)
+        if (_lastHighlightedWidgetIndex + 1 == _comboSequence.Length && enteredComboSequence.EndsWith(segmentToCheck))
         {
             // Do not highlight more than available buttons
         }
