@@ -393,7 +393,7 @@ public class MenuPageScrollGameOver : MenuPageScroll
             _rewardTween = null;
         });
 
-        if (_gameOverResults.CoinsAwarded == 0 && _gameOverResults.CoinsCollected == 0)
+        if (_gameOverResults.CoinsAwarded == 0 && _gameOverResults.CoinsCollected == 0 && _gameOverResults.GemsCollected == 0)
         {
             _gameOverResults.HasPlayerBeenRewarded = true;
         }
