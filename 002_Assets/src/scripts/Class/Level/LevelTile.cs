@@ -24,9 +24,8 @@ public class LevelTile : PoolableObject
 
     private Bounds CalculateBounds(Vector3 tileStartPosition)
     {
-        _lastBoundsCalculationPosition = tileStartPosition;
         Vector3 size = LevelBlockUtils.BlockUnitsToWorldUnits(_blockSize);
-        Vector3 center = _lastBoundsCalculationPosition;
+        Vector3 center = tileStartPosition;
         center.z += size.z / 2f;
 
         if (size.y > 0f)
@@ -99,7 +98,7 @@ public class LevelTile : PoolableObject
             position.z = worldCenterPosition.z;
         }
 
-        return new Bounds(worldCenterPosition, LevelBlockUtils.BlockUnitsToWorldUnits(_blockSize)).Contains(position);
+        return new Bounds(worldCenterPosition, VectorExtensions.Abs(LevelBlockUtils.BlockUnitsToWorldUnits(_blockSize))).Contains(position);
     }
 
     public Bounds Bounds
