@@ -357,7 +357,7 @@ public class ObstaclePlacementManager : MonoBehaviour
             isFirstLoop = false;
             Obstacle obstacle = null;
             kvp.Value.ObstaclePrefab = LevelGenerator.instance.GetObstaclePrefabForObstacleType(
-                kvp.Value.ObstaclePrefab._obstacleType,
+                kvp.Value.ObstacleType,
                 kvp.Value.Flags,
                 kvp.Value.HasAView);
 
