@@ -138,6 +138,7 @@ public class MenuPageMainSetup : MenuPageModalDialog
 
         Action<object> callback = (Action<object>)Context;
         ActionUtils.TryCall(callback, _result ? (object)_result : _childCallbackContext);
+        _childCallbackContext = null;
     }
     #endregion
 
