@@ -26,6 +26,12 @@ public class SpecialMoveNotification : MonoBehaviour
 		this._labelSpecialMove.enabled = false;
 	}
 
+	private void OnDestroy()
+	{
+		AttackHit.OnAttackHit -= new Action<AttackHit>(this.AttackHit_OnAttackHit);
+		ZombitsuScoreManager.OnComboEnded -= new Action<int, int>(this.ZombitsuScoreManager_OnComboEnded);
+	}
+
 	private void OnDisable()
 	{
 		this._labelSpecialMove.enabled = false;
