@@ -388,4 +388,28 @@ public class ScoreTests : GameTest
             NoExceptions();
         });
     }
+
+    [Fact]
+    public void Achievements_OneEarnedOnAnotherDeviceIsKeptAfterTheSync_ASignedOutStartDoesNotPayItAgain()
+    {
+        string playServices = null;
+        OnMain(() =>
+        {
+            playServices = Path.Combine(Application.persistentDataPath, "PlayGameServices.txt");
+            File.WriteAllLines(playServices, new[] { "player " + PlayGameServices.LocalPlayerId, "achievement achievement_zombie_hunter" });
+            StartUntilSplashHides();
+            Assert.True(GooglePlayGameServicesAuthenticationWrapper.IsUserAuthenticated);
+            Engine.Quit();
+        });
+        OnMain(() =>
+        {
+            NewProcess();
+            File.WriteAllLines(playServices, new[] { "achievement achievement_zombie_hunter" }); // signed out on this device
+            StartUntilSplashHides();
+            int coins = PurchaseManager.instance.GetCurrencyBalance(CurrencyType.Coins);
+            Assert.True(AchievementManager.instance.IsAchievementUnlocked(AchievementType.ZombieHunter));
+            Assert.False(AchievementManager.instance.UnlockAchievement(AchievementType.ZombieHunter));
+            Assert.Equal(coins, PurchaseManager.instance.GetCurrencyBalance(CurrencyType.Coins));
+        });
+    }
 }
