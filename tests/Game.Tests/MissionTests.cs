@@ -302,6 +302,27 @@ public class MissionTests : GameTest
     }
 
     [Fact]
+    public void Tutorials_TheAttackStepTakesAJumpThenAttacksInTheAirWithoutFailing()
+    {
+        OnMain(() =>
+        {
+            StartUntilSplashHides();
+            GameStatus.instance.StartGame();
+            TutorialStep attack = TutorialController.instance._tutorials[2];
+            for (int i = 0; i < 3 && !attack.IsVisible; i++)
+            {
+                for (int frame = 0; frame < 600 && TutorialController.instance.TutorialTypeCurrent == TutorialController.TutorialType.None; frame++) Engine.RunFrames(5);
+                if (TutorialController.instance.TutorialTypeCurrent != TutorialController.TutorialType.Attack) TutorialController.instance.SkipCurrentTutorial();
+                Engine.RunSeconds(2);
+            }
+            Assert.True(attack.IsVisible);
+            Run("wait 3", "tap 200 360", "wait 0.2", "tap 1000 360", "wait 0.2", "tap 1000 360", "wait 1"); // a jump, then two attacks in the air
+            Assert.True(attack.IsVisible);
+            NoExceptions();
+        });
+    }
+
+    [Fact]
     public void Tutorials_AStepShownOutsideTheControllerHidesWithoutIt()
     {
         OnMain(() =>
