@@ -1,4 +1,4 @@
-// Advertising and analytics (issue 9): interstitials and their gates, rewarded video, more games, the network adapters,
+// Advertising and analytics: interstitials and their gates, rewarded video, more games, the network adapters,
 // analytics dispatch and the MixPanel tracker, on the managers that scene 0's loader builds.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Boot (issue 4): from the start to the main menu, with the managers, install bookkeeping, settings, localization and session time.
+// Boot: from the start to the main menu, with the managers, install bookkeeping, settings, localization and session time.
 using System.Linq;
 using System.Reflection;
 using System.Threading;

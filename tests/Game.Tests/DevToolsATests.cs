@@ -1,4 +1,4 @@
-// Developer components A (issue 13): the Debugging components and CryptoPrefsTest, each dropped in, given its inspector values and
+// Developer components A: the Debugging components and CryptoPrefsTest, each dropped in, given its inspector values and
 // triggered with the Player's own lines (`add TYPE [PATH] [FIELD=VALUE...]`, `set`, `frames`), in a development build.
 using System;
 using System.Collections.Generic;

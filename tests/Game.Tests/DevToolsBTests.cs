@@ -1,4 +1,4 @@
-// Developer components B (issue 13): the test components of Unit_Test.cs, AngleCheck, MissionUITest, MenuPageMainTester and FPS,
+// Developer components B: the test components of Unit_Test.cs, AngleCheck, MissionUITest, MenuPageMainTester and FPS,
 // each dropped in at the main menu, given its inspector values and triggered with the Player's own lines, in a development build.
 // No test of their own: NotificationTest (ScoreTests.Achievements_... shows a notification with an icon through the same call),
 // SettingsUpdateManagerTest (SettingsUpdateTests.News_... calls CheckForUpdates(true)), SpawnRateConfigurationTest (it selects each area

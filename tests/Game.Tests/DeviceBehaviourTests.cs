@@ -1,4 +1,4 @@
-// Jobs that rest on the stand-ins doing what the device does (issue 16): a tween group's late child reaching its end, a button whose
+// Jobs that rest on the stand-ins doing what the device does: a tween group's late child reaching its end, a button whose
 // collider is disabled taking no press, `screen` showing only what is on screen, a script line with a typo; each from the start's lines.
 using System;
 using System.IO;

@@ -1,4 +1,4 @@
-// Issue 2: the framework the rest of the game leans on: delayed and threaded calls, logging (the settings store's crypto and zlib
+// The framework the rest of the game leans on: delayed and threaded calls, logging (the settings store's crypto and zlib
 // are BootTests.SettingsStore_'s, through the game's own save and a restart).
 using System;
 using System.IO;

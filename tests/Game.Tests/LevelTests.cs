@@ -1,4 +1,4 @@
-// The level (issues 7, 19): endless streaming, tutorial track, obstacle placement, difficulty, enemies, pickups, doors, mega jump,
+// The level: endless streaming, tutorial track, obstacle placement, difficulty, enemies, pickups, doors, mega jump,
 // rope, the level's triggers (instant death, tunnels, the secret warp zone);
 // each test starts the Player's scenes and a run from the main menu as the game does.
 using System.Collections.Generic;

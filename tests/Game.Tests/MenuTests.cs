@@ -1,4 +1,4 @@
-// Menus (issue 5): navigation, the first and later games, pause, death -> mission results -> game over, the HUD,
+// Menus: navigation, the first and later games, pause, death -> mission results -> game over, the HUD,
 // message boxes and toasts, the credits page; each through the scene the Player builds, clicking the buttons by path.
 using System.Collections.Generic;
 using System.Threading;

@@ -1,4 +1,4 @@
-// Statistics, missions and mission tasks, tutorials and hints (issue 11), on the scene the Player builds.
+// Statistics, missions and mission tasks, tutorials and hints, on the scene the Player builds.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,4 +1,4 @@
-// Player (issue 6): taps, combos, tilt, combat, weapons, powerups, camera and particle effects during a game started from the Player.
+// Player: taps, combos, tilt, combat, weapons, powerups, camera and particle effects during a game started from the Player.
 using System;
 using System.Collections.Generic;
 using System.Linq;

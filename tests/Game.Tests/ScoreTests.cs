@@ -1,4 +1,4 @@
-// Issues 10 and 18: scores, high scores, leaderboards, achievements, Google Play Game Services and Parse with Facebook (the primary
+// Scores, high scores, leaderboards, achievements, Google Play Game Services and Parse with Facebook (the primary
 // handler): one test a job, then the slips mended.
 using System;
 using System.Collections.Generic;

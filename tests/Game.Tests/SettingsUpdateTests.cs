@@ -1,4 +1,4 @@
-// Settings (issue 12): remote settings updates from the stand-in server, news, push and local notifications (version info and feedback
+// Settings: remote settings updates from the stand-in server, news, push and local notifications (version info and feedback
 // have no caller in this version: see README).
 using System;
 using System.Collections;

@@ -1,4 +1,4 @@
-// Store (issue 8): soft currency and real-money purchases, the currency HUD, the store menu, the affordable-item notifier,
+// Store: soft currency and real-money purchases, the currency HUD, the store menu, the affordable-item notifier,
 // rewards, Facebook, the mailing list and god mode; through the scene the Player builds, clicking as the player does.
 using System;
 using System.IO;

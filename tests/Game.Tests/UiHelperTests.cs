@@ -1,4 +1,4 @@
-// UI helpers (issue 3): widget flash and colour effects, the mana and vitality bars, the layout helpers and the GoTween extensions,
+// UI helpers: widget flash and colour effects, the mana and vitality bars, the layout helpers and the GoTween extensions,
 // each on widgets set up as the inspector sets them and run by the engine's frames. A hurt flash and a named GoAnimator animation
 // are DevToolsATests' (HurtFlasherTriggerTest_; GoAnimatorPlayerTest_, on the HUD the start builds).
 using UnityEngine;
