@@ -122,6 +122,27 @@ public class MenuTests : GameTest
     }
 
     [Fact]
+    public void MatchSetupDialog_OnceItLedToTheStore_ClosedLaterItStaysOnTheMainMenu()
+    {
+        OnMain(() =>
+        {
+            StartToMain();
+            StatisticsManager.instance.UpdateStatistic(StatisticType.GamePlayed, 1);
+            Click("UI/Camera/Main/ButtonBackground");
+            Click("UI/Camera/MatchSetupDialog/ButtonPowerUps");
+            Click("UI/Camera/PanelPowerUps/PowerupBomb");
+            Click("UI/Camera/MessageBox/containerButtons/buttonPositive", 3f); // yes: the store, for the locked powerup
+            Assert.Equal("Store", MenuPageManager.CurrentMenuName);
+            Click("UI/Camera/Store/tabBackButton", 3f);
+            Assert.Equal("Main", MenuPageManager.CurrentMenuName);
+            Click("UI/Camera/Main/ButtonBackground");
+            Click("UI/Camera/MatchSetupDialog/ButtonHide", 3f);
+            Assert.Equal("Main", MenuPageManager.CurrentMenuName);
+            Assert.Empty(Engine.Exceptions);
+        });
+    }
+
+    [Fact]
     public void Pause_ShowsPausedWithItsTabs_PlayResumesRestartRestartsHomeExits()
     {
         OnMain(() =>
