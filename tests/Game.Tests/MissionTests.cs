@@ -157,6 +157,34 @@ public class MissionTests : GameTest
     }
 
     [Fact]
+    public void MissionTasks_ATaskCountingTheEventsOfATrueFalseExpressionCountsNoneAsItLoads()
+    {
+        OnMain(() =>
+        {
+            StartUntilSplashHides();
+            string jumps = "\"EventsRequired\":0,\"Achievement\":\"None\",\"CanBeSkipped\":false,\"Icon\":\"SkillDoubleJump\",\"Expression\":\"PlayerSkillUsedJumpCurrent >= 3\"";
+            SettingsManager.SetString("MISSION_HCM_001", Resources.Load<TextAsset>("Missions/Mission001").text.Replace(jumps,
+                jumps.Replace("\"EventsRequired\":0", "\"EventsRequired\":3").Replace("PlayerSkillUsedJumpCurrent >= 3", "IsTriggerStatistic('PlayerSkillUsedJump')")));
+            Engine.Quit();
+        });
+        for (int start = 0; start < 2; start++)
+            OnMain(() =>
+            {
+                NewProcess();
+                StartUntilSplashHides();
+                Assert.Equal(3, Current.Tasks[1].EventsRemaining);
+                Engine.Quit();
+            });
+        OnMain(() =>
+        {
+            NewProcess();
+            StartUntilSplashHides();
+            Stats.UpdateStatistic(StatisticType.PlayerSkillUsedJump, 1);
+            Assert.Equal(2, Current.Tasks[1].EventsRemaining);
+        });
+    }
+
+    [Fact]
     public void MissionTasks_IsItemPurchasedCompletesOnThePurchase()
     {
         OnMain(() =>
