@@ -1,7 +1,7 @@
 // Boot part of the scenes: scene 0 (MainLevelLoader, the early loader with LocalizationManager and SplashScreenManager,
 // the inactive main manager loader) and the start-up objects of scene 1 (Startup, MenuPageMainKickStarter, the managers that
 // answer CanBeInstantiated=false).
-// Manager prefabs are named by class: a manager whose class is not in the build yet is left out with a line saying so.
+// Manager prefabs are named by class: a manager whose class is not in the build is left out with a line saying so.
 using System;
 using System.Collections.Generic;
 using System.Reflection;

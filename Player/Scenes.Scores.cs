@@ -6,7 +6,7 @@ public static partial class Scenes
 {
     static partial void BuildScores()
     {
-        // StatisticsManager belongs to the statistics area; built here until that area does, since ZombitsuScoreManager needs it first.
+        // ZombitsuScoreManager needs the StatisticsManager first.
         if (Object.FindObjectOfType(typeof(StatisticsManager)) == null) new GameObject("StatisticsManager").AddComponent<StatisticsManager>();
         new GameObject("ZombitsuScoreManager").AddComponent<ZombitsuScoreManager>();
 

@@ -1,5 +1,5 @@
 // Scores, high scores, leaderboards, achievements, Google Play Game Services and Parse with Facebook (the primary
-// handler): one test a job, then the slips mended.
+// handler).
 using System;
 using System.Collections.Generic;
 using System.IO;
