@@ -4,7 +4,7 @@ using UnityEngine;
 using ChartboostSDK;
 using ZensaLor;
 
-public class AdvertisingHandlerChartboost : IAdvertisingHandler, IHeyZayMediatableAdvertisingHandler
+public class AdvertisingHandlerChartboost : IAdvertisingHandler, IHeyZapMediatableAdvertisingHandler
 {
     public AdvertisingSystem AdvertisingSystem
     {

@@ -102,7 +102,7 @@ public class AdvertisingHandlerHeyZap : IAdvertisingHandler
 	private void InitializeMediatedVideoAdvertisingSystems ()
 	{
 		var advertisingSystemsInMediation = SettingsManager.GetString ("HEYZAP_MEDIATED_ADVERTISING_SYSTEMS", "Chartboost,Vungle,UnityAds").ToEnumList<AdvertisingSystem> ();
-		var mediatableAdvertisingHandlers = AdvertisingManager.GetLoadedAvertisingHandlers ().Where (i => i.SupportsVideos && advertisingSystemsInMediation.Contains (i.AdvertisingSystem) && i is IHeyZayMediatableAdvertisingHandler).ToArray ();
+		var mediatableAdvertisingHandlers = AdvertisingManager.GetLoadedAvertisingHandlers ().Where (i => i.SupportsVideos && advertisingSystemsInMediation.Contains (i.AdvertisingSystem) && i is IHeyZapMediatableAdvertisingHandler).ToArray ();
 		
 		mediatableAdvertisingHandlers.ForEach (i => {
 			Log.Debug (this, "Initializing HeyZap mediated video advertising handler {0} for system {1}", i.GetType ().Name, i.AdvertisingSystem);

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.Advertisements;
 using ZensaLor;
 
-public class AdvertisingHandlerUnityAds : IAdvertisingHandler, IHeyZayMediatableAdvertisingHandler
+public class AdvertisingHandlerUnityAds : IAdvertisingHandler, IHeyZapMediatableAdvertisingHandler
 {
 	private bool _hasInitialized;
 

@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using ZensaLor;
 
-public class AdvertisingHandlerVungle : IAdvertisingHandler, IHeyZayMediatableAdvertisingHandler
+public class AdvertisingHandlerVungle : IAdvertisingHandler, IHeyZapMediatableAdvertisingHandler
 {
 	private bool _hasInitialized;
 	private Action<ShowVideoResult, RewardItem> _callbackShowVideo;

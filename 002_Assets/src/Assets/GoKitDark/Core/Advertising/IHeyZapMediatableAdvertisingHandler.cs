@@ -1,4 +1,4 @@
 // Marks an advertising handler whose videos HeyZap's mediation may set up (see AdvertisingHandlerHeyZap).
-public interface IHeyZayMediatableAdvertisingHandler
+public interface IHeyZapMediatableAdvertisingHandler
 {
 }
