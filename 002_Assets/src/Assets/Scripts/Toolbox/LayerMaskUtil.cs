@@ -9,14 +9,12 @@ public static class LayerMaskUtil
         {
             mask |= 1 << layer;
         }
-        LayerMask layerMask = mask;
-        return layerMask;
+        return mask;
     }
 
     public static LayerMask NewWithoutLayers(params int[] layers)
     {
-        LayerMask layerMask = ~NewWithLayers(layers).value;
-        return layerMask;
+        return ~NewWithLayers(layers).value;
     }
 
     public static bool IncludesLayer(this LayerMask layerMask, int layer)
