@@ -21,9 +21,9 @@ public class MeleeWeaponTrailActivator : MonoBehaviour
 
 		public void Initialize(Animation animation)
 		{
-			float spf = _animationClip.frameRate;
-			_startTime = _frameStart / spf;
-			_endTime = _frameEnd / spf;
+			float framesPerSecond = _animationClip.frameRate;
+			_startTime = _frameStart / framesPerSecond;
+			_endTime = _frameEnd / framesPerSecond;
 
 			_animation = animation;
 			_animationState = _animation[_animationClip.name];
