@@ -234,9 +234,9 @@ public class MenuPageHUD : MenuPage
 			return;
 		}
 		bool updateImmediate = false;
-		bool updateChange = false;
-		float changeDuration = 0f;
-		float changeDelay = 0f;
+		bool useLinear = false;
+		float quickTweenDelay = 0f;
+		float quicklyTweenToValue = 0f;
 		float animationChangeDelay = 2f;
 		float animationChangeDuration = 0f;
 		if (manaPercentChangeReason == PlayerController.ManaPercentChangeReason.PowerupUsedTimed)
@@ -273,7 +273,7 @@ public class MenuPageHUD : MenuPage
 				animationChangeDelay = 0f;
 			}
 		}
-		_vitalityBar.UpdateDisplayMana(manaPercent, animationChangeDuration, animationChangeDelay, updateImmediate, updateChange, changeDelay, changeDuration);
+		_vitalityBar.UpdateDisplayMana(manaPercent, animationChangeDuration, animationChangeDelay, updateImmediate, useLinear, quicklyTweenToValue, quickTweenDelay);
 	}
 
 	private void PlayerController_OnPowerupPercentChanged(float powerupPercent)
