@@ -13,31 +13,31 @@ public static class DevTools
 {
     const BindingFlags Members = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
 
-    public static void Run(string[] w, string rest)
+    public static void Run(string[] words, string rest)
     {
-        switch (w[0])
+        switch (words[0])
         {
             case "add":
-                Type type = Program.FindType(w[1]);
-                bool onPath = w.Length > 2 && w[2].IndexOf('=') < 0;
-                GameObject go = onPath ? Find(w[2]) : null;
-                if (onPath && go == null) { Console.WriteLine("add: nothing at " + w[2]); break; }
+                Type type = Program.FindType(words[1]);
+                bool onPath = words.Length > 2 && words[2].IndexOf('=') < 0;
+                GameObject go = onPath ? Find(words[2]) : null;
+                if (onPath && go == null) { Console.WriteLine("add: nothing at " + words[2]); break; }
                 Engine.Build(() =>
                 {
-                    Component c = (go ?? new GameObject(w[1])).AddComponent(type);
-                    foreach (string kv in w.Skip(onPath ? 3 : 2))
+                    Component c = (go ?? new GameObject(words[1])).AddComponent(type);
+                    foreach (string kv in words.Skip(onPath ? 3 : 2))
                         Assign(c, kv.Substring(0, kv.IndexOf('=')), kv.Substring(kv.IndexOf('=') + 1));
                 });
                 Engine.RunFrames(1);
                 break;
             case "get":
                 object value;
-                if (Walk(w[1], true, out value)) Console.WriteLine("  " + w[1] + " = " + Show(value));
+                if (Walk(words[1], true, out value)) Console.WriteLine("  " + words[1] + " = " + Show(value));
                 break;
             case "set":
                 object target;
-                if (!Walk(w[1], false, out target)) break;
-                Assign(target, w[1].Substring(w[1].LastIndexOf('.') + 1), rest.Substring(w[1].Length).Trim());
+                if (!Walk(words[1], false, out target)) break;
+                Assign(target, words[1].Substring(words[1].LastIndexOf('.') + 1), rest.Substring(words[1].Length).Trim());
                 break;
         }
     }
