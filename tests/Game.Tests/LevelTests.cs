@@ -38,8 +38,8 @@ public class LevelTests : GameTest
             StartRun();
             Engine.RunSeconds(8);
             List<LevelTile> tiles = Active<LevelTile>();
-            Assert.True(tiles.Max(t => t.GetLevelTileEndPosition(t.transform.position).z) - PlayerZ >= 6 * 6f);
-            Assert.All(tiles, t => Assert.True(PlayerZ - t.GetLevelTileEndPosition(t.transform.position).z < 2 * 6f));
+            Assert.True(tiles.Max(t => t.GetLevelTileEndPosition(t.transform.position).z) - PlayerZ >= LevelGenerator.instance._generateToBlockDistance * LevelBlockUtils.LEVEL_BLOCK_DEPTH);
+            Assert.All(tiles, t => Assert.True(PlayerZ - t.GetLevelTileEndPosition(t.transform.position).z < LevelGenerator.instance._removePastBlockDistance * LevelBlockUtils.LEVEL_BLOCK_DEPTH));
             Assert.DoesNotContain(tiles, t => t.transform.position.z == 0f);
             Assert.Equal(LevelTileArea.Castle, LevelGenerator.instance.CurrentLevelTileArea);
             Assert.Equal("MusicCastle", AudioController.Instance.CurrentMusic);
