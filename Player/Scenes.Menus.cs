@@ -33,10 +33,10 @@ public static partial class Scenes
 
         List<MenuPageManager.MenuPageReference> references = new List<MenuPageManager.MenuPageReference>();
         List<MonoBehaviour> inactiveSingletons = new List<MonoBehaviour>();
-        Component currencyBalance = AddPage("CurrencyBalance", "MenuPageCurrencyBalance");
-        MenuPageToolbar[] toolbars = currencyBalance != null ? new[] { (MenuPageToolbar)currencyBalance } : new MenuPageToolbar[0];
-        if (currencyBalance != null) inactiveSingletons.Add((MonoBehaviour)currencyBalance);
-        if (currencyBalance != null) ((MenuPageCurrencyBalance)currencyBalance)._textSizeSD = Vector2.one; // its Awake scales the balance labels to it (zero hid them)
+        MenuPageCurrencyBalance currencyBalance = (MenuPageCurrencyBalance)AddPage("CurrencyBalance", "MenuPageCurrencyBalance");
+        MenuPageToolbar[] toolbars = currencyBalance != null ? new MenuPageToolbar[] { currencyBalance } : new MenuPageToolbar[0];
+        if (currencyBalance != null) inactiveSingletons.Add(currencyBalance);
+        if (currencyBalance != null) currencyBalance._textSizeSD = Vector2.one; // its Awake scales the balance labels to it (zero hid them)
 
         MenuPageMain main = Page<MenuPageMain>("Main");
         main._startHintLabel.transform.parent = main._startHint.transform; // the flasher flashes the labels under it
