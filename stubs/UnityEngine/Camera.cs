@@ -134,6 +134,5 @@ namespace UnityEngine
         public float orthographicSize = 10f;
         public int ignoreLayers;
         public Material material;
-        public float orthoGraphicSize { get { return orthographicSize; } set { orthographicSize = value; } }
     }
 }
