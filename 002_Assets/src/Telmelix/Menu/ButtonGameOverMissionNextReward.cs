@@ -51,25 +51,25 @@ public class ButtonGameOverMissionNextReward : ButtonGameOverBase
 	{
 		if (missionRewardData != null)
 		{
-			string text = "MENU_GAME_OVER_NEXT_UNLOCK_HEADER";
-			string text2 = SingletonMonoBehaviour<LocalizationManager>.instance.GetEx("MENU_GAME_OVER_NEXT_UNLOCK_MISSION", false, new object[]
+			string headerTop = "MENU_GAME_OVER_NEXT_UNLOCK_HEADER";
+			string subheaderTop = SingletonMonoBehaviour<LocalizationManager>.instance.GetEx("MENU_GAME_OVER_NEXT_UNLOCK_MISSION", false, new object[]
 			{
 				missionRewardData.MissionNumber + 1
 			}).text;
-			string text3 = missionRewardData.RewardItem.GetName(0);
-			string text4 = (missionRewardData.RewardItemLevel <= 0) ? string.Empty : SingletonMonoBehaviour<LocalizationManager>.instance.GetEx("LABEL_REWARD_LEVEL", true, new object[]
+			string headerBottom = missionRewardData.RewardItem.GetName(0);
+			string subheaderBottom = (missionRewardData.RewardItemLevel <= 0) ? string.Empty : SingletonMonoBehaviour<LocalizationManager>.instance.GetEx("LABEL_REWARD_LEVEL", true, new object[]
 			{
 				missionRewardData.RewardItemLevel
 			}).text;
-			int num = Mathf.Max(0, missionRewardData.RewardItemLevel - 1);
-			IconType icon = missionRewardData.RewardItem.GetIcon(num);
+			int levelIndex = Mathf.Max(0, missionRewardData.RewardItemLevel - 1);
+			IconType icon = missionRewardData.RewardItem.GetIcon(levelIndex);
 			this._icon.color = icon.GetTintDark();
-			string key = "LABEL_CURRENCY_" + missionRewardData.RewardItem.GetCurrencyType(num).ToString().ToUpper();
-			string text5 = SingletonMonoBehaviour<LocalizationManager>.instance.Get("MENU_GAME_OVER_NEXT_UNLOCK_BUTTON") + "\n" + SingletonMonoBehaviour<LocalizationManager>.instance.GetEx(key, false, new object[]
+			string key = "LABEL_CURRENCY_" + missionRewardData.RewardItem.GetCurrencyType(levelIndex).ToString().ToUpper();
+			string buttonText = SingletonMonoBehaviour<LocalizationManager>.instance.Get("MENU_GAME_OVER_NEXT_UNLOCK_BUTTON") + "\n" + SingletonMonoBehaviour<LocalizationManager>.instance.GetEx(key, false, new object[]
 			{
-				missionRewardData.RewardItem.GetCost(num)
+				missionRewardData.RewardItem.GetCost(levelIndex)
 			}).text;
-			this.Refresh(text, text2, text3, text4, text5, icon, animate);
+			this.Refresh(headerTop, subheaderTop, headerBottom, subheaderBottom, buttonText, icon, animate);
 		}
 		else
 		{
