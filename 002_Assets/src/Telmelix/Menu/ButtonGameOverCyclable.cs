@@ -80,52 +80,42 @@ public class ButtonGameOverBase : MonoBehaviour
 
 	private void Resize()
 	{
-		float num = 0f;
-		float y = this._container.transform.localScale.y;
-		num += this._paddingEdges * 2f;
-		float num2 = num;
-		float num3 = this._labelHeaderTop.CalculateScaledRelativeSize().y;
-		num = num2 + num3;
-		float num4 = num;
-		float num5 = this._labelSubheaderTop.CalculateScaledRelativeSize().y;
-		num = num4 + num5;
-		num += ((num3 <= 0f || num5 <= 0f) ? 0f : this._paddingLabels);
-		num += ((num3 > 0f || num5 > 0f) ? this._paddingElements : 0f);
-		float num6 = num;
-		num = num6 + this._icon.transform.localScale.y;
-		num += this._paddingElements;
-		float num7 = num;
-		float num8 = this._labelHeaderBottom.CalculateScaledRelativeSize().y;
-		num = num7 + num8;
-		float num9 = num;
-		float num10 = this._labelSubheaderBottom.CalculateScaledRelativeSize().y;
-		num = num9 + num10;
-		num += ((num8 <= 0f || num10 <= 0f) ? 0f : this._paddingLabels);
-		if (num > y)
+		float height = 0f;
+		float containerHeight = this._container.transform.localScale.y;
+		height += this._paddingEdges * 2f;
+		float headerTopHeight = this._labelHeaderTop.CalculateScaledRelativeSize().y;
+		height += headerTopHeight;
+		float subheaderTopHeight = this._labelSubheaderTop.CalculateScaledRelativeSize().y;
+		height += subheaderTopHeight;
+		height += ((headerTopHeight <= 0f || subheaderTopHeight <= 0f) ? 0f : this._paddingLabels);
+		height += ((headerTopHeight > 0f || subheaderTopHeight > 0f) ? this._paddingElements : 0f);
+		height += this._icon.transform.localScale.y;
+		height += this._paddingElements;
+		float headerBottomHeight = this._labelHeaderBottom.CalculateScaledRelativeSize().y;
+		height += headerBottomHeight;
+		float subheaderBottomHeight = this._labelSubheaderBottom.CalculateScaledRelativeSize().y;
+		height += subheaderBottomHeight;
+		height += ((headerBottomHeight <= 0f || subheaderBottomHeight <= 0f) ? 0f : this._paddingLabels);
+		if (height > containerHeight)
 		{
-			float num11 = num - y;
-			num -= num11;
-			this._icon.ScaleRelativeToFit(new Vector2(float.MaxValue, this._icon.transform.localScale.y - num11));
+			float overflow = height - containerHeight;
+			height -= overflow;
+			this._icon.ScaleRelativeToFit(new Vector2(float.MaxValue, this._icon.transform.localScale.y - overflow));
 		}
-		float num12 = num / 2f + this._paddingOffset;
-		num12 -= this._paddingEdges;
-		float y2 = num12;
-		this._labelHeaderTop.transform.SetLocalPosition(new float?(float.PositiveInfinity), new float?(y2), new float?(float.PositiveInfinity));
-		num12 -= ((num3 <= 0f || num5 <= 0f) ? num3 : (num3 + this._paddingLabels));
-		y2 = num12;
-		this._labelSubheaderTop.transform.SetLocalPosition(new float?(float.PositiveInfinity), new float?(y2), new float?(float.PositiveInfinity));
-		num12 -= num5;
-		num12 -= ((num3 > 0f || num5 > 0f) ? this._paddingElements : 0f);
-		y2 = num12;
-		this._icon.transform.SetLocalPosition(new float?(float.PositiveInfinity), new float?(y2), new float?(float.PositiveInfinity));
-		num12 -= this._icon.transform.localScale.y;
-		num12 -= this._paddingElements;
-		y2 = num12;
-		this._labelHeaderBottom.transform.SetLocalPosition(new float?(float.PositiveInfinity), new float?(y2), new float?(float.PositiveInfinity));
-		num12 -= ((num8 <= 0f || num10 <= 0f) ? num8 : (num8 + this._paddingLabels));
-		y2 = num12;
-		this._labelSubheaderBottom.transform.SetLocalPosition(new float?(float.PositiveInfinity), new float?(y2), new float?(float.PositiveInfinity));
-		num12 -= num10;
-		num12 -= this._paddingEdges;
+		float top = height / 2f + this._paddingOffset;
+		top -= this._paddingEdges;
+		this._labelHeaderTop.transform.SetLocalPosition(new float?(float.PositiveInfinity), new float?(top), new float?(float.PositiveInfinity));
+		top -= ((headerTopHeight <= 0f || subheaderTopHeight <= 0f) ? headerTopHeight : (headerTopHeight + this._paddingLabels));
+		this._labelSubheaderTop.transform.SetLocalPosition(new float?(float.PositiveInfinity), new float?(top), new float?(float.PositiveInfinity));
+		top -= subheaderTopHeight;
+		top -= ((headerTopHeight > 0f || subheaderTopHeight > 0f) ? this._paddingElements : 0f);
+		this._icon.transform.SetLocalPosition(new float?(float.PositiveInfinity), new float?(top), new float?(float.PositiveInfinity));
+		top -= this._icon.transform.localScale.y;
+		top -= this._paddingElements;
+		this._labelHeaderBottom.transform.SetLocalPosition(new float?(float.PositiveInfinity), new float?(top), new float?(float.PositiveInfinity));
+		top -= ((headerBottomHeight <= 0f || subheaderBottomHeight <= 0f) ? headerBottomHeight : (headerBottomHeight + this._paddingLabels));
+		this._labelSubheaderBottom.transform.SetLocalPosition(new float?(float.PositiveInfinity), new float?(top), new float?(float.PositiveInfinity));
+		top -= subheaderBottomHeight;
+		top -= this._paddingEdges;
 	}
 }
