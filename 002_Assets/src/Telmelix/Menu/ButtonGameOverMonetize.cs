@@ -150,11 +150,11 @@ public class ButtonGameOverMonetize : ButtonGameOverBase
 				return ButtonGameOverMonetize.Mode.Hint;
 			}
 			ButtonGameOverMonetize.Mode mode = ButtonGameOverMonetize.Mode.None;
-			int num = 10;
-			int num2 = 0;
+			int maxTries = 10;
+			int tries = 0;
 			while (!this.IsModeAvailable(mode))
 			{
-				if (++num2 == num)
+				if (++tries == maxTries)
 				{
 					mode = ButtonGameOverMonetize.Mode.Hint;
 					break;

@@ -253,13 +253,13 @@ public class SpecialMoveNotification : MonoBehaviour
 		{
 			return false;
 		}
-		int num = 0;
-		int num2 = 3;
-		while (attackHit.TriggerAttackHit != null && num < num2)
+		int depth = 0;
+		int pingPongDepth = 3;
+		while (attackHit.TriggerAttackHit != null && depth < pingPongDepth)
 		{
-			num++;
+			depth++;
 			attackHit = attackHit.TriggerAttackHit;
 		}
-		return num >= num2;
+		return depth >= pingPongDepth;
 	}
 }

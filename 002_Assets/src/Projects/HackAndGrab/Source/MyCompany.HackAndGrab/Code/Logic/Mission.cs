@@ -88,13 +88,13 @@ public class Mission : IDisposable
 	{
 		get
 		{
-			int num = 0;
+			int totalPlayTime = 0;
 			for (int i = 0; i < Tasks.Count; i++)
 			{
 				MissionTask missionTask = Tasks[i];
-				num = Mathf.Max(num, missionTask.TotalPlayTime);
+				totalPlayTime = Mathf.Max(totalPlayTime, missionTask.TotalPlayTime);
 			}
-			return num;
+			return totalPlayTime;
 		}
 	}
 
@@ -129,13 +129,13 @@ public class Mission : IDisposable
 			AllowedLevelTileAreas = valueAsHashtable2.GetValueAsEnumArray<LevelTileArea>(key = "AllowedLevelTileAreas", true).ToList().AsReadOnly();
 			MissionTags = valueAsHashtable2.GetValueAsIntEnumFlags<MissionTag>(key = "MissionTags", false);
 			ItemTypeTags = valueAsHashtable2.GetValueAsEnumArray<ItemType>(key = "ItemTypeTags", false);
-			string text = (string)valueAsHashtable2[key = "RewardItem"];
-			if (!string.IsNullOrEmpty(text))
+			string rewardItemText = (string)valueAsHashtable2[key = "RewardItem"];
+			if (!string.IsNullOrEmpty(rewardItemText))
 			{
-				RewardItem rewardItem = new RewardItem(text);
+				RewardItem rewardItem = new RewardItem(rewardItemText);
 				if (!rewardItem.IsValid || rewardItem.ItemType == ItemType.None)
 				{
-					throw new FormatException($"Invalid RewardItem {text}");
+					throw new FormatException($"Invalid RewardItem {rewardItemText}");
 				}
 				RewardItem = rewardItem.ItemType;
 				RewardItemLevel = rewardItem.ItemLevel;
@@ -145,16 +145,16 @@ public class Mission : IDisposable
 				RewardItem = ItemType.None;
 				RewardItemLevel = 0;
 			}
-			string text2 = (string)valueAsHashtable2[key = "RewardCurrency"];
-			if (!string.IsNullOrEmpty(text2))
+			string rewardCurrencyText = (string)valueAsHashtable2[key = "RewardCurrency"];
+			if (!string.IsNullOrEmpty(rewardCurrencyText))
 			{
-				RewardItem rewardItem2 = new RewardItem(text2);
-				if (!rewardItem2.IsValid || !rewardItem2.IsCurrency)
+				RewardItem rewardCurrency = new RewardItem(rewardCurrencyText);
+				if (!rewardCurrency.IsValid || !rewardCurrency.IsCurrency)
 				{
-					throw new FormatException($"Invalid reward currency {text2}");
+					throw new FormatException($"Invalid reward currency {rewardCurrencyText}");
 				}
-				RewardCurrencyType = rewardItem2.CurrencyType;
-				RewardCurrencyAmount = rewardItem2.Quantity;
+				RewardCurrencyType = rewardCurrency.CurrencyType;
+				RewardCurrencyAmount = rewardCurrency.Quantity;
 			}
 			else
 			{
