@@ -15,12 +15,10 @@ public class ParticleSourceManaPickup : UIAlign
         _cameraFollowCamera = SingletonMonoBehaviour<CameraFollow>.instance.transform.GetComponentInChildren<Camera>();
     }
 
-    private void OnDestroy()
+    protected override void OnDestroy()
     {
+        base.OnDestroy();
         CameraFollow.OnCameraChangedAngle -= OnCameraChangedAngle;
-        if(_parent != null){
-            _parent.RemoveDependant(this);
-        }
     }
 
     private void OnCameraChangedAngle()

@@ -65,7 +65,7 @@ public class UIAlign : MonoBehaviour
         }
 	}
 
-    private void OnDestroy(){
+    protected virtual void OnDestroy(){
         if(_parent != null){
             _parent.RemoveDependant(this);
         }
