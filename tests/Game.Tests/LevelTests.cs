@@ -173,6 +173,16 @@ public class LevelTests : GameTest
             for (int i = 0; i < 120 && coin.gameObject.activeInHierarchy; i++) Engine.Step();
             Assert.False(coin.gameObject.activeInHierarchy);
             Assert.True(Statistic(StatisticType.PickedUpCoin) >= 1);
+
+            // an enemy knocked back by the sword and the runner meet a coin in the same step: it counts once
+            ObstacleEnemy enemy = Place<ObstacleEnemy>(0f, 4f);
+            Program.Run("tap 1000 360");
+            for (int i = 0; i < 60 && !enemy.IsBeingKnockedBackDeath && !enemy.IsBeingKnockedBackRecoil; i++) Engine.Step();
+            coin = Active<ObstaclePickupCoin>().Where(c => c.transform.position.z > PlayerZ + 3f).First();
+            enemy.transform.position = coin.transform.position = PlayerController.instance.transform.position + Vector3.up;
+            int coins = Statistic(StatisticType.PickedUpCoin);
+            Engine.Step();
+            Assert.Equal(coins + 1, Statistic(StatisticType.PickedUpCoin));
         });
     }
 

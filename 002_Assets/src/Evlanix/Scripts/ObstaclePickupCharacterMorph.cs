@@ -5,6 +5,10 @@ public class ObstaclePickupCharacterMorph : ObstaclePickup {
   private ItemType _powerupType = ItemType.PowerupCharacterMorph;
 
   public override void Pickup(bool isNPCTriggeredPickup) {
+    if (IsDead) {
+      return;
+    }
+
     base.Pickup(isNPCTriggeredPickup);
     AudioController.Play("PickupPlayerMorph");
 

@@ -4,6 +4,10 @@ using ZensaLor;
 public class ObstaclePickupCoin : ObstaclePickup {
 
   public override void Pickup(bool isNPCTriggeredPickup) {
+    if (IsDead) {
+      return;
+    }
+
     base.Pickup(isNPCTriggeredPickup);
     PlayPickupSound();
 
