@@ -5,6 +5,10 @@ public class ObstaclePickupFireball : ObstaclePickup {
   private ItemType _powerupType = ItemType.PowerupFireball;
 
   public override void Pickup(bool isNPCTriggeredPickup) {
+    if (IsDead) {
+      return;
+    }
+
     base.Pickup(isNPCTriggeredPickup);
     AudioController.Play("PickupFireball");
 

@@ -3,6 +3,10 @@ using UnityEngine;
 public class ObstaclePickupGem : ObstaclePickup {
 
   public override void Pickup(bool isNPCTriggeredPickup) {
+    if (IsDead) {
+      return;
+    }
+
     base.Pickup(isNPCTriggeredPickup);
     AudioController.Play("PickupCoin");
 

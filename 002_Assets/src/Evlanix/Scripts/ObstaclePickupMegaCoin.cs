@@ -5,6 +5,10 @@ public class ObstaclePickupMegaCoin : ObstaclePickup {
   public int _coinRewardAmount = 5;
 
   public override void Pickup(bool isNPCTriggeredPickup) {
+    if (IsDead) {
+      return;
+    }
+
     base.Pickup(isNPCTriggeredPickup);
     AudioController.Play("PickupCoin");
 

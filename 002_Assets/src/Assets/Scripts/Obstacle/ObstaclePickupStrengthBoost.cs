@@ -4,6 +4,11 @@ public class ObstaclePickupStrengthBoost : ObstaclePickup
 {
     public override void Pickup(bool isNPCTriggeredPickup)
     {
+        if (IsDead)
+        {
+            return;
+        }
+
         base.Pickup(isNPCTriggeredPickup);
         AudioController.Play("PickupStrengthBoost");
 
